@@ -1,0 +1,28 @@
+using System;
+using System.Reflection;
+
+public partial class Admin_Users : System.Web.UI.Page
+{
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        try
+        {
+            if (!framework_library.utils.verifySession("user"))
+                Response.Redirect("/admin", false);
+            else
+            {
+                if (!Page.IsPostBack)
+                {
+                    if (!framework_business.handler.ValidatePermission(Page.AppRelativeVirtualPath))
+                        Response.Redirect("Admin.aspx");
+                }
+            }
+
+        }
+        catch (Exception ex)
+        {
+            framework_library.exception.HandleException("Admin_Users:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
+            Response.Redirect("/error", false);
+        }
+    }
+}
