@@ -1,0 +1,90 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Web;
+
+namespace SiteTests
+{
+    /// <summary>A browser session against the running site: cookies, redirects, and Web Forms postbacks.</summary>
+    public class Browser
+    {
+        public static readonly string Site = Environment.GetEnvironmentVariable("SITE_URL") ?? "http://127.0.0.1:8080";
+        private readonly HttpClient client;
+        public string Html { get; private set; }
+        public Uri Url { get; private set; }
+        public HttpStatusCode Status { get; private set; }
+        private Dictionary<string, string> fields = new Dictionary<string, string>();
+
+        public Browser()
+        {
+            client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true });
+            client.Timeout = TimeSpan.FromSeconds(120);
+        }
+
+        public string Path { get { return Url.AbsolutePath; } }
+
+        public Browser Get(string path)
+        {
+            return Read(client.GetAsync(Site + path).Result);
+        }
+
+        /// <summary>Posts the page's form back with its current field values, the given changes, and the button or event target.</summary>
+        public Browser PostBack(Dictionary<string, string> changes = null, string button = null, string eventTarget = "")
+        {
+            var form = new Dictionary<string, string>(fields);
+            form["__EVENTTARGET"] = eventTarget;
+            form["__EVENTARGUMENT"] = "";
+            if (changes != null) foreach (var c in changes) form[c.Key] = c.Value;
+            if (button != null) form[button] = "x";
+            string action = HttpUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
+            return Read(client.PostAsync(new Uri(Url, action), new FormUrlEncodedContent(form)).Result);
+        }
+
+        public Browser SignIn(string email, string password)
+        {
+            Get("/admin");
+            return PostBack(new Dictionary<string, string> { { "txtEmail", email }, { "txtPassword", password } }, "btnSignIn");
+        }
+
+        /// <summary>The name of the first form field whose name ends with the id (server controls get prefixed names).</summary>
+        public string Field(string id)
+        {
+            return Regex.Matches(Html, "name=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value)
+                .First(n => n == id || n.EndsWith("$" + id));
+        }
+
+        private Browser Read(HttpResponseMessage response)
+        {
+            Status = response.StatusCode;
+            Url = response.RequestMessage.RequestUri;
+            Html = response.Content.ReadAsStringAsync().Result;
+            fields = new Dictionary<string, string>();
+            foreach (Match input in Regex.Matches(Html, "<input[^>]*>"))
+            {
+                string name = Attr(input.Value, "name");
+                string type = Attr(input.Value, "type") ?? "text";
+                if (name == null || type == "submit" || type == "button" || type == "image" || type == "file") continue;
+                if ((type == "checkbox" || type == "radio") && !input.Value.Contains("checked")) continue;
+                fields[name] = HttpUtility.HtmlDecode(Attr(input.Value, "value") ?? "");
+            }
+            foreach (Match select in Regex.Matches(Html, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
+            {
+                var selected = Regex.Match(select.Groups[2].Value, "<option[^>]*selected=\"selected\"[^>]*value=\"([^\"]*)\"");
+                var first = Regex.Match(select.Groups[2].Value, "<option[^>]*value=\"([^\"]*)\"");
+                fields[select.Groups[1].Value] = HttpUtility.HtmlDecode((selected.Success ? selected : first).Groups[1].Value);
+            }
+            foreach (Match area in Regex.Matches(Html, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
+                fields[area.Groups[1].Value] = HttpUtility.HtmlDecode(area.Groups[2].Value.TrimStart('\r', '\n'));
+            return this;
+        }
+
+        private static string Attr(string tag, string name)
+        {
+            Match m = Regex.Match(tag, "\\s" + name + "=\"([^\"]*)\"");
+            return m.Success ? m.Groups[1].Value : null;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+public partial class Login
+{
+    protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    protected global::System.Web.UI.WebControls.Label lblMessage;
+    protected global::System.Web.UI.WebControls.TextBox txtEmail;
+    protected global::System.Web.UI.WebControls.TextBox txtPassword;
+    protected global::System.Web.UI.WebControls.Button btnSignIn;
+}
