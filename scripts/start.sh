@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts, all on 127.0.0.1, with the state kept in .run/:
 #   MariaDB on port 3307 with the schema and seed data of db/*.sql (loaded afresh at every start),
+#   the stand-in servers of stubs/StubServers at http://127.0.0.1:8090/,
 #   the site (fastcgi-mono-server4 on 9000 behind nginx) at http://127.0.0.1:8080/.
 # It builds nothing: scripts/test.sh builds first.
 set -euo pipefail
@@ -16,6 +17,9 @@ mariadbd --datadir="$run/db" --port=3307 --bind-address=127.0.0.1 --socket="$run
   --pid-file="$run/mariadb.pid" --user=root > "$run/mariadb.log" 2>&1 &
 for i in $(seq 120); do mariadb-admin --socket="$run/mysql.sock" ping >/dev/null 2>&1 && break; sleep 0.5; done
 for f in "$root"/db/*.sql; do mariadb --socket="$run/mysql.sock" < "$f"; done
+
+nohup mono "$root/stubs/StubServers/bin/StubServers.exe" http://127.0.0.1:8090/ > "$run/stubs.log" 2>&1 &
+echo $! > "$run/stubs.pid"
 
 HOME=$run/home TMPDIR=$run/tmp MONO_IOMAP=all nohup fastcgi-mono-server4 /applications=/:"$root/web" \
   /socket=tcp:127.0.0.1:9000 > "$run/fastcgi.log" 2>&1 &

@@ -3,7 +3,7 @@
 root=$(cd "$(dirname "$0")/.." && pwd)
 run=$root/.run
 [ -f "$run/nginx.pid" ] && nginx -c "$run/nginx.conf" -s stop 2>/dev/null
-for name in fastcgi; do
+for name in fastcgi stubs; do
   [ -f "$run/$name.pid" ] && kill "$(cat "$run/$name.pid")" 2>/dev/null && rm -f "$run/$name.pid"
 done
 pkill -f "fastcgi-mono-server4 /applications=/:$root/web" 2>/dev/null
