@@ -14,7 +14,7 @@ public partial class Admin_Surface : System.Web.UI.Page
                 if (!Page.IsPostBack)
                 {
                     if (!framework_business.handler.ValidatePermission(Page.AppRelativeVirtualPath))
-                        Response.Redirect("Admin.aspx");
+                        Response.Redirect("Admin.aspx", false);
                 }
             }
         }

@@ -14,7 +14,7 @@ public partial class Medical_Symptoms : System.Web.UI.Page
                 if (!Page.IsPostBack)
                 {
                     if (!framework_business.handler.ValidatePermission(Page.AppRelativeVirtualPath))
-                        Response.Redirect("Admin.aspx");
+                        Response.Redirect("Admin.aspx", false);
                 }
             }
 

@@ -25,5 +25,12 @@ namespace framework_business
             object value;
             return HttpContext.Current.Request.RequestContext.RouteData.Values.TryGetValue(key, out value) ? Convert.ToString(value) : null;
         }
+
+        /// <summary>True when an active row of pal_oPermission lets the signed-in user's userType open the page (its app-relative path).</summary>
+        public static bool ValidatePermission(string appRelativeVirtualPath)
+        {
+            oUser user = ReturnUser();
+            return user != null && xData.GetTypedByCriteriaSpecific("recId", typeof(oPermission), "pagePath,userType,isActive", appRelativeVirtualPath + "," + user.userType + ",1").Count > 0;
+        }
     }
 }

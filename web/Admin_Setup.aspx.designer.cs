@@ -1,0 +1,4 @@
+public partial class Admin_Setup
+{
+    protected global::controls_module_setup setup1;
+}
