@@ -10,5 +10,6 @@ public class Global : HttpApplication
         RouteTable.Routes.MapPageRoute("admin", "admin", "~/Login.aspx");
         RouteTable.Routes.MapPageRoute("home", "home", "~/Home.aspx");
         RouteTable.Routes.MapPageRoute("error", "error", "~/Error.aspx");
+        RouteTable.Routes.MapPageRoute("canvas", "pages/{canvas-title}", "~/Canvas.aspx");
     }
 }

@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>A page of the site at /pages/{name}: it shows the control of one module.</summary>
+[Serializable]
+public class oCanvas
+{
+    public int recId { get; set; }
+    public string name { get; set; }
+    public int moduleId { get; set; }
+    public bool isActive { get; set; }
+}
