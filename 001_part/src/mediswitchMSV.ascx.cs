@@ -25,7 +25,7 @@ public partial class controls_module_mediswitchMSV : System.Web.UI.UserControl
             if (!IsPostBack || mediswitch == null) 
                 mediswitch = new MediSwitch();
 
-            BindMedicalAids();
+            if (!IsPostBack) BindMedicalAids();
 
             if (mediswitch.isOnline())
             {

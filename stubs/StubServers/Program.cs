@@ -1,5 +1,5 @@
 // Stand-in: a small HTTP server on 127.0.0.1 for the outside servers that are not to be had here.
-// Each path prefix is one server's stand-in: /licence/ (LicenceServer.cs).
+// Each path prefix is one server's stand-in: /licence/ (LicenceServer.cs), /mediswitch/ (MediSwitchServer.cs).
 using System;
 using System.IO;
 using System.Net;
@@ -24,6 +24,8 @@ namespace StubServers
                     string path = context.Request.Url.AbsolutePath;
                     if (path.StartsWith("/licence/"))
                         LicenceServer.Handle(context);
+                    else if (path.StartsWith("/mediswitch/"))
+                        MediSwitchServer.Handle(context);
                     else
                         Reply(context, 404, "no such server");
                 }
