@@ -1,0 +1,1 @@
+<%@ Control Language="C#" Inherits="controls_module_communication" %>

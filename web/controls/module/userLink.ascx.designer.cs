@@ -1,0 +1,5 @@
+public partial class controls_module_userLink
+{
+    protected global::System.Web.UI.WebControls.Repeater rptUserLinks;
+    protected global::System.Web.UI.WebControls.Label lblNoUserLink;
+}
