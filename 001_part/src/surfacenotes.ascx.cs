@@ -131,7 +131,7 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
         try
         {
             string filename = string.Empty;
-            if (fileLocation.Contains("http")) filename = fileLocation; else filename = Server.MapPath(fileLocation);
+            if (fileLocation.Contains("http")) filename = Server.MapPath("~/" + new Uri(fileLocation).AbsolutePath.TrimStart('/')); else filename = Server.MapPath(fileLocation);
 
             // get the icon associated with the file
             var icon = System.Drawing.Icon.ExtractAssociatedIcon(filename);
