@@ -22,7 +22,7 @@ public partial class controls_module_communication : UserControl
                 message.Body = email.Body ?? "";
                 message.IsBodyHtml = true;
 
-                using (SmtpClient client = new SmtpClient())
+                using (SmtpClient client = utils.MailClient())
                     client.Send(message);
             }
             return true;
