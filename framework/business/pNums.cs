@@ -190,7 +190,7 @@ namespace framework_business
         public enum NoteType { noteByUser = 1, SurfaceCreated = 2, SurfaceEdited = 3 }
 
         /// <summary>pal_oAttachment.typeId (as framework_library.enums.eAttachmentType).</summary>
-        public enum AttachmentType { attachment = 1, image = 2 }
+        public enum AttachmentType { image = 1, attachment = 2 }
 
         /// <summary>pal_oTemplate.templateTypeId.</summary>
         public enum templateType { Email = 1 }

@@ -3,8 +3,8 @@ namespace framework_library
     /// <summary>Enumerations of the library; the numbers are those of framework_business.pNums for the same data.</summary>
     public static class enums
     {
-        /// <summary>pal_oAttachment.typeId.</summary>
-        public enum eAttachmentType { File = 1, Image = 2 }
+        /// <summary>pal_oAttachment.typeId (the attachment lists take 2 for a file).</summary>
+        public enum eAttachmentType { Image = 1, File = 2 }
 
         /// <summary>pal_oNote.moduleId / pal_oAttachment.moduleId: Surface for an item, Notes for a note's files.</summary>
         public enum eModule { Surface = 1, Notes = 2 }
