@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using Telerik.Web.UI;
 using System.Web.UI.HtmlControls;
-using Telerik.Web.UI.Calendar;
 
 public partial class controls_surface_surface_form : ISurfaceBase
 {

@@ -15,8 +15,7 @@ using System.Data.SqlClient;
 using Telerik.Web.UI;
 
 using framework_business;
-using framework_business.pNums;
-using framework_business.icBase;
+using FieldType = framework_business.pNums.FieldType;
 using framework_library;
 
 public partial class controls_surface_surface_form : ISurfaceBase

@@ -409,7 +409,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                 if (pnlSurfaceForm.FindControl(ddlId) != null)
                 {
                     int surfaceItemId = Convert.ToInt32(((DropDownList)pnlSurfaceForm.FindControl(ddlId)).SelectedValue);
-                    EditSurface(surfaceItemId);
+                    EditSurface(surfaceItemId, null);
                 }
             }
         }

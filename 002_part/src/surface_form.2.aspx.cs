@@ -14,7 +14,6 @@ using Microsoft.CSharp.RuntimeBinder;
 using System.Web.UI.WebControls.WebParts;
 using System.Data;
 using System.Data.SqlClient;
-using Telerik.Web.UI.GridExcelBuilder;
 
 public partial class controls_surface_surface_form : ISurfaceBase
 {
@@ -213,7 +212,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                     case pNums.SurfaceGridEditType.edit:
                         // Only the edit mode stores the item in session before the form is filled.
                         Session["surfaceAppItem"] = SurfaceAppItem;
-                        PopulateSurfaceForm(si);
+                        PopulateSurfaceForm(si, false);
 
                         SetPatientType("PatientType_PatientType_PatientType");
                         CalculateAge("PatientInformation_PatientDetails_DateofBirth", "PatientInformation_PatientDetails_Age");
@@ -247,7 +246,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                         }
                         break;
                     default:
-                        PopulateSurfaceForm(si);
+                        PopulateSurfaceForm(si, false);
                         CalculateAge("PatientInformation_PatientDetails_DateofBirth", "PatientInformation_PatientDetails_Age");
                         CalculateAge("Application_PartADETAILSOFAPPLICANT_DateofBirth", "ApplicantInfo_ApplicantInformation_Age");
                         SetPatientType("PatientType_PatientType_PatientType");
@@ -285,7 +284,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                 {
                     // Every edit type opens the full form when copying.
                     default:
-                        PopulateSurfaceForm(si);
+                        PopulateSurfaceForm(si, false);
                         CalculateAge("PatientInformation_PatientDetails_DateofBirth", "PatientInformation_PatientDetails_Age");
                         CalculateAge("Application_PartADETAILSOFAPPLICANT_DateofBirth", "ApplicantInfo_ApplicantInformation_Age");
                         SetPatientType("PatientType_PatientType_PatientType");

@@ -6,7 +6,6 @@ using framework_business;
 using framework_library;
 using System.Collections;
 using System.Linq;
-using System.Linq.Dynamic;
 using System.Linq.Expressions;
 using System.IO;
 using System.Web.Services;
@@ -20,7 +19,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.Security;
 using System.Web.Configuration;
 using System.Web.UI.HtmlControls;
-using controls_module;
 using Telerik.Web.UI;
 
 // The class represents the data-driven form used in the surface grouping

@@ -601,31 +601,31 @@ public partial class controls_surface_surface_form : ISurfaceBase
 
                                     if (_fieldData.Count > 0)
                                     {
-                                        foreach (oSurfaceFieldData fieldData in _fieldData)
+                                        foreach (oSurfaceFieldData fieldDataItem in _fieldData)
                                         {
                                             // Bound lists match the stored char value; lookup
                                             // lists match the lookup id and also restore the
                                             // reason text.
                                             if (_surfaceField.relationalObject.Length > 0 && _surfaceField.relationalObject != "0")
                                             {
-                                                if (dd.Items.FindByValue(fieldData.surfaceFieldValueChar.ToString()) != null)
+                                                if (dd.Items.FindByValue(fieldDataItem.surfaceFieldValueChar.ToString()) != null)
                                                 {
-                                                    dd.SelectedValue = fieldData.surfaceFieldValueChar.ToString();
+                                                    dd.SelectedValue = fieldDataItem.surfaceFieldValueChar.ToString();
                                                     break;
                                                 }
                                             }
                                             else
                                             {
 
-                                                if (dd.Items.FindByValue(fieldData.surfaceFieldLookupID.ToString()) != null)
-                                                    dd.SelectedValue = fieldData.surfaceFieldLookupID.ToString();
+                                                if (dd.Items.FindByValue(fieldDataItem.surfaceFieldLookupID.ToString()) != null)
+                                                    dd.SelectedValue = fieldDataItem.surfaceFieldLookupID.ToString();
 
                                                 if (reason != null)
                                                 {
-                                                    reason.Text = fieldData.surfaceFieldValueChar;
+                                                    reason.Text = fieldDataItem.surfaceFieldValueChar;
                                                     if (dd != null)
                                                     {
-                                                        foreach (oSurfaceLookup _selection in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceLookup), "recId", fieldData.surfaceFieldLookupID.ToString(), "", "pal_", false))
+                                                        foreach (oSurfaceLookup _selection in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceLookup), "recId", fieldDataItem.surfaceFieldLookupID.ToString(), "", "pal_", false))
                                                         {
                                                             // The reason box shows only when the chosen lookup's
                                                             // category has at least one option that wants a
@@ -956,16 +956,16 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                     ArrayList _fieldData = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceFieldData), "surfaceId,surfaceFieldID,surfaceItemId", _surfaceItem.surfaceId + "," + _surfaceField.recId + "," + _surfaceItem.recId, "", "pal_", false);
                                     if (_fieldData.Count > 0)
                                     {
-                                        foreach (oSurfaceFieldData fieldData in _fieldData)
+                                        foreach (oSurfaceFieldData fieldDataItem in _fieldData)
                                         {
-                                            if (_surfaceField.recId == fieldData.surfaceFieldID)
+                                            if (_surfaceField.recId == fieldDataItem.surfaceFieldID)
                                             {
                                                 // A lookup id of 0 means nothing was selected, so no
                                                 // option or reason is restored.
-                                                if (fieldData.surfaceFieldLookupID.ToString() != "0")
+                                                if (fieldDataItem.surfaceFieldLookupID.ToString() != "0")
                                                 {
-                                                    if (radio.Items.FindByValue(fieldData.surfaceFieldLookupID.ToString()) != null)
-                                                        radio.SelectedValue = fieldData.surfaceFieldLookupID.ToString();
+                                                    if (radio.Items.FindByValue(fieldDataItem.surfaceFieldLookupID.ToString()) != null)
+                                                        radio.SelectedValue = fieldDataItem.surfaceFieldLookupID.ToString();
 
                                                     // The injury-on-duty answer swaps which section is
                                                     // shown: "Yes" shows the employer details and hides
@@ -995,9 +995,9 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                                     if (reason2 != null)
                                                     {
                                                         reason2.Text = "";
-                                                        reason2.Text = fieldData.surfaceFieldValueChar;
+                                                        reason2.Text = fieldDataItem.surfaceFieldValueChar;
 
-                                                        foreach (oSurfaceLookup _selection in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceLookup), "recId", fieldData.surfaceFieldLookupID.ToString(), "", "pal_", false))
+                                                        foreach (oSurfaceLookup _selection in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceLookup), "recId", fieldDataItem.surfaceFieldLookupID.ToString(), "", "pal_", false))
                                                         {
                                                             ArrayList categories = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceLookup), "categoryId,wantsReason", _selection.categoryId + ",1", "", "pal_", false);
 

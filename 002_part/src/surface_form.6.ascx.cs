@@ -18,7 +18,6 @@ using System.Net.Sockets;
 using System.Drawing; 
 using System.Reflection; 
 using Telerik.Web.UI; 
-using Telerik.Web.UI.Calendar;
 
 public partial class controls_surface_surface_form : ISurfaceBase
 {

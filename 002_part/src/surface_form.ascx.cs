@@ -1869,8 +1869,8 @@ public partial class controls_surface_surface_form : ISurfaceBase
 
             // Bound for the whole record, separately from the per-field attachment and note
             // labels.
-            BindSurfaceAttachments(_surfaceItem.recId);
-            BindSurfaceNotes(_surfaceItem.recId);
+            BindSurfaceAttachments(_surfaceItem.recId, false);
+            BindSurfaceNotes(_surfaceItem.recId, false);
 
             string surfaceExpandIds = "";
             EnumerableRowCollection<DataRow> fieldsGroves = from groups in FormFields
