@@ -1,11 +1,28 @@
 <%@ Page Language="C#" Inherits="Canvas" %>
 <!DOCTYPE html>
 <html>
-<head runat="server"><title>Page</title></head>
+<head runat="server"><title>Page</title>
+    <link rel="stylesheet" href="/Scripts/lib/bootstrap.min.css" />
+    <script src="/Scripts/lib/jquery.min.js"></script>
+    <script src="/Scripts/lib/bootstrap.bundle.min.js"></script>
+</head>
 <body>
     <form id="form1" runat="server">
         <asp:ScriptManager ID="smCanvas" runat="server" />
         <asp:PlaceHolder ID="phModule" runat="server" />
+        <%-- the pop-ups in which a surface form opens the item of a child surface (and the child's child) --%>
+        <div class="modal fade" id="modChildApp" tabindex="-1"><div class="modal-dialog modal-lg"><div class="modal-content">
+            <asp:UpdatePanel ID="upChildApp" runat="server" UpdateMode="Conditional"><ContentTemplate>
+                <div class="modal-header"><h4 class="modal-title"><asp:Label ID="lblChildAppTitle" runat="server" /></h4></div>
+                <div class="modal-body"><asp:PlaceHolder ID="plcChildApp" runat="server" /></div>
+            </ContentTemplate></asp:UpdatePanel>
+        </div></div></div>
+        <div class="modal fade" id="modChildAppSub" tabindex="-1"><div class="modal-dialog modal-lg"><div class="modal-content">
+            <asp:UpdatePanel ID="upChildAppSub" runat="server" UpdateMode="Conditional"><ContentTemplate>
+                <div class="modal-header"><h4 class="modal-title"><asp:Label ID="lblChildAppTitleSub" runat="server" /></h4></div>
+                <div class="modal-body"><asp:PlaceHolder ID="plcChildAppSub" runat="server" /></div>
+            </ContentTemplate></asp:UpdatePanel>
+        </div></div></div>
     </form>
 </body>
 </html>

@@ -1,11 +1,13 @@
 using System;
+using System.IO;
 using System.Reflection;
+using System.Web.UI;
 using framework_business;
 
 /// <summary>The page at /pages/{canvas-title}: shows the control of the module that the active canvas of that name names.</summary>
 public partial class Canvas : System.Web.UI.Page
 {
-    private const string controlPath = "~/controls/";
+    private const string controlPath = "~/controls/", surfacePath = "~/controls/surface/";
 
     protected void Page_Init(object sender, EventArgs e)
     {
@@ -36,6 +38,45 @@ public partial class Canvas : System.Web.UI.Page
             Response.End();
         }
         Title = foundCanvas.name;
-        phModule.Controls.Add(LoadControl(controlPath + foundModule.control));
+        phModule.Controls.Add(foundCanvas.surfaceId > 0 ? LoadSurfaceApp(foundCanvas.surfaceId, foundModule) : LoadControl(controlPath + foundModule.control));
+    }
+
+    /// <summary>
+    /// The control of the canvas's surface app, built from the template of its module when its file is missing.
+    /// A surface form that redirects here leaves the app to open in Session (its parcel; in form mode the app's
+    /// name in childAppName): that app is shown, else the canvas's own app gets a parcel with a new item.
+    /// </summary>
+    private Control LoadSurfaceApp(int surfaceId, oModule template)
+    {
+        oSurfaceControlParcel parcel = Session["SurfaceControlParcel"] as oSurfaceControlParcel;
+        bool formMode = Request.QueryString["mode"] == "form" && Session["childAppName"] != null;
+        string criteria = formMode ? "name" : "recId", value = formMode ? Session["childAppName"].ToString() : surfaceId.ToString();
+        if (!IsPostBack && parcel != null && parcel.SurfaceApp != null && !formMode)
+            value = parcel.SurfaceApp.recId.ToString();
+        foreach (oSurface surface in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), criteria, value, "", "pal_"))
+        {
+            string file = surfacePath + surface.name + (formMode ? "_form.ascx" : ".ascx");
+            if (!File.Exists(Server.MapPath(file)))
+                surfaceHandler.BuildSurfaceAppTemplate(surface, controlPath + template.control, surfacePath, true);
+            if (!IsPostBack && parcel == null)
+                Session["SurfaceControlParcel"] = new oSurfaceControlParcel { SurfaceApp = surface, SurfaceAppItem = new oSurfaceItem { surfaceId = surface.recId } };
+            Control app = LoadControl(file);
+            app.ID = surface.name;
+            return app;
+        }
+        return new LiteralControl();
+    }
+
+    /// <summary>A button that validates posts back only when its validators pass (as the browser checks them first).</summary>
+    protected override void RaisePostBackEvent(IPostBackEventHandler sourceControl, string eventArgument)
+    {
+        IButtonControl button = sourceControl as IButtonControl;
+        if (button != null && button.CausesValidation)
+        {
+            if (string.IsNullOrEmpty(button.ValidationGroup)) Validate(); else Validate(button.ValidationGroup);
+            if (!IsValid)
+                return;
+        }
+        base.RaisePostBackEvent(sourceControl, eventArgument);
     }
 }

@@ -177,7 +177,7 @@ namespace framework_business
             if (!string.IsNullOrEmpty(f.relationalObject) && f.relationalObject != "0")
                 return "";
             foreach (DataRow row in xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceLookup), "categoryId,isActive",
-                f.lookupCategory + ",1", "recId", "pal_", false).Rows)
+                f.lookupCategory + ",1", "sequence", "pal_", false).Rows)
                 items.AppendFormat("<asp:ListItem Value=\"{0}\" Text=\"{1}\" />", row["recId"], Attr(Convert.ToString(row["display"])));
             return items.ToString();
         }
@@ -216,8 +216,8 @@ namespace framework_business
         /// <summary>The value of a field in a grid row of the query table, formatted for its type.</summary>
         private static string Cell(oSurfaceField c)
         {
-            string format = Is(c, FieldType.Date) ? ", \"{0:dd/MM/yyyy}\"" : Is(c, FieldType.DecimalBox, FieldType.Decimal) ? ", \"{0:0.00}\"" : "";
-            return "<%#: Eval(\"" + c.surfaceFieldName + "\"" + format + ") %>";
+            string format = Is(c, FieldType.Date) ? "{0:dd/MM/yyyy}" : Is(c, FieldType.DecimalBox, FieldType.Decimal) ? "{0:0.00}" : "{0}";
+            return "<%# HttpUtility.HtmlEncode(Eval(\"" + c.surfaceFieldName + "\", \"" + format + "\")) %>";
         }
 
         /// <summary>The app's grid: rptSurfaceGrid with a column per grid field and the row actions its grid options allow.</summary>
@@ -231,7 +231,7 @@ namespace framework_business
             {
                 head.AppendFormat("<th id=\"th{0}\" runat=\"server\">{1}</th>", c.surfaceFieldName, HttpUtility.HtmlEncode(c.surfaceFieldDisplay));
                 row.AppendFormat("<td id=\"td{0}\" runat=\"server\"><asp:Label ID=\"lbl{0}\" runat=\"server\" Text='{1}' /><asp:Label ID=\"lblToSort{0}\" runat=\"server\" CssClass=\"noShow\" /></td>",
-                    c.surfaceFieldName, Cell(c).Replace("<%#:", "<%#"));
+                    c.surfaceFieldName, Cell(c));
                 foot.AppendFormat("<td id=\"tf{0}\" runat=\"server\"></td>", c.surfaceFieldName);
             }
             if (surface.linkUser)

@@ -24,7 +24,9 @@
 
     <div class="surface-grid"><%-- surface:grid --%></div>
 
-    <asp:Panel ID="pnlSurfaceForm" runat="server" Visible="false" CssClass="surface-form">
+    <%-- the form of the item: in a pop-up (opened by New, Edit, ...) when the app is modal --%>
+    <div class="<%= SurfaceApp != null && SurfaceApp.isModal ? "modal fade" : "surface-form-inline" %>" id="modSurfaceForm<%= SurfaceApp == null ? "" : SurfaceApp.name %>" tabindex="-1"><div class="modal-dialog modal-lg"><div class="modal-content"><div class="modal-body">
+    <asp:Panel ID="pnlSurfaceForm" runat="server" CssClass="surface-form">
         <div class="surface-tools">
             <asp:Panel ID="pnlToggleLayout" runat="server" CssClass="checkbox-inline">
                 <asp:CheckBox ID="chkToggleLayout" runat="server" Text="Edit layout" AutoPostBack="true" Visible="false" OnCheckedChanged="chkToggleLayout_CheckedChanged" />
@@ -69,6 +71,7 @@
             </div>
         </ContentTemplate></asp:UpdatePanel>
     </asp:Panel>
+    </div></div></div></div>
 </ContentTemplate></asp:UpdatePanel>
 
 <%-- Bulk update of the grid's items --%>
