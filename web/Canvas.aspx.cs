@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Web.UI;
+using System.Web.UI.WebControls;
 using framework_business;
 
 /// <summary>The page at /pages/{canvas-title}: shows the control of the module that the active canvas of that name names.</summary>
@@ -48,6 +49,13 @@ public partial class Canvas : System.Web.UI.Page
     /// </summary>
     private Control LoadSurfaceApp(int surfaceId, oModule template)
     {
+        // the surface forms work for the signed-in user
+        if (handler.ReturnUser() == null)
+        {
+            Response.Redirect("/admin", false);
+            Context.ApplicationInstance.CompleteRequest();
+            return new LiteralControl();
+        }
         oSurfaceControlParcel parcel = Session["SurfaceControlParcel"] as oSurfaceControlParcel;
         bool formMode = Request.QueryString["mode"] == "form" && Session["childAppName"] != null;
         string criteria = formMode ? "name" : "recId", value = formMode ? Session["childAppName"].ToString() : surfaceId.ToString();

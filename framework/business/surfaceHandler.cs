@@ -30,7 +30,7 @@ namespace framework_business
             List<oSurfaceField> fields = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,isActive",
                 surface.recId + ",1", "sequence", "pal_", false).Cast<oSurfaceField>()
                 .Where(f => Regex.IsMatch(f.surfaceFieldName ?? "", "^[A-Za-z_][A-Za-z0-9_]*$")
-                    && !Regex.IsMatch(template, "(ID|id)=\"" + f.surfaceFieldName + "\"")).ToList();
+                    && !Regex.IsMatch(template, "(ID|id)=\"" + f.surfaceFieldName + "\"", RegexOptions.IgnoreCase)).ToList();
 
             StringBuilder tabs = new StringBuilder(), body = new StringBuilder();
             foreach (oSurfaceField tab in fields.Where(f => f.parentId == 0 && IsTab(f)))
@@ -213,11 +213,33 @@ namespace framework_business
             return sb.ToString();
         }
 
-        /// <summary>The value of a field in a grid row of the query table, formatted for its type.</summary>
+        /// <summary>The cell of a field in a grid row: its value in the query table, shown as GridText shows it.</summary>
         private static string Cell(oSurfaceField c)
         {
-            string format = Is(c, FieldType.Date) ? "{0:dd/MM/yyyy}" : Is(c, FieldType.DecimalBox, FieldType.Decimal) ? "{0:0.00}" : "{0}";
-            return "<%# HttpUtility.HtmlEncode(Eval(\"" + c.surfaceFieldName + "\", \"" + format + "\")) %>";
+            return "<%# HttpUtility.HtmlEncode(framework_business.surfaceHandler.GridText(Container.DataItem, \"" + c.surfaceFieldName + "\", " + c.surfaceFieldTypeId + ")) %>";
+        }
+
+        /// <summary>
+        /// The text of a field's value in a query-table row: Yes/No for a box, dd/MM/yyyy for a date (none for the
+        /// empty date), two decimals for an amount, the item's text for a picklist (which keeps the item's id).
+        /// </summary>
+        public static string GridText(object dataItem, string fieldName, int surfaceFieldTypeId)
+        {
+            DataRowView row = dataItem as DataRowView;
+            object value = row != null && row.Row.Table.Columns.Contains(fieldName) ? row[fieldName] : null;
+            if (value == null || value == DBNull.Value)
+                return "";
+            if (value is bool)
+                return (bool)value ? "Yes" : "No";
+            if (value is DateTime)
+                return ((DateTime)value).Year <= 1900 ? "" : ((DateTime)value).ToString("dd/MM/yyyy");
+            if (value is decimal)
+                return ((decimal)value).ToString("0.00");
+            string lookupColumn;
+            if (xData.ValueColumn(surfaceFieldTypeId, out lookupColumn) == "surfaceFieldLookupID")
+                return xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceLookup), "recId", Convert.ToString(value), "", "pal_", false)
+                    .Cast<oSurfaceLookup>().Select(l => l.display).FirstOrDefault() ?? "";
+            return Convert.ToString(value);
         }
 
         /// <summary>The app's grid: rptSurfaceGrid with a column per grid field and the row actions its grid options allow.</summary>

@@ -31,12 +31,12 @@
             <asp:Panel ID="pnlToggleLayout" runat="server" CssClass="checkbox-inline">
                 <asp:CheckBox ID="chkToggleLayout" runat="server" Text="Edit layout" AutoPostBack="true" Visible="false" OnCheckedChanged="chkToggleLayout_CheckedChanged" />
             </asp:Panel>
-            <asp:LinkButton ID="btnNewField" runat="server" Text="New field" OnClick="btnNewField_Click" CausesValidation="false" Visible="false" />
+            <asp:Button ID="btnNewField" runat="server" Text="New field" OnClick="btnNewField_Click" CausesValidation="false" Visible="false" />
             <asp:Label ID="lblPipe1" runat="server" Text="|" Visible="false" />
-            <asp:LinkButton ID="btnManagePicklists" runat="server" Text="Picklists" OnClick="btnManagePicklists_Click" CausesValidation="false" Visible="false" />
+            <asp:Button ID="btnManagePicklists" runat="server" Text="Picklists" OnClick="btnManagePicklists_Click" CausesValidation="false" Visible="false" />
             <asp:Label ID="lblPipe2" runat="server" Text="|" Visible="false" />
-            <asp:LinkButton ID="btnLookCat" runat="server" Text="Picklist categories" OnClick="btnLookCat_Click" CausesValidation="false" Visible="false" />
-            <asp:LinkButton ID="btnGrid" runat="server" Text="Grid options" OnClick="btnGrid_Click" CausesValidation="false" Visible="false" />
+            <asp:Button ID="btnLookCat" runat="server" Text="Picklist categories" OnClick="btnLookCat_Click" CausesValidation="false" Visible="false" />
+            <asp:Button ID="btnGrid" runat="server" Text="Grid options" OnClick="btnGrid_Click" CausesValidation="false" Visible="false" />
             <asp:LinkButton ID="btnSavePositions" runat="server" Text="Save positions" OnClick="btnSavePositions_Click" CausesValidation="false" Visible="false" />
         </div>
         <asp:Panel ID="pnlParentSurfaceOptions" runat="server" Visible="false" CssClass="surface-parent-options">
@@ -50,13 +50,13 @@
 
         <asp:UpdatePanel ID="upButtons" runat="server" UpdateMode="Conditional"><ContentTemplate>
             <asp:Panel ID="pnlFormButtons" runat="server" CssClass="surface-buttons">
-                <asp:Button ID="btnSave" runat="server" Text="Save" CssClass="btn btn-primary" OnClick="btnSave_Click" ValidationGroup="surfaceForm" />
-                <asp:Button ID="btnSaveAndNew" runat="server" Text="Save &amp; new" CssClass="btn btn-default" OnClick="btnSave_Click" ValidationGroup="surfaceForm" />
-                <asp:Button ID="btnSaveBack" runat="server" Text="Save &amp; close" CssClass="btn btn-default" OnClick="btnSave_Click" ValidationGroup="surfaceForm" />
+                <asp:Button ID="btnSave" runat="server" Text="Save" CssClass="btn btn-primary" OnClick="btnSave_Click" OnClientClick="javascript:return ValidateSurfaceWizardTabs();" />
+                <asp:Button ID="btnSaveAndNew" runat="server" Text="Save &amp; new" CssClass="btn btn-default" OnClick="btnSave_Click" OnClientClick="javascript:return ValidateSurfaceWizardTabs();" />
+                <asp:Button ID="btnSaveBack" runat="server" Text="Save &amp; close" CssClass="btn btn-default" OnClick="btnSave_Click" OnClientClick="javascript:return ValidateSurfaceWizardTabs();" />
                 <asp:Button ID="btnCancel" runat="server" Text="Cancel" CssClass="btn btn-link" OnClick="btnCancel_Click" CausesValidation="false" />
             </asp:Panel>
             <asp:Panel ID="pnlFormButtonsSingleItem" runat="server" Visible="false" CssClass="surface-buttons">
-                <asp:Button ID="btnSaveSingle" runat="server" Text="Save" CssClass="btn btn-primary" OnClick="btnSave_Click" ValidationGroup="surfaceForm" />
+                <asp:Button ID="btnSaveSingle" runat="server" Text="Save" CssClass="btn btn-primary" OnClick="btnSave_Click" OnClientClick="javascript:return ValidateSurfaceWizardTabs();" />
             </asp:Panel>
             <asp:Panel ID="pnlWizzardButtons" runat="server" Visible="false" CssClass="surface-buttons">
                 <asp:Button ID="btnCancelWizzard" runat="server" Text="Cancel" CssClass="btn btn-link" OnClick="btnCancelWizzard_Click" CausesValidation="false" />
@@ -65,7 +65,7 @@
                 <asp:Button ID="btnFinish" runat="server" Text="Finish" CssClass="btn btn-primary" OnClick="btnFinish_Click" Visible="false" />
             </asp:Panel>
             <div class="surface-links">
-                <asp:LinkButton ID="lnkSave" runat="server" Text="Save" OnClick="btnSave_Click" ValidationGroup="surfaceForm" />
+                <asp:LinkButton ID="lnkSave" runat="server" Text="Save" OnClick="btnSave_Click" OnClientClick="javascript:return ValidateSurfaceWizardTabs();" />
                 <asp:LinkButton ID="lnkRefresh" runat="server" Text="Refresh" OnClick="lnkRefresh_Click" CausesValidation="false" />
                 <asp:LinkButton ID="lnkBack" runat="server" Text="Back" OnClick="btnCancel_Click" CausesValidation="false" />
             </div>
