@@ -68,7 +68,7 @@ namespace SiteTests
                 string type = Attr(input.Value, "type") ?? "text";
                 if (name == null || type == "submit" || type == "button" || type == "image" || type == "file") continue;
                 if ((type == "checkbox" || type == "radio") && !input.Value.Contains("checked")) continue;
-                fields[name] = HttpUtility.HtmlDecode(Attr(input.Value, "value") ?? "");
+                fields[name] = HttpUtility.HtmlDecode(Attr(input.Value, "value") ?? (type == "checkbox" || type == "radio" ? "on" : "")); // a box without a value posts "on"
             }
             foreach (Match select in Regex.Matches(Html, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
             {
