@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
-using System.Web;
 
 namespace SiteTests
 {
@@ -39,7 +38,7 @@ namespace SiteTests
             form["__EVENTARGUMENT"] = "";
             if (changes != null) foreach (var c in changes) form[c.Key] = c.Value;
             if (button != null) form[button] = "x";
-            string action = HttpUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
+            string action = WebUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
             return Read(client.PostAsync(new Uri(Url, action), new FormUrlEncodedContent(form)).Result);
         }
 
@@ -68,17 +67,17 @@ namespace SiteTests
                 string type = Attr(input.Value, "type") ?? "text";
                 if (name == null || type == "submit" || type == "button" || type == "image" || type == "file") continue;
                 if ((type == "checkbox" || type == "radio") && !input.Value.Contains("checked")) continue;
-                fields[name] = HttpUtility.HtmlDecode(Attr(input.Value, "value") ?? (type == "checkbox" || type == "radio" ? "on" : "")); // a box without a value posts "on"
+                fields[name] = WebUtility.HtmlDecode(Attr(input.Value, "value") ?? (type == "checkbox" || type == "radio" ? "on" : "")); // a box without a value posts "on"
             }
             foreach (Match select in Regex.Matches(Html, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
             {
                 var selected = Regex.Match(select.Groups[2].Value, "<option[^>]*selected=\"selected\"[^>]*value=\"([^\"]*)\"");
                 var first = Regex.Match(select.Groups[2].Value, "<option[^>]*value=\"([^\"]*)\"");
                 if (!first.Success) continue; // a list with no options posts nothing
-                fields[select.Groups[1].Value] = HttpUtility.HtmlDecode((selected.Success ? selected : first).Groups[1].Value);
+                fields[select.Groups[1].Value] = WebUtility.HtmlDecode((selected.Success ? selected : first).Groups[1].Value);
             }
             foreach (Match area in Regex.Matches(Html, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
-                fields[area.Groups[1].Value] = HttpUtility.HtmlDecode(area.Groups[2].Value.TrimStart('\r', '\n'));
+                fields[area.Groups[1].Value] = WebUtility.HtmlDecode(area.Groups[2].Value.TrimStart('\r', '\n'));
             return this;
         }
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
-using System.Web;
 using Xunit;
 
 namespace SiteTests
@@ -24,7 +23,7 @@ namespace SiteTests
             string grid = Regex.Match(browser.Html, "<table[^>]*id=\"gridpatients\">.*?<tbody>(.*?)</tbody>", RegexOptions.Singleline).Groups[1].Value;
             return Regex.Matches(grid, "<tr>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>()
                 .Select(r => string.Join("|", Regex.Matches(r.Groups[1].Value, "<td[^>]*>(.*?)</td>", RegexOptions.Singleline).Cast<Match>()
-                    .Select(c => HttpUtility.HtmlDecode(Regex.Replace(Regex.Replace(c.Groups[1].Value, "<[^>]+>", " "), "\\s+", " ").Trim())))).ToList();
+                    .Select(c => WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(c.Groups[1].Value, "<[^>]+>", " "), "\\s+", " ").Trim())))).ToList();
         }
 
         private static string Target(Browser browser, string pattern)
@@ -35,7 +34,7 @@ namespace SiteTests
         private static string Input(Browser browser, string id)
         {
             string input = Regex.Match(browser.Html, "<input[^>]*name=\"[^\"]*\\$" + id + "\"[^>]*>").Value;
-            return HttpUtility.HtmlDecode(Regex.Match(input, " value=\"([^\"]*)\"").Groups[1].Value);
+            return WebUtility.HtmlDecode(Regex.Match(input, " value=\"([^\"]*)\"").Groups[1].Value);
         }
 
         private static Browser New(Browser browser)
