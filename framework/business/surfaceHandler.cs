@@ -104,7 +104,7 @@ namespace framework_business
         private static void AppendField(StringBuilder sb, oSurface surface, oSurfaceField f, string group)
         {
             string n = f.surfaceFieldName, display = HttpUtility.HtmlEncode(f.surfaceFieldDisplay);
-            string label = "<label for=\"" + n + "\">" + display + (f.required ? " *" : "") + "</label>";
+            string label = "<label>" + display + (f.required ? " *" : "") + "</label>";
             string required = "<asp:RequiredFieldValidator ID=\"rfv" + n + "\" runat=\"server\" ControlToValidate=\"" + n + "\" ValidationGroup=\"" + group
                 + "\" ErrorMessage=\"" + Attr(f.surfaceFieldDisplay) + " is required\" Text=\"" + Attr(f.surfaceFieldDisplay) + " is required\" Display=\"Dynamic\" CssClass=\"text-danger\"{0} />";
             string maxLength = f.length > 0 ? " MaxLength=\"" + f.length + "\"" : "";
@@ -129,8 +129,10 @@ namespace framework_business
                 input = "<asp:ListBox ID=\"" + n + "\" runat=\"server\" CssClass=\"form-control\" SelectionMode=\"Multiple\">" + LookupItems(f, false) + "</asp:ListBox>";
             else if (Is(f, FieldType.Radio, FieldType.RadioButton))
                 input = "<asp:RadioButtonList ID=\"" + n + "\" runat=\"server\" RepeatLayout=\"Flow\">" + LookupItems(f, false) + "</asp:RadioButtonList>" + Reason(f);
-            else if (Is(f, FieldType.CheckboxList, FieldType.CheckboxMulti))
+            else if (Is(f, FieldType.CheckboxList) && f.alternateView)
                 input = "<asp:CheckBoxList ID=\"" + n + "\" runat=\"server\" RepeatLayout=\"Flow\">" + LookupItems(f, false) + "</asp:CheckBoxList>";
+            else if (Is(f, FieldType.CheckboxList))
+                input = "<asp:Panel ID=\"" + n + "\" runat=\"server\">" + LookupBoxes(f) + "</asp:Panel>";
             else if (Is(f, FieldType.AddressField, FieldType.Address))
             {
                 StringBuilder parts = new StringBuilder();
@@ -180,6 +182,19 @@ namespace framework_business
                 f.lookupCategory + ",1", "sequence", "pal_", false).Rows)
                 items.AppendFormat("<asp:ListItem Value=\"{0}\" Text=\"{1}\" />", row["recId"], Attr(Convert.ToString(row["display"])));
             return items.ToString();
+        }
+
+        /// <summary>A box {name}_{lookup id} for each item of the field's lookup category, with a box for the reason ({name}_{id}Text) where the item wants one.</summary>
+        private static string LookupBoxes(oSurfaceField f)
+        {
+            StringBuilder boxes = new StringBuilder();
+            foreach (oSurfaceLookup l in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceLookup), "categoryId,isActive", f.lookupCategory + ",1", "sequence", "pal_", false))
+            {
+                boxes.AppendFormat("<asp:CheckBox ID=\"{0}_{1}\" runat=\"server\" Text=\"{2}\" CssClass=\"checkbox-inline\" />", f.surfaceFieldName, l.recId, Attr(l.display));
+                if (l.wantsReason)
+                    boxes.AppendFormat("<asp:TextBox ID=\"{0}_{1}Text\" runat=\"server\" CssClass=\"form-control\" placeholder=\"Reason\" />", f.surfaceFieldName, l.recId);
+            }
+            return boxes.ToString();
         }
 
         /// <summary>The reason box of a list whose category has items that want a reason, with its validator (req{name}).</summary>
