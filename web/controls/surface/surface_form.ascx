@@ -69,10 +69,14 @@
                 <asp:LinkButton ID="lnkRefresh" runat="server" Text="Refresh" OnClick="lnkRefresh_Click" CausesValidation="false" />
                 <asp:LinkButton ID="lnkBack" runat="server" Text="Back" OnClick="btnCancel_Click" CausesValidation="false" />
             </div>
-        </ContentTemplate></asp:UpdatePanel>
+        </ContentTemplate><Triggers>
+            <%-- a save posts the whole page: the form, the grid and the result all change, and file fields upload --%>
+            <asp:PostBackTrigger ControlID="btnSave" /><asp:PostBackTrigger ControlID="btnSaveAndNew" /><asp:PostBackTrigger ControlID="btnSaveBack" />
+            <asp:PostBackTrigger ControlID="btnSaveSingle" /><asp:PostBackTrigger ControlID="btnNext" /><asp:PostBackTrigger ControlID="btnFinish" /><asp:PostBackTrigger ControlID="lnkSave" />
+        </Triggers></asp:UpdatePanel>
     </asp:Panel>
     </div></div></div></div>
-</ContentTemplate></asp:UpdatePanel>
+</ContentTemplate><Triggers><asp:AsyncPostBackTrigger ControlID="btnNew" EventName="Click" /></Triggers></asp:UpdatePanel>
 
 <%-- Bulk update of the grid's items --%>
 <div class="modal fade" id="modBulkUpdate" tabindex="-1"><div class="modal-dialog"><div class="modal-content">
