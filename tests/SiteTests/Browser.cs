@@ -67,12 +67,13 @@ namespace SiteTests
                 string type = Attr(input.Value, "type") ?? "text";
                 if (name == null || type == "submit" || type == "button" || type == "image" || type == "file") continue;
                 if ((type == "checkbox" || type == "radio") && !input.Value.Contains("checked")) continue;
-                fields[name] = WebUtility.HtmlDecode(Attr(input.Value, "value") ?? "");
+                fields[name] = WebUtility.HtmlDecode(Attr(input.Value, "value") ?? (type == "checkbox" || type == "radio" ? "on" : "")); // a box without a value posts "on"
             }
             foreach (Match select in Regex.Matches(Html, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
             {
                 var selected = Regex.Match(select.Groups[2].Value, "<option[^>]*selected=\"selected\"[^>]*value=\"([^\"]*)\"");
                 var first = Regex.Match(select.Groups[2].Value, "<option[^>]*value=\"([^\"]*)\"");
+                if (!first.Success) continue; // a list with no options posts nothing
                 fields[select.Groups[1].Value] = WebUtility.HtmlDecode((selected.Success ? selected : first).Groups[1].Value);
             }
             foreach (Match area in Regex.Matches(Html, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
