@@ -5,6 +5,7 @@
     <link rel="stylesheet" href="/Scripts/lib/bootstrap.min.css" />
     <script src="/Scripts/lib/jquery.min.js"></script>
     <script src="/Scripts/lib/bootstrap.bundle.min.js"></script>
+    <style>.noShow { display: none; }</style>
 </head>
 <body>
     <form id="form1" runat="server">

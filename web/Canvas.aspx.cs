@@ -68,6 +68,8 @@ public partial class Canvas : System.Web.UI.Page
                 surfaceHandler.BuildSurfaceAppTemplate(surface, controlPath + template.control, surfacePath, true);
             if (!IsPostBack && parcel == null)
                 Session["SurfaceControlParcel"] = new oSurfaceControlParcel { SurfaceApp = surface, SurfaceAppItem = new oSurfaceItem { surfaceId = surface.recId } };
+            // the form's validators first render in a partial update, which does not bring their script
+            ClientScript.RegisterClientScriptResource(typeof(BaseValidator), "WebUIValidation_2.0.js");
             Control app = LoadControl(file);
             app.ID = surface.name;
             return app;

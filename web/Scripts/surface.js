@@ -12,9 +12,10 @@ function setCurrentTabNoWizard(selector, tabsId) {
 }
 /* Validates every validator of the form, whatever tab (validation group) it sits in. */
 function ValidateSurfaceWizardTabs() {
-    if (typeof Page_Validators === 'undefined') return true;
-    var valid = true;
-    $.each(Page_Validators, function (i, v) { ValidatorValidate(v); valid = valid && v.isvalid; });
+    if (typeof Page_Validators === 'undefined' || typeof Page_ClientValidate !== 'function') return true;
+    var groups = {}, valid = true;
+    $.each(Page_Validators, function (i, v) { groups[v.validationGroup || ''] = true; });
+    $.each(groups, function (group) { valid = Page_ClientValidate(group || undefined) && valid; });
     return valid;
 }
 function setChildFocus(cell) { $(cell).find('input, select, textarea').first().focus(); }
