@@ -58,7 +58,7 @@ namespace SiteTests
             {
                 var browser = new Browser().Get("/pages/mediswitch");
                 Assert.Matches("<span id=\"[^\"]*globe\"[^>]*style=\"color:Red;\"", browser.Html);
-                Assert.Matches("<select name=\"[^\"]*ddMedicalAids\"[^>]*(disabled=\"disabled\"|class=\"aspNetDisabled\")", browser.Html);
+                Assert.Matches("<select name=\"[^\"]*ddMedicalAids\"[^>]*disabled=\"disabled\"", browser.Html);
                 Assert.Matches("<input name=\"[^\"]*txtMemberNo\"[^>]*disabled=\"disabled\"", browser.Html);
                 Assert.Matches("<input type=\"submit\" name=\"[^\"]*btnSearch\"[^>]*disabled=\"disabled\"", browser.Html);
             }
