@@ -24,6 +24,7 @@ CREATE TABLE pal_oSetup (
 -- userType: pNums.UserType (1 User, 2 ClientUser, 3 Staff, 4 Administrator, 5 superAdmin, 6 sys, 7 Evolution)
 INSERT INTO pal_oUser (name, surname, email, password, userType, customerCode, isSetup) VALUES
   ('Sam', 'Staff', 'staff@example.com', 'staff-pass', 3, 'EVOL-1', 1),
-  ('Una', 'User', 'user@example.com', 'user-pass', 1, 'EVOL-1', 0);
+  ('Una', 'User', 'user@example.com', 'user-pass', 1, 'EVOL-1', 0),
+  ('Ada', 'Admin', 'admin@example.com', 'admin-pass', 4, 'EVOL-1', 1);
 
 INSERT INTO pal_oSetup (code, licenceKey, vatRate, vatRegistered) VALUES ('EVOL-1', 'unlicensed', 15.00, 1);

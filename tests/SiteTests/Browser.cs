@@ -7,6 +7,10 @@ using System.Text.RegularExpressions;
 
 namespace SiteTests
 {
+    /// <summary>Tests that change the setup row (its code) run alone and put it back.</summary>
+    [Xunit.CollectionDefinition("setup code", DisableParallelization = true)]
+    public class SetupCodeCollection { }
+
     /// <summary>A browser session against the running site: cookies, redirects, and Web Forms postbacks.</summary>
     public class Browser
     {
