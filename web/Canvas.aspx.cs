@@ -72,9 +72,32 @@ public partial class Canvas : System.Web.UI.Page
             ClientScript.RegisterClientScriptResource(typeof(BaseValidator), "WebUIValidation_2.0.js");
             Control app = LoadControl(file);
             app.ID = surface.name;
+            // known from its Init on (the form fills its content fields there), before its view state holds it
+            ((ISurfaceBase)app).SurfaceApp = surface;
             return app;
         }
         return new LiteralControl();
+    }
+
+    /// <summary>
+    /// Mono writes an update panel that sits in one taking its children as triggers only into that one's output, so a
+    /// partial postback of a field that posts back on change (a surface field in its group's panel) refreshes the
+    /// outermost panel of that chain.
+    /// </summary>
+    protected override void OnPreRender(EventArgs e)
+    {
+        base.OnPreRender(e);
+        Control source = smCanvas.IsInAsyncPostBack ? FindControl(smCanvas.AsyncPostBackSourceElementID) : null;
+        UpdatePanel outer = null;
+        for (Control c = source is IPostBackDataHandler ? source.Parent : null; c != null; c = c.Parent)
+            if (c is UpdatePanel)
+            {
+                if (!((UpdatePanel)c).ChildrenAsTriggers)
+                    break;
+                outer = (UpdatePanel)c;
+            }
+        if (outer != null && outer.UpdateMode == UpdatePanelUpdateMode.Conditional)
+            outer.Update();
     }
 
     /// <summary>A button that validates posts back only when its validators pass (as the browser checks them first).</summary>

@@ -451,7 +451,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                             // type passes the raw text as the second argument instead.
                             if (surfaceField.surfaceFieldTypeId == 7)
                             {
-                                int newIntValue = utils.CalculateAge(DateTime.Parse(tb.Text));
+                                int newIntValue = utils.CalculateAge(utils.formatStringToDate(tb.Text));
                                 newValue = newIntValue.ToString();
                             }
                             else
@@ -556,7 +556,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
 
             if (cb.ID == "PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_InjuryonDuty")
             {
-                Control div = this.pnlSurfaceForm.FindControl("divvPatientInformation_EmployerDetailsInjuryonDuty");
+                Control div = this.pnlSurfaceForm.FindControl("divfPatientInformation_EmployerDetailsInjuryonDuty");
                 // Only this one checkbox ID drives the employer section; other checkboxes do
                 // nothing here.
                 if (div != null) div.Visible = cb.Checked;

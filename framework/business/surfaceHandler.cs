@@ -120,7 +120,7 @@ namespace framework_business
                 input = "<div class=\"input-group date\"><asp:TextBox ID=\"" + n + "\" runat=\"server\" CssClass=\"form-control\" placeholder=\"dd/mm/yyyy\" /></div>";
             else if (Is(f, FieldType.Checkbox))
             {
-                sb.AppendFormat("<div class=\"form-group form-check surface-field\"><asp:CheckBox ID=\"{0}\" runat=\"server\" Text=\"{1}\" /></div>\n", n, Attr(f.surfaceFieldDisplay));
+                sb.Append(Behaviours(f, string.Format("<div class=\"form-group form-check surface-field\"><asp:CheckBox ID=\"{0}\" runat=\"server\" Text=\"{1}\" /></div>\n", n, Attr(f.surfaceFieldDisplay))));
                 return;
             }
             else if (Is(f, FieldType.Picklist, FieldType.LookupDropdown))
@@ -128,7 +128,7 @@ namespace framework_business
             else if (Is(f, FieldType.MultiPicklist, FieldType.LookupList))
                 input = "<asp:ListBox ID=\"" + n + "\" runat=\"server\" CssClass=\"form-control\" SelectionMode=\"Multiple\">" + LookupItems(f, false) + "</asp:ListBox>";
             else if (Is(f, FieldType.Radio, FieldType.RadioButton))
-                input = "<asp:RadioButtonList ID=\"" + n + "\" runat=\"server\" RepeatLayout=\"Flow\">" + LookupItems(f, false) + "</asp:RadioButtonList>" + Reason(f);
+                input = "<asp:RadioButtonList ID=\"" + n + "\" runat=\"server\" RepeatLayout=\"Flow\">" + LookupItems(f, false) + "</asp:RadioButtonList>" + Reason(f, true);
             else if (Is(f, FieldType.CheckboxList) && f.alternateView)
                 input = "<asp:CheckBoxList ID=\"" + n + "\" runat=\"server\" RepeatLayout=\"Flow\">" + LookupItems(f, false) + "</asp:CheckBoxList>";
             else if (Is(f, FieldType.CheckboxList))
@@ -169,7 +169,25 @@ namespace framework_business
                 input += string.Format(required, "");
             else if (f.required && Is(f, FieldType.Picklist, FieldType.LookupDropdown))
                 input += string.Format(required, " InitialValue=\"0\"");
-            sb.AppendFormat("<div class=\"form-group surface-field\">{0}{1}</div>\n", label, input);
+            sb.Append(Behaviours(f, string.Format("<div class=\"form-group surface-field\">{0}{1}</div>\n", label, input)));
+        }
+
+        /// <summary>
+        /// A field marked isAutoPostback posts back on change to the form's handler of its control (the boxes of a
+        /// check-box list each to the list's handler); a field that a Visible action shows sits in divToggleView{name}.
+        /// </summary>
+        private static string Behaviours(oSurfaceField f, string markup)
+        {
+            if (f.isAutoPostback)
+                markup = Regex.Replace(markup, "<asp:(TextBox|DropDownList|RadioButtonList|CheckBox) ID=\"" + Regex.Escape(f.surfaceFieldName) + "(_\\d+)?\"", m => m.Value
+                    + " AutoPostBack=\"true\" " + (m.Groups[1].Value == "TextBox" ? "OnTextChanged=\"surfaceTextBox_TextChanged\""
+                    : m.Groups[1].Value == "DropDownList" ? "OnSelectedIndexChanged=\"surfaceDropDownList_SelectedIndexChanged\""
+                    : m.Groups[1].Value == "RadioButtonList" ? "OnSelectedIndexChanged=\"surfaceRadioButtonList_SelectedIndexChanged\""
+                    : m.Groups[2].Success ? "OnCheckedChanged=\"surfaceCheckboxList_OnCheckedChanged\"" : "OnCheckedChanged=\"surfaceCheckbox_OnCheckedChanged\""));
+            if (f.actionType == (int)pNums.ActionType.OtherActions && xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceAction), "recId,action",
+                f.action + ",Visible", "", "pal_", false).Count > 0)
+                markup = "<div id=\"divToggleView" + f.surfaceFieldName + "\" runat=\"server\">" + markup + "</div>\n";
+            return markup;
         }
 
         /// <summary>The active items of the field's lookup category (a list bound to a module object gets its items at run time).</summary>
@@ -197,10 +215,13 @@ namespace framework_business
             return boxes.ToString();
         }
 
-        /// <summary>The reason box of a list whose category has items that want a reason, with its validator (req{name}).</summary>
-        private static string Reason(oSurfaceField f)
+        /// <summary>
+        /// The reason box of a list whose category has items that want a reason, with its validator (req{name}); always for
+        /// a radio list, whose change handler and form fill use it (the fill hides it when no item wants a reason).
+        /// </summary>
+        private static string Reason(oSurfaceField f, bool always = false)
         {
-            if (xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceLookup), "categoryId,wantsReason", f.lookupCategory + ",1", "", "pal_", false).Count == 0)
+            if (!always && xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceLookup), "categoryId,wantsReason", f.lookupCategory + ",1", "", "pal_", false).Count == 0)
                 return "";
             return string.Format("<asp:TextBox ID=\"reason{0}\" runat=\"server\" CssClass=\"form-control\" placeholder=\"Reason\" />"
                 + "<asp:RequiredFieldValidator ID=\"req{0}\" runat=\"server\" ControlToValidate=\"reason{0}\" Enabled=\"false\" Text=\"A reason is required\" Display=\"Dynamic\" CssClass=\"text-danger\" />", f.surfaceFieldName);

@@ -30,7 +30,7 @@ namespace framework_business
 
         /// <summary>
         /// " WHERE `a`=@p0 AND `b`=@p1" for the criteria, with the values added to the command.
-        /// A value "~()x|y" matches any of x and y; "True"/"False" (a bool put in the string) match 1/0.
+        /// A value "~()x|y" matches any of x and y, "~<>x" any but x; "True"/"False" (a bool put in the string) match 1/0.
         /// </summary>
         internal static string Where(MySqlCommand command, string criteriaFields, string criteriaValues)
         {
@@ -46,6 +46,8 @@ namespace framework_business
                 string column = Quote(fields[i].Trim());
                 if (values[i].StartsWith("~()"))
                     terms[i] = column + " IN (" + string.Join(",", values[i].Substring(3).Split('|').Select(v => Parameter(command, v))) + ")";
+                else if (values[i].StartsWith("~<>"))
+                    terms[i] = column + "<>" + Parameter(command, values[i].Substring(3));
                 else
                 {
                     bool flag;
@@ -233,7 +235,6 @@ namespace framework_business
                     sqlType = "INT"; return "surfaceFieldValueNum";
                 case pNums.FieldType.Currency:
                 case pNums.FieldType.Decimal:
-                case pNums.FieldType.Calculation:
                     sqlType = "DECIMAL(18,2)"; return "surfaceFieldValueDecimal";
                 case pNums.FieldType.Date:
                 case pNums.FieldType.DatePickMY:
@@ -289,7 +290,8 @@ namespace framework_business
             List<string> columns = new List<string> { "itemId" }, values = new List<string> { Parameter(command, surfaceItemId) };
             foreach (oSurfaceField field in fields)
             {
-                if (columns.Contains(field.surfaceFieldName, StringComparer.OrdinalIgnoreCase))
+                // a name longer than MariaDB's 64 characters can name no column: such a field is not in the query
+                if (columns.Contains(field.surfaceFieldName, StringComparer.OrdinalIgnoreCase) || field.surfaceFieldName.Length > 64)
                     continue;
                 string sqlType, valueColumn = ValueColumn(field.surfaceFieldTypeId, out sqlType);
                 if (!existing.Contains(field.surfaceFieldName))
