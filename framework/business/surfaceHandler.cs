@@ -19,6 +19,7 @@ namespace framework_business
     public static class surfaceHandler
     {
         private const string tabsMark = "<%-- surface:tabs --%>", fieldsMark = "<%-- surface:fields --%>", gridMark = "<%-- surface:grid --%>";
+        private const string modalsMark = "<%-- surface:modals --%>";
 
         /// <summary>
         /// Writes {surfacePath}{app}.ascx (grid and form) and {app}_form.ascx (the form alone) from the template.
@@ -38,7 +39,7 @@ namespace framework_business
                     tab.surfaceFieldName, Attr(tab.surfaceFieldDisplay));
             AppendChildren(body, surface, fields, 0, "");
 
-            string form = template.Replace(tabsMark, tabs.ToString()).Replace(fieldsMark, body.ToString());
+            string form = template.Replace(tabsMark, tabs.ToString()).Replace(fieldsMark, body.ToString()).Replace(modalsMark, MediSwitchModal(surface, fields));
             Write(HostingEnvironment.MapPath(surfacePath + surface.name + ".ascx"), form.Replace(gridMark, Grid(surface, fields)), overwrite);
             Write(HostingEnvironment.MapPath(surfacePath + surface.name + "_form.ascx"), form.Replace(gridMark, ""), overwrite);
         }
@@ -94,7 +95,7 @@ namespace framework_business
                     sb.AppendFormat("<asp:UpdatePanel ID=\"up{0}\" runat=\"server\" UpdateMode=\"Conditional\"><ContentTemplate>\n<div id=\"divf{0}\" runat=\"server\" class=\"surface-group\"><h4>{1}</h4><div id=\"tog{0}\" class=\"collapse show\">\n",
                         n, HttpUtility.HtmlEncode(f.surfaceFieldDisplay));
                     AppendChildren(sb, surface, fields, f.recId, group);
-                    sb.Append("</div></div>\n</ContentTemplate></asp:UpdatePanel>\n");
+                    sb.Append("</div></div>\n</ContentTemplate>" + PostBackTriggers(fields, f.recId) + "</asp:UpdatePanel>\n");
                 }
                 else
                     AppendField(sb, surface, f, group);
@@ -149,8 +150,8 @@ namespace framework_business
                 sb.AppendFormat("<div class=\"surface-content\"><asp:Label ID=\"lblf{0}\" runat=\"server\" /><asp:Label ID=\"{0}\" runat=\"server\" /></div>\n", n);
                 return;
             }
-            else if (Is(f, FieldType.Button))
-                input = "<asp:Button ID=\"" + n + "\" runat=\"server\" Text=\"" + Attr(f.surfaceFieldDisplay) + "\" CssClass=\"btn btn-default\" OnClick=\"surfaceButton_Click\" CausesValidation=\"false\" />";
+            else if (Is(f, FieldType.Button) && !rowButtons.Contains(n))
+                input = "<asp:Button ID=\"" + n + "\" runat=\"server\" Text=\"" + Attr(f.surfaceFieldDisplay) + "\" CssClass=\"btn btn-default\" OnClick=\"" + (formButtons.Contains(n) ? n + "_Click" : "surfaceButton_Click") + "\" CausesValidation=\"false\" />";
             else if (Is(f, FieldType.ImageUpload))
                 input = "<div id=\"" + n + "Div\" runat=\"server\" class=\"surface-image\"></div>";
             else if (Is(f, FieldType.Attachment))
@@ -169,7 +170,54 @@ namespace framework_business
                 input += string.Format(required, "");
             else if (f.required && Is(f, FieldType.Picklist, FieldType.LookupDropdown))
                 input += string.Format(required, " InitialValue=\"0\"");
-            sb.AppendFormat("<div class=\"form-group surface-field\">{0}{1}</div>\n", label, input);
+            sb.AppendFormat("<div class=\"form-group surface-field\">{0}{1}</div>\n", label, input + CopyButton(f));
+        }
+
+        /// <summary>
+        /// Button fields named after a button handler of the form get that handler: btnMediswitch and btnClose in the
+        /// form; btnDebtors and btnSales in the grid's rows, whose handlers read the item from their CommandArgument.
+        /// </summary>
+        private static readonly string[] formButtons = { "btnMediswitch", "btnClose" }, rowButtons = { "btnDebtors", "btnSales" };
+
+        /// <summary>The pop-up modMediSwitchMSV{app} with the member check module, which btnMediswitch_Click opens (when the app has that button).</summary>
+        private static string MediSwitchModal(oSurface surface, List<oSurfaceField> fields)
+        {
+            if (!fields.Any(f => Is(f, FieldType.Button) && f.surfaceFieldName == "btnMediswitch"))
+                return "";
+            return "<div class=\"modal fade\" id=\"modMediSwitchMSV" + surface.name + "\" tabindex=\"-1\"><div class=\"modal-dialog modal-lg\"><div class=\"modal-content\"><div class=\"modal-body\">"
+                + "<uc:mediswitchMSV ID=\"mediswitchMSV\" runat=\"server\" /></div></div></div></div>";
+        }
+
+        private static bool IsCopy(oSurfaceField f)
+        {
+            return f.action > 0 && xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceAction), "recId,action", f.action + ",Copy", "", "pal_", false).Count > 0;
+        }
+
+        /// <summary>The button btn{name} (surfaceActionButton_Click) of a field whose action is Copy: it copies the action source's value into the field.</summary>
+        private static string CopyButton(oSurfaceField f)
+        {
+            return !IsCopy(f) ? "" : "<asp:Button ID=\"btn" + f.surfaceFieldName + "\" runat=\"server\" Text=\"Copy\" CssClass=\"btn btn-default btn-sm\" OnClick=\"surfaceActionButton_Click\" CausesValidation=\"false\" />";
+        }
+
+        /// <summary>
+        /// The triggers of a group's update panel: its buttons post the whole page. Mono's partial rendering drops the
+        /// update of a panel that sits in another panel (upSurface) that does not update too; and a download (the
+        /// candidate report) needs a full postback anyway.
+        /// </summary>
+        private static string PostBackTriggers(List<oSurfaceField> fields, int groupId)
+        {
+            string triggers = string.Concat(fields.Where(x => x.parentId == groupId)
+                .Select(x => Is(x, FieldType.Button) && !rowButtons.Contains(x.surfaceFieldName) ? x.surfaceFieldName : IsCopy(x) ? "btn" + x.surfaceFieldName : null)
+                .Where(id => id != null).Select(id => "<asp:PostBackTrigger ControlID=\"" + id + "\" />"));
+            return triggers == "" ? "" : "<Triggers>" + triggers + "</Triggers>";
+        }
+
+        /// <summary>The link of a grid row for a Composite field (btnComposite_Click: the canvas the field names) and the row buttons.</summary>
+        private static string RowLink(oSurfaceField c)
+        {
+            string handler = Is(c, FieldType.Composite) ? "btnComposite_Click" : Is(c, FieldType.Button) && rowButtons.Contains(c.surfaceFieldName) ? c.surfaceFieldName + "_Click" : null;
+            return handler == null ? "" : "<asp:LinkButton ID=\"" + c.surfaceFieldName + "\" runat=\"server\" Text=\"" + Attr(c.surfaceFieldDisplay)
+                + "\" CommandArgument='<%# Eval(\"itemId\") %>' OnClick=\"" + handler + "\" CausesValidation=\"false\" />";
         }
 
         /// <summary>The active items of the field's lookup category (a list bound to a module object gets its items at run time).</summary>
@@ -267,8 +315,8 @@ namespace framework_business
             foreach (oSurfaceField c in columns)
             {
                 head.AppendFormat("<th id=\"th{0}\" runat=\"server\">{1}</th>", c.surfaceFieldName, HttpUtility.HtmlEncode(c.surfaceFieldDisplay));
-                row.AppendFormat("<td id=\"td{0}\" runat=\"server\"><asp:Label ID=\"lbl{0}\" runat=\"server\" Text='{1}' /><asp:Label ID=\"lblToSort{0}\" runat=\"server\" CssClass=\"noShow\" /></td>",
-                    c.surfaceFieldName, Cell(c));
+                row.AppendFormat("<td id=\"td{0}\" runat=\"server\">{2}<asp:Label ID=\"lbl{0}\" runat=\"server\" Text='{1}' /><asp:Label ID=\"lblToSort{0}\" runat=\"server\" CssClass=\"noShow\" /></td>",
+                    c.surfaceFieldName, Cell(c), RowLink(c));
                 foot.AppendFormat("<td id=\"tf{0}\" runat=\"server\"></td>", c.surfaceFieldName);
             }
             if (surface.linkUser)

@@ -289,7 +289,8 @@ namespace framework_business
             List<string> columns = new List<string> { "itemId" }, values = new List<string> { Parameter(command, surfaceItemId) };
             foreach (oSurfaceField field in fields)
             {
-                if (columns.Contains(field.surfaceFieldName, StringComparer.OrdinalIgnoreCase))
+                // a name longer than a MariaDB column name (64 characters) has no column: its value stays in the field data
+                if (columns.Contains(field.surfaceFieldName, StringComparer.OrdinalIgnoreCase) || field.surfaceFieldName.Length > 64)
                     continue;
                 string sqlType, valueColumn = ValueColumn(field.surfaceFieldTypeId, out sqlType);
                 if (!existing.Contains(field.surfaceFieldName))

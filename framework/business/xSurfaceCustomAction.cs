@@ -25,6 +25,8 @@ namespace framework_business
                 StringBuilder body = new StringBuilder();
                 body.AppendLine("<p>" + HttpUtility.HtmlEncode(userName) + " saved item " + surfaceItem.recId + " of " + HttpUtility.HtmlEncode(surface.name) + " on " + utils.fixDate(DateTime.Now) + ".</p>");
                 body.AppendLine("<table>");
+                // the form runs the action before it writes the item's query row: the values just saved are read from there
+                xData.SaveSurfaceItemToQueryTable(surface.recId, surfaceItem.recId);
                 foreach (string[] value in xSurfaceCustomMethod.ItemValues(surface.recId, surfaceItem.recId))
                     body.AppendLine("<tr><th align=\"left\">" + HttpUtility.HtmlEncode(value[0]) + "</th><td>" + HttpUtility.HtmlEncode(value[1]) + "</td></tr>");
                 body.AppendLine("</table>");

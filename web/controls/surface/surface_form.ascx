@@ -4,6 +4,7 @@
 <%@ Register Src="~/controls/module/userLink.ascx" TagName="userLink" TagPrefix="uc" %>
 <%@ Register Src="~/controls/module/communication.ascx" TagName="communication" TagPrefix="uc" %>
 <%@ Register Src="~/controls/module/files.ascx" TagName="files" TagPrefix="uc" %>
+<%@ Register Src="~/controls/module/mediswitchMSV.ascx" TagName="mediswitchMSV" TagPrefix="uc" %>
 <%@ Register Src="~/controls/surface/surfaceLookups.ascx" TagName="surfaceLookups" TagPrefix="uc" %>
 <%@ Register Src="~/controls/surface/surfaceGrids.ascx" TagName="surfaceGrids" TagPrefix="uc" %>
 <%-- The surface form and the template of the generated surface controls: surfaceHandler.BuildSurfaceAppTemplate
@@ -77,6 +78,8 @@
     </asp:Panel>
     </div></div></div></div>
 </ContentTemplate><Triggers><asp:AsyncPostBackTrigger ControlID="btnNew" EventName="Click" /></Triggers></asp:UpdatePanel>
+<%-- the app's own pop-ups (outside upSurface: a panel inside another is not updated alone) --%>
+<%-- surface:modals --%>
 
 <%-- Bulk update of the grid's items --%>
 <div class="modal fade" id="modBulkUpdate" tabindex="-1"><div class="modal-dialog"><div class="modal-content">
