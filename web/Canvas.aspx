@@ -1,15 +1,5 @@
-<%@ Page Language="C#" Inherits="Canvas" %>
-<!DOCTYPE html>
-<html>
-<head runat="server"><title>Page</title>
-    <link rel="stylesheet" href="/Scripts/lib/bootstrap.min.css" />
-    <script src="/Scripts/lib/jquery.min.js"></script>
-    <script src="/Scripts/lib/bootstrap.bundle.min.js"></script>
-    <style>.noShow { display: none; }</style>
-</head>
-<body>
-    <form id="form1" runat="server">
-        <asp:ScriptManager ID="smCanvas" runat="server" />
+<%@ Page Language="C#" Inherits="Canvas" MasterPageFile="~/Canvas.master" %>
+<asp:Content ContentPlaceHolderID="main" runat="server">
         <asp:PlaceHolder ID="phModule" runat="server" />
         <%-- the pop-ups in which a surface form opens the item of a child surface (and the child's child) --%>
         <div class="modal fade" id="modChildApp" tabindex="-1"><div class="modal-dialog modal-lg"><div class="modal-content">
@@ -24,6 +14,4 @@
                 <div class="modal-body"><asp:PlaceHolder ID="plcChildAppSub" runat="server" /></div>
             </ContentTemplate></asp:UpdatePanel>
         </div></div></div>
-    </form>
-</body>
-</html>
+</asp:Content>

@@ -401,7 +401,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                             {
                                 setSelectedTab = true;
                                 li.Attributes.Remove("style");
-                                string scriptJs2 = "setCurrentTab(" + (j - 1).ToString() + ",'fsurfaceTabs" + SurfaceApp.name + "')";
+                                string scriptJs2 = "setCurrentTab(" + (j - 1).ToString() + ",'fsurfaceTabs" + SurfaceApp.name + "');";
                                 // Startup scripts are only registered on postbacks. Both branches
                                 // use the key "clickDefaultTrigger". ASP.NET registers a given
                                 // type and key once per page, so a second script with the same key
@@ -499,7 +499,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                         btnCancelWizzard.Visible = false;
                         li.Attributes.Remove("style");
                         ActiveTabPanel = li.ClientID;
-                        string scriptJs = "setCurrentTab(" + (j - 1).ToString() + ")";
+                        string scriptJs = "setCurrentTab(" + (j - 1).ToString() + ");";
                         if (Page.IsPostBack) ScriptManager.RegisterStartupScript(Page, Page.GetType(), "clickNextTabTrigger", scriptJs, true);
                         if (j == maxTabs)
                         {

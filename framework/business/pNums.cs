@@ -6,8 +6,11 @@ namespace framework_business
         /// <summary>pal_oUser.userType: higher values are higher access levels.</summary>
         public enum UserType { User = 1, ClientUser = 2, Staff = 3, Administrator = 4, superAdmin = 5, sys = 6, Evolution = 7 }
 
-        /// <summary>Levels compared with pal_oUser.userType (UserType): Manager is Staff, Admin is Administrator.</summary>
-        public enum Role { Manager = 3, Admin = 4 }
+        /// <summary>
+        /// Levels compared with pal_oUser.userType (UserType): Manager is Staff; Admin is the user (1) who fills a wizard in
+        /// step by step, as surface_form.10's Page_Load decides the wizard buttons the same way PopulateSurfaceForm does (userLevelEnum.User).
+        /// </summary>
+        public enum Role { Manager = 3, Admin = 1 }
 
         /// <summary>Levels compared with pal_oUser.userType: SystemAdmin is the level surface_form.10 checks as Role.Manager.</summary>
         public enum userLevelEnum { User = 1, SystemAdmin = 3 }

@@ -34,8 +34,8 @@ namespace framework_business
 
             StringBuilder tabs = new StringBuilder(), body = new StringBuilder();
             foreach (oSurfaceField tab in fields.Where(f => f.parentId == 0 && IsTab(f)))
-                tabs.AppendFormat("<li id=\"li_f{0}\" runat=\"server\" class=\"nav-item\"><a class=\"nav-link\" href=\"#sec{0}\"><asp:Label ID=\"lbl_f{0}\" runat=\"server\" Text=\"{1}\" /></a></li>\n",
-                    tab.surfaceFieldName, Attr(tab.surfaceFieldDisplay));
+                tabs.AppendFormat("<li id=\"li_f{0}\" runat=\"server\" class=\"nav-item\"><a class=\"nav-link\" href=\"#sec{0}\"{2}><asp:Label ID=\"lbl_f{0}\" runat=\"server\" Text=\"{1}\" /></a></li>\n",
+                    tab.surfaceFieldName, Attr(tab.surfaceFieldDisplay), surface.isWizzard ? " data-toggle=\"tab\"" : "");
             AppendChildren(body, surface, fields, 0, "");
 
             string form = template.Replace(tabsMark, tabs.ToString()).Replace(fieldsMark, body.ToString());
@@ -84,8 +84,9 @@ namespace framework_business
                 string n = f.surfaceFieldName;
                 if (IsTab(f))
                 {
-                    sb.AppendFormat("<div class=\"surface-section sec{0}\" id=\"sec{0}\"><h3>{1}</h3><span id=\"f{0}Hidden{2}\" runat=\"server\" class=\"f{0}Hidden{2} d-none\"></span>\n",
-                        n, HttpUtility.HtmlEncode(f.surfaceFieldDisplay), f.recId);
+                    // a wizard's tabs are its steps: each section is the pane of its tab, shown one at a time
+                    sb.AppendFormat("<div class=\"surface-section sec{0}{3}\" id=\"sec{0}\"><h3>{1}</h3><span id=\"f{0}Hidden{2}\" runat=\"server\" class=\"f{0}Hidden{2} d-none\"></span>\n",
+                        n, HttpUtility.HtmlEncode(f.surfaceFieldDisplay), f.recId, surface.isWizzard ? " tab-pane" : "");
                     AppendChildren(sb, surface, fields, f.recId, "f" + n);
                     sb.AppendFormat("<a id=\"btn{0}Left\" runat=\"server\" href=\"#\" class=\"btn btn-link\">&laquo;</a><a id=\"btn{0}Right\" runat=\"server\" href=\"#\" class=\"btn btn-link\">&raquo;</a></div>\n", n);
                 }
@@ -257,6 +258,23 @@ namespace framework_business
             return Convert.ToString(value);
         }
 
+        /// <summary>The grid's wizard-status column (thStatus, tdStatus, tfStatus) when its options show it.</summary>
+        private static void WizardStatusColumn(oSurfaceGridOptions options, StringBuilder head, StringBuilder row, StringBuilder foot)
+        {
+            if (!options.showWizardStatus)
+                return;
+            head.Append("<th id=\"thStatus\" runat=\"server\">Status</th>");
+            row.Append("<td id=\"tdStatus\" runat=\"server\"><%# framework_business.surfaceHandler.WizardStatus(Eval(\"itemId\")) %></td>");
+            foot.Append("<td id=\"tfStatus\" runat=\"server\"></td>");
+        }
+
+        /// <summary>Whether the wizard of the item is completed (isWizardCompleted), as the grid's status column shows it.</summary>
+        public static string WizardStatus(object itemId)
+        {
+            return xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", Convert.ToString(itemId), "", "pal_", false)
+                .Cast<oSurfaceItem>().Any(i => i.isWizardCompleted) ? "Completed" : "In progress";
+        }
+
         /// <summary>The app's grid: rptSurfaceGrid with a column per grid field and the row actions its grid options allow.</summary>
         private static string Grid(oSurface surface, List<oSurfaceField> fields)
         {
@@ -271,6 +289,7 @@ namespace framework_business
                     c.surfaceFieldName, Cell(c));
                 foot.AppendFormat("<td id=\"tf{0}\" runat=\"server\"></td>", c.surfaceFieldName);
             }
+            WizardStatusColumn(options, head, row, foot);
             if (surface.linkUser)
             {
                 head.Append("<th id=\"thUserLink\" runat=\"server\"></th>");

@@ -86,7 +86,7 @@ namespace SiteTests
         {
             var browser = New(OpenApp());
             browser.PostBack(new Dictionary<string, string> { { browser.Field("Surname"), "" }, { browser.Field("FirstNames"), "Nameless" } }, browser.Field("btnSaveBack"));
-            Assert.Matches("<span id=\"patients_rfvSurname\"[^>]*>Surname is required</span>", browser.Html);
+            Assert.Matches("<span id=\"[^\"]*patients_rfvSurname\"[^>]*>Surname is required</span>", browser.Html);
             Assert.DoesNotContain("your item was created", browser.Html);
             Assert.DoesNotContain("Nameless", OpenApp().Html);
         }

@@ -4,7 +4,21 @@ function ExpandSurfaceGroupAccordian(ids) {
 }
 function forcePostBack(id) { __doPostBack(id, ''); }
 function CloseAllModals() { $('.modal').modal('hide'); }
-function setCurrentTab(index) { $('.surface-tabs li:eq(' + index + ') a').tab('show'); }
+function setCurrentTab(index, tabsId) { $((tabsId ? '#' + tabsId : '.surface-tabs') + ' li:eq(' + index + ') a').tab('show'); }
+/* After each load and partial update, a wizard's tabs (their panes) show the tab the server names once: the master page's
+   hfTabIndex, else the cookie named by the list's id (SetLastTabUsed); with neither and none shown, the first tab not hidden. */
+function showSurfaceTabs() {
+    $('ul.surface-tabs').has('a[data-toggle="tab"]').each(function () {
+        var hf = $('#hfTabIndex'), saved = document.cookie.match('(?:^|; )' + this.id + '=(\\d+)');
+        var index = hf.val() || (saved ? saved[1] : '');
+        hf.val('');
+        document.cookie = this.id + '=; path=/; expires=Thu, 01 Jan 1970 00:00:00 GMT';
+        if (index !== '') setCurrentTab(index, this.id);
+        else if (!$(this).find('a.active').length)
+            $(this).children('li').filter(function () { return this.style.display != 'none'; }).first().find('a').tab('show');
+    });
+}
+if (window.Sys && Sys.Application) Sys.Application.add_load(showSurfaceTabs);
 function ActivateNextTab() { $('.surface-tabs li.active, .surface-tabs li:has(a.active)').next('li').find('a').tab('show'); }
 function setCurrentTabNoWizard(selector, tabsId) {
     var target = $(selector).first();

@@ -45,8 +45,9 @@
         </asp:Panel>
         <asp:Panel ID="pnlSurfaceCompare" runat="server" Visible="false" />
 
-        <ul class="nav nav-tabs surface-tabs" id="fsurfaceTabs<%= SurfaceApp == null ? "" : SurfaceApp.name %>"><%-- surface:tabs --%></ul>
-        <div class="surface-fields"><%-- surface:fields --%></div>
+        <%-- the tabs: #fsurfaceTabs in the scripts the form registers, fsurfaceTabs{app} in setCurrentTab and the cookie of the tab to show --%>
+        <div id="fsurfaceTabs"><ul class="nav nav-tabs surface-tabs" id="fsurfaceTabs<%= SurfaceApp == null ? "" : SurfaceApp.name %>"><%-- surface:tabs --%></ul></div>
+        <div class="surface-fields tab-content"><%-- surface:fields --%></div>
 
         <asp:UpdatePanel ID="upButtons" runat="server" UpdateMode="Conditional"><ContentTemplate>
             <asp:Panel ID="pnlFormButtons" runat="server" CssClass="surface-buttons">
@@ -76,7 +77,7 @@
         </Triggers></asp:UpdatePanel>
     </asp:Panel>
     </div></div></div></div>
-</ContentTemplate><Triggers><asp:AsyncPostBackTrigger ControlID="btnNew" EventName="Click" /></Triggers></asp:UpdatePanel>
+</ContentTemplate><Triggers><asp:AsyncPostBackTrigger ControlID="btnNew" EventName="Click" /><asp:AsyncPostBackTrigger ControlID="btnPrevious" EventName="Click" /></Triggers></asp:UpdatePanel>
 
 <%-- Bulk update of the grid's items --%>
 <div class="modal fade" id="modBulkUpdate" tabindex="-1"><div class="modal-dialog"><div class="modal-content">
@@ -138,6 +139,11 @@
         <asp:Button ID="btnCancelNote" runat="server" Text="Cancel" CssClass="btn btn-link" OnClick="btnCancelNote_Click" CausesValidation="false" />
     </div>
 </ContentTemplate><Triggers><asp:PostBackTrigger ControlID="btnSaveNote" /></Triggers></asp:UpdatePanel>
+</div></div></div>
+
+<%-- Shown when a user finishes a wizard under SHOU-1 (and is signed out) --%>
+<div class="modal fade" id="modCompleteReg" tabindex="-1"><div class="modal-dialog"><div class="modal-content">
+    <div class="modal-body">Thank you: your details are complete.</div>
 </div></div></div>
 
 <%-- Mail sent by the form --%>
