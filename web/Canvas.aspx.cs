@@ -87,7 +87,8 @@ public partial class Canvas : System.Web.UI.Page
     protected override void OnPreRender(EventArgs e)
     {
         base.OnPreRender(e);
-        Control source = smCanvas.IsInAsyncPostBack ? FindControl(smCanvas.AsyncPostBackSourceElementID) : null;
+        ScriptManager manager = ScriptManager.GetCurrent(this);
+        Control source = manager.IsInAsyncPostBack ? FindControl(manager.AsyncPostBackSourceElementID) : null;
         UpdatePanel outer = null;
         for (Control c = source is IPostBackDataHandler ? source.Parent : null; c != null; c = c.Parent)
             if (c is UpdatePanel)

@@ -152,7 +152,7 @@ namespace SiteTests
         [Fact]
         public void ContentFieldShowsItsContent()
         {
-            Assert.Matches("<span id=\"PatientInformation_" + Billing + "Claims\"><p>We claim from your medical aid directly", OpenApp().Html);
+            Assert.Matches("<span id=\"ctl00_main_PatientInformation_" + Billing + "Claims\"><p>We claim from your medical aid directly", OpenApp().Html);
         }
 
         private static int Age(DateTime born)
