@@ -416,6 +416,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                         BindActionTypes();
                         CheckBox chkBuilder = (CheckBox)pnlSurfaceForm.FindControl("chkToggleLayout");
                         if (chkBuilder != null) chkBuilder.Visible = true;
+                        pnlSurfaceFieldModal.Visible = true;
                         //---Inline Editing---
                         //find session value & load appropriate surface item
                         //if the session value is returned, enable inline editing

@@ -358,14 +358,14 @@ public partial class controls_surface_surface_form : ISurfaceBase
         switch (ddActions.SelectedItem.Text)
         {
             case "VAT":
-                BindActionSource(pNums.FieldType.VatAmount.ToString());
+                BindActionSource(((int)pNums.FieldType.VatAmount).ToString());
                 break;
             case "Age":
                 // Age accepts two kinds of source, joined with "|".
-                BindActionSource(pNums.FieldType.Date.ToString() + "|" + ((int)pNums.FieldType.Gender).ToString());
+                BindActionSource(((int)pNums.FieldType.Date).ToString() + "|" + ((int)pNums.FieldType.Gender).ToString());
                 break;
             case "Gender":
-                BindActionSource(pNums.FieldType.Gender.ToString());
+                BindActionSource(((int)pNums.FieldType.Gender).ToString());
                 break;
         }
         actionSourceGroup.Visible = true;

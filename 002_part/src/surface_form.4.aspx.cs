@@ -686,6 +686,8 @@ public partial class controls_surface_surface_form : ISurfaceBase
                 case FieldType.Currency:
                     isAutoPostback.Visible = true;
                     break;
+                case FieldType.Picklist:
+                case FieldType.MultiPicklist:
                 case FieldType.Lookup:
                     lookupGroup.Visible = true;
                     moduleLookupGroup.Visible = true;

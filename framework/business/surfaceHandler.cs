@@ -5,7 +5,9 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using System.Web;
+using System.Web.Compilation;
 using System.Web.Hosting;
 using FieldType = framework_business.pNums.FieldType;
 
@@ -39,8 +41,50 @@ namespace framework_business
             AppendChildren(body, surface, fields, 0, "");
 
             string form = template.Replace(tabsMark, tabs.ToString()).Replace(fieldsMark, body.ToString());
+            Type compiled = overwrite ? Compiled(surfacePath + surface.name + ".ascx") : null;
             Write(HostingEnvironment.MapPath(surfacePath + surface.name + ".ascx"), form.Replace(gridMark, Grid(surface, fields)), overwrite);
             Write(HostingEnvironment.MapPath(surfacePath + surface.name + "_form.ascx"), form.Replace(gridMark, ""), overwrite);
+            AwaitRecompile(surfacePath + surface.name + ".ascx", compiled);
+        }
+
+        /// <summary>Writes the app's controls again from the template that oModule 10 names, as the form's BuildControl does.</summary>
+        public static void RebuildSurfaceApp(oSurface surface)
+        {
+            foreach (oModule module in xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", "10", "", "pal_", false))
+                BuildSurfaceAppTemplate(surface, "~/controls/" + module.control, "~/controls/surface/", true);
+        }
+
+        /// <summary>
+        /// The control compiled from an app's file that is to be written again (null for a new file). Mono drops a compiled
+        /// control only when the change notice of its file arrives, a moment after the write.
+        /// </summary>
+        private static Type Compiled(string virtualPath)
+        {
+            return File.Exists(HostingEnvironment.MapPath(virtualPath)) ? BuildManager.GetCompiledType(virtualPath) : null;
+        }
+
+        /// <summary>
+        /// Waits (up to 10 s) until the file written again compiles anew: the page that the designer opens next shows the
+        /// new control, and a postback of it is not read into the former one.
+        /// </summary>
+        private static void AwaitRecompile(string virtualPath, Type compiled)
+        {
+            for (int i = 0; compiled != null && i < 100 && BuildManager.GetCompiledType(virtualPath) == compiled; i++)
+                Thread.Sleep(100);
+        }
+
+        /// <summary>
+        /// The field designer's links of a field (pnlInline{name}, shown by EnableInlineButtons): edit (lnkInEd{name}),
+        /// remove (lnkInDel{name}) and, for a group, a new field in it (lnkInAd{name}).
+        /// </summary>
+        private static void AppendDesignerLinks(StringBuilder sb, oSurfaceField f)
+        {
+            string n = f.surfaceFieldName, display = Attr(f.surfaceFieldDisplay);
+            sb.AppendFormat("<asp:Panel ID=\"pnlInline{0}\" runat=\"server\" Visible=\"false\" CssClass=\"surface-inline\">"
+                + "<asp:LinkButton ID=\"lnkInEd{0}\" runat=\"server\" Text=\"Edit {1}\" OnClick=\"lnkEditField_Click\" CausesValidation=\"false\" /> ", n, display);
+            if (Is(f, FieldType.Group))
+                sb.AppendFormat("<asp:LinkButton ID=\"lnkInAd{0}\" runat=\"server\" Text=\"New field in {1}\" OnClick=\"btnNewGroupField_Click\" CausesValidation=\"false\" /> ", n, display);
+            sb.AppendFormat("<asp:LinkButton ID=\"lnkInDel{0}\" runat=\"server\" Text=\"Remove {1}\" OnClick=\"lnkRemoveField_Click\" CausesValidation=\"false\" OnClientClick=\"return confirm('Remove this field?');\" /></asp:Panel>\n", n, display);
         }
 
         /// <summary>The rows of the app's grid: its items in the query table.</summary>
@@ -82,6 +126,7 @@ namespace framework_business
             foreach (oSurfaceField f in fields.Where(x => x.parentId == parentId))
             {
                 string n = f.surfaceFieldName;
+                AppendDesignerLinks(sb, f);
                 if (IsTab(f))
                 {
                     sb.AppendFormat("<div class=\"surface-section sec{0}\" id=\"sec{0}\"><h3>{1}</h3><span id=\"f{0}Hidden{2}\" runat=\"server\" class=\"f{0}Hidden{2} d-none\"></span>\n",

@@ -39,7 +39,7 @@ public class oSurfaceField
     public int lookupCategory { get; set; }
     public string placeholder { get; set; }
     public string relationalFields { get; set; }
-    public string relationalObject { get; set; }
+    public string relationalObject { get; set; } = ""; // a new field has none (the form reads it as a string)
     public string relationalSurface { get; set; }
     public string relationalValues { get; set; }
     public bool required { get; set; }

@@ -1,11 +1,18 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Web.UI;
+using System.Web.UI.WebControls;
 
 using framework_business;
 using framework_library;
 
-/// <summary>The grid options of the current surface; the form puts the surface in Session["surface"] before it reloads this control.</summary>
+/// <summary>
+/// The grid options of the current surface; the form puts the surface in Session["surface"] before it reloads this control.
+/// Saved, they are the app's last row of pal_oSurfaceGridOptions (as the grid reads them) and its rows of
+/// pal_oSurfaceGridAggregate; the app's controls are written again (the grid has a column per allowed action) and the
+/// canvas opens anew with the designer on.
+/// </summary>
 public partial class controls_surface_surfaceGrids : UserControl
 {
     public void ReloadControl()
@@ -13,16 +20,92 @@ public partial class controls_surface_surfaceGrids : UserControl
         try
         {
             oSurface surface = Session["surface"] as oSurface;
-            lblSurfaceGrids.Text = surface != null ? surface.name : "";
-            dvSurfaceGrids.DataSource = surface != null
-                ? xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", surface.recId.ToString(), "", "pal_", false)
-                : new System.Collections.ArrayList();
-            dvSurfaceGrids.DataBind();
+            lblSurfaceGrids.Text = surface != null ? surface.surface : "";
+            if (surface == null)
+                return;
+            oSurfaceGridOptions options = Options(surface);
+            Select(ddEditType, options.surfaceGridEditTypeId);
+            chkAllowEdit.Checked = options.allowEdit;
+            Select(ddEditAccess, options.editAccessType);
+            chkAllowView.Checked = options.allowView;
+            Select(ddViewAccess, options.viewAccessType);
+            chkAllowRemove.Checked = options.allowRemove;
+            Select(ddRemoveAccess, options.removeAccessType);
+            chkAllowClone.Checked = options.allowClone;
+            Select(ddCloneAccess, options.cloneAccessType);
+            chkShowAggregate.Checked = options.showAggregate;
+
+            // totals are of the number fields
+            cblAggregates.DataSource = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceField), "surfaceId,isActive,surfaceFieldTypeId",
+                surface.recId + ",1,~()" + (int)pNums.FieldType.Number + "|" + (int)pNums.FieldType.Decimal + "|" + (int)pNums.FieldType.Currency + "|" + (int)pNums.FieldType.Calculation, "sequence", "pal_", false);
+            cblAggregates.DataTextField = "surfaceFieldDisplay";
+            cblAggregates.DataValueField = "recId";
+            cblAggregates.DataBind();
+            foreach (oSurfaceGridAggregate aggregate in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridAggregate), "surfaceId", surface.recId.ToString(), "", "pal_", false))
+                if (cblAggregates.Items.FindByValue(aggregate.surfaceFieldId.ToString()) != null)
+                    cblAggregates.Items.FindByValue(aggregate.surfaceFieldId.ToString()).Selected = true;
         }
         catch (Exception ex)
         {
             exception.HandleException("surfaceGrids:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
             Response.Redirect("/error", false);
         }
+    }
+
+    protected void btnSaveGridOptions_Click(object sender, EventArgs e)
+    {
+        try
+        {
+            oSurface surface = Session["surface"] as oSurface;
+            if (surface == null)
+                return;
+            oSurfaceGridOptions options = Options(surface);
+            options.surfaceId = surface.recId;
+            options.surfaceGridEditTypeId = int.Parse(ddEditType.SelectedValue);
+            options.allowEdit = chkAllowEdit.Checked;
+            options.editAccessType = int.Parse(ddEditAccess.SelectedValue);
+            options.allowView = chkAllowView.Checked;
+            options.viewAccessType = int.Parse(ddViewAccess.SelectedValue);
+            options.allowRemove = chkAllowRemove.Checked;
+            options.removeAccessType = int.Parse(ddRemoveAccess.SelectedValue);
+            options.allowClone = chkAllowClone.Checked;
+            options.cloneAccessType = int.Parse(ddCloneAccess.SelectedValue);
+            options.showAggregate = chkShowAggregate.Checked;
+            if (options.recId > 0)
+                xData.UpdateTyped("recId", options.recId.ToString(), typeof(oSurfaceGridOptions), options, "pal_", false);
+            else
+                xData.SaveTyped("recId", typeof(oSurfaceGridOptions), options, "pal_", false);
+
+            xData.DeleteTyped("surfaceId", surface.recId.ToString(), typeof(oSurfaceGridAggregate), "pal_", false);
+            foreach (ListItem field in cblAggregates.Items)
+                if (field.Selected)
+                    xData.SaveTyped("recId", typeof(oSurfaceGridAggregate), new oSurfaceGridAggregate { surfaceId = surface.recId, surfaceFieldId = int.Parse(field.Value) }, "pal_", false);
+
+            surfaceHandler.RebuildSurfaceApp(surface);
+            Session["Inline"] = 0;
+            Response.Redirect("/pages/" + handler.GetRoutedData("canvas-title"), false);
+        }
+        catch (Exception ex)
+        {
+            exception.HandleException("surfaceGrids:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
+            Response.Redirect("/error", false);
+        }
+    }
+
+    private static oSurfaceGridOptions Options(oSurface surface)
+    {
+        return xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", surface.recId.ToString(), "", "pal_", false)
+            .Cast<oSurfaceGridOptions>().LastOrDefault() ?? new oSurfaceGridOptions();
+    }
+
+    /// <summary>Selects the value in the list; the user types fill the access lists first.</summary>
+    private static void Select(DropDownList list, int value)
+    {
+        if (list.Items.Count == 0)
+            foreach (pNums.UserType type in Enum.GetValues(typeof(pNums.UserType)))
+                list.Items.Add(new ListItem(type.ToString(), ((int)type).ToString()));
+        list.ClearSelection();
+        if (list.Items.FindByValue(value.ToString()) != null)
+            list.Items.FindByValue(value.ToString()).Selected = true;
     }
 }

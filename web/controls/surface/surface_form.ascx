@@ -34,10 +34,10 @@
             <asp:Button ID="btnNewField" runat="server" Text="New field" OnClick="btnNewField_Click" CausesValidation="false" Visible="false" />
             <asp:Label ID="lblPipe1" runat="server" Text="|" Visible="false" />
             <asp:Button ID="btnManagePicklists" runat="server" Text="Picklists" OnClick="btnManagePicklists_Click" CausesValidation="false" Visible="false" />
-            <asp:Label ID="lblPipe2" runat="server" Text="|" Visible="false" />
+            <%-- the designer's buttons show and hide with lblPipe2 (EnableInlineButtons), Save positions with them --%>
+            <asp:Label ID="lblPipe2" runat="server" Visible="false">| <asp:LinkButton ID="btnSavePositions" runat="server" Text="Save positions" OnClick="btnSavePositions_Click" CausesValidation="false" /></asp:Label>
             <asp:Button ID="btnLookCat" runat="server" Text="Picklist categories" OnClick="btnLookCat_Click" CausesValidation="false" Visible="false" />
             <asp:Button ID="btnGrid" runat="server" Text="Grid options" OnClick="btnGrid_Click" CausesValidation="false" Visible="false" />
-            <asp:LinkButton ID="btnSavePositions" runat="server" Text="Save positions" OnClick="btnSavePositions_Click" CausesValidation="false" Visible="false" />
         </div>
         <asp:Panel ID="pnlParentSurfaceOptions" runat="server" Visible="false" CssClass="surface-parent-options">
             <asp:LinkButton ID="lnkGridView" runat="server" Text="Grid" OnClick="lnkGridView_Click" CausesValidation="false" />
@@ -186,16 +186,26 @@
     </div>
 </ContentTemplate></asp:UpdatePanel>
 </div></div></div>
-<div class="modal fade" id="modPicklists<%= SurfaceApp == null ? "" : SurfaceApp.name %>" tabindex="-1"><div class="modal-dialog"><div class="modal-content">
+<div class="modal fade" id="modLoookups<%= SurfaceApp == null ? "" : SurfaceApp.name %>" tabindex="-1"><div class="modal-dialog"><div class="modal-content">
+<asp:UpdatePanel ID="upLookups" runat="server"><ContentTemplate>
+    <div class="modal-header"><h4 class="modal-title">Picklists</h4></div>
     <div class="modal-body"><uc:surfaceLookups ID="surfaceLookups1" runat="server" /></div>
-    <div class="modal-footer">
-        <asp:Button ID="btnClosePicklist" runat="server" Text="Close" CssClass="btn btn-link" OnClick="btnClosePicklist_Click" CausesValidation="false" />
-        <asp:Button ID="btnCloseCategory" runat="server" Text="Close categories" CssClass="btn btn-link" OnClick="btnCloseCategory_Click" CausesValidation="false" />
-    </div>
+    <div class="modal-footer"><asp:Button ID="btnClosePicklist" runat="server" Text="Close" CssClass="btn btn-link" OnClick="btnClosePicklist_Click" CausesValidation="false" data-dismiss="modal" /></div>
+</ContentTemplate></asp:UpdatePanel>
 </div></div></div>
-<div class="modal fade" id="modGrids<%= SurfaceApp == null ? "" : SurfaceApp.name %>" tabindex="-1"><div class="modal-dialog"><div class="modal-content">
+<div class="modal fade" id="modLookupCategories<%= SurfaceApp == null ? "" : SurfaceApp.name %>" tabindex="-1"><div class="modal-dialog"><div class="modal-content">
+<asp:UpdatePanel ID="upLookupCategories" runat="server"><ContentTemplate>
+    <div class="modal-header"><h4 class="modal-title">Picklist categories</h4></div>
+    <div class="modal-body"><uc:surfaceLookups ID="surfaceLookupCategories" runat="server" Categories="true" /></div>
+    <div class="modal-footer"><asp:Button ID="btnCloseCategory" runat="server" Text="Close" CssClass="btn btn-link" OnClick="btnCloseCategory_Click" CausesValidation="false" data-dismiss="modal" /></div>
+</ContentTemplate></asp:UpdatePanel>
+</div></div></div>
+<div class="modal fade" id="modGridOptions<%= SurfaceApp == null ? "" : SurfaceApp.name %>" tabindex="-1"><div class="modal-dialog"><div class="modal-content">
+<asp:UpdatePanel ID="upGridOptions" runat="server"><ContentTemplate>
+    <div class="modal-header"><h4 class="modal-title">Grid options</h4></div>
     <div class="modal-body"><uc:surfaceGrids ID="surfaceGrids1" runat="server" /></div>
-    <div class="modal-footer"><asp:Button ID="btnCloseGridOptions" runat="server" Text="Close" CssClass="btn btn-link" OnClick="btnCloseGridOptions_Click" CausesValidation="false" /></div>
+    <div class="modal-footer"><asp:Button ID="btnCloseGridOptions" runat="server" Text="Close" CssClass="btn btn-link" OnClick="btnCloseGridOptions_Click" CausesValidation="false" data-dismiss="modal" /></div>
+</ContentTemplate></asp:UpdatePanel>
 </div></div></div>
 </asp:Panel>
 </div>
