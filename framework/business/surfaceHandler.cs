@@ -55,12 +55,19 @@ namespace framework_business
         }
 
         /// <summary>
-        /// The control compiled from an app's file that is to be written again (null for a new file). Mono drops a compiled
-        /// control only when the change notice of its file arrives, a moment after the write.
+        /// The control compiled from an app's file (null for a new file, or one that does not compile). Mono drops a
+        /// compiled control only when the change notice of its file arrives, a moment after the file is written again.
         /// </summary>
         private static Type Compiled(string virtualPath)
         {
-            return File.Exists(HostingEnvironment.MapPath(virtualPath)) ? BuildManager.GetCompiledType(virtualPath) : null;
+            try
+            {
+                return File.Exists(HostingEnvironment.MapPath(virtualPath)) ? BuildManager.GetCompiledType(virtualPath) : null;
+            }
+            catch (HttpException)
+            {
+                return null;
+            }
         }
 
         /// <summary>
@@ -69,7 +76,7 @@ namespace framework_business
         /// </summary>
         private static void AwaitRecompile(string virtualPath, Type compiled)
         {
-            for (int i = 0; compiled != null && i < 100 && BuildManager.GetCompiledType(virtualPath) == compiled; i++)
+            for (int i = 0; compiled != null && i < 100 && Compiled(virtualPath) == compiled; i++)
                 Thread.Sleep(100);
         }
 

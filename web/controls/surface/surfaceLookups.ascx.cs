@@ -19,7 +19,8 @@ public partial class controls_surface_surfaceLookups : UserControl
     {
         pnlCategories.Visible = Categories;
         pnlEntries.Visible = !Categories;
-        if (!IsPostBack)
+        // hidden with the designer's panel from users who may not design
+        if (!IsPostBack && Visible)
             ReloadControl();
     }
 

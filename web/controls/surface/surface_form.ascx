@@ -190,21 +190,21 @@
 <asp:UpdatePanel ID="upLookups" runat="server"><ContentTemplate>
     <div class="modal-header"><h4 class="modal-title">Picklists</h4></div>
     <div class="modal-body"><uc:surfaceLookups ID="surfaceLookups1" runat="server" /></div>
-    <div class="modal-footer"><asp:Button ID="btnClosePicklist" runat="server" Text="Close" CssClass="btn btn-link" OnClick="btnClosePicklist_Click" CausesValidation="false" data-dismiss="modal" /></div>
+    <div class="modal-footer"><asp:Button ID="btnClosePicklist" runat="server" Text="Close" CssClass="btn btn-link" OnClick="btnClosePicklist_Click" CausesValidation="false" OnClientClick="$(this).closest('.modal').modal('hide');" /></div>
 </ContentTemplate></asp:UpdatePanel>
 </div></div></div>
 <div class="modal fade" id="modLookupCategories<%= SurfaceApp == null ? "" : SurfaceApp.name %>" tabindex="-1"><div class="modal-dialog"><div class="modal-content">
 <asp:UpdatePanel ID="upLookupCategories" runat="server"><ContentTemplate>
     <div class="modal-header"><h4 class="modal-title">Picklist categories</h4></div>
     <div class="modal-body"><uc:surfaceLookups ID="surfaceLookupCategories" runat="server" Categories="true" /></div>
-    <div class="modal-footer"><asp:Button ID="btnCloseCategory" runat="server" Text="Close" CssClass="btn btn-link" OnClick="btnCloseCategory_Click" CausesValidation="false" data-dismiss="modal" /></div>
+    <div class="modal-footer"><asp:Button ID="btnCloseCategory" runat="server" Text="Close" CssClass="btn btn-link" OnClick="btnCloseCategory_Click" CausesValidation="false" OnClientClick="$(this).closest('.modal').modal('hide');" /></div>
 </ContentTemplate></asp:UpdatePanel>
 </div></div></div>
 <div class="modal fade" id="modGridOptions<%= SurfaceApp == null ? "" : SurfaceApp.name %>" tabindex="-1"><div class="modal-dialog"><div class="modal-content">
 <asp:UpdatePanel ID="upGridOptions" runat="server"><ContentTemplate>
     <div class="modal-header"><h4 class="modal-title">Grid options</h4></div>
     <div class="modal-body"><uc:surfaceGrids ID="surfaceGrids1" runat="server" /></div>
-    <div class="modal-footer"><asp:Button ID="btnCloseGridOptions" runat="server" Text="Close" CssClass="btn btn-link" OnClick="btnCloseGridOptions_Click" CausesValidation="false" data-dismiss="modal" /></div>
+    <div class="modal-footer"><asp:Button ID="btnCloseGridOptions" runat="server" Text="Close" CssClass="btn btn-link" OnClick="btnCloseGridOptions_Click" CausesValidation="false" OnClientClick="$(this).closest('.modal').modal('hide');" /></div>
 </ContentTemplate></asp:UpdatePanel>
 </div></div></div>
 </asp:Panel>
