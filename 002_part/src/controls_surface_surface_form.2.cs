@@ -292,18 +292,18 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                 string targetID = string.Empty;
                                 foreach (string itemEntityTransferObject in Session["SurfaceItemImagesNotLinked"].ToString().Split(';'))
                                 {
-                                    origPath = itemEntityTransferObject.Split('|')[0];
+                                    origPath = itemEntityTransferObject.Split('|')[0].TrimEnd('/') + "/";
                                     origFileName = itemEntityTransferObject.Split('|')[1];
                                     targetID = itemEntityTransferObject.Split('|')[2];
                                     
                                     // Each session entry reads
                                     // "folderPath|fileName|targetFieldId", and entries are
                                     // separated by ';'. The folder path is joined directly to the
-                                    // file name, so it has to end in a backslash. An entry with
+                                    // file name, so it has to end in a slash (put back above). An entry with
                                     // fewer than three parts throws, and the handler below sends
                                     // the user to the error page before the session key is
                                     // cleared.
-                                    string destinationPath = origPath.Substring(0, origPath.LastIndexOf(@"\") - 1)+ item.recId.ToString() + @"\";
+                                    string destinationPath = origPath.Substring(0, origPath.LastIndexOf("/") - 1)+ item.recId.ToString() + "/";
                                     utils.validateFolder(destinationPath);
                                     // File.Move throws if a file with the same name is already in
                                     // the destination folder.

@@ -19,6 +19,7 @@ namespace framework_business
     public static class surfaceHandler
     {
         private const string tabsMark = "<%-- surface:tabs --%>", fieldsMark = "<%-- surface:fields --%>", gridMark = "<%-- surface:grid --%>";
+        private const string imagesMark = "<%-- surface:images --%>";
 
         /// <summary>
         /// Writes {surfacePath}{app}.ascx (grid and form) and {app}_form.ascx (the form alone) from the template.
@@ -38,7 +39,7 @@ namespace framework_business
                     tab.surfaceFieldName, Attr(tab.surfaceFieldDisplay));
             AppendChildren(body, surface, fields, 0, "");
 
-            string form = template.Replace(tabsMark, tabs.ToString()).Replace(fieldsMark, body.ToString());
+            string form = template.Replace(tabsMark, tabs.ToString()).Replace(fieldsMark, body.ToString()).Replace(imagesMark, Uploads(fields));
             Write(HostingEnvironment.MapPath(surfacePath + surface.name + ".ascx"), form.Replace(gridMark, Grid(surface, fields)), overwrite);
             Write(HostingEnvironment.MapPath(surfacePath + surface.name + "_form.ascx"), form.Replace(gridMark, ""), overwrite);
         }
@@ -152,11 +153,16 @@ namespace framework_business
             else if (Is(f, FieldType.Button))
                 input = "<asp:Button ID=\"" + n + "\" runat=\"server\" Text=\"" + Attr(f.surfaceFieldDisplay) + "\" CssClass=\"btn btn-default\" OnClick=\"surfaceButton_Click\" CausesValidation=\"false\" />";
             else if (Is(f, FieldType.ImageUpload))
-                input = "<div id=\"" + n + "Div\" runat=\"server\" class=\"surface-image\"></div>";
+                input = "<div id=\"" + n + "Div\" runat=\"server\" class=\"surface-image\" style=\"width:160px;height:120px;background-size:contain;background-repeat:no-repeat;\"></div>"
+                    + "<asp:LinkButton ID=\"" + n + "Edit\" runat=\"server\" Text=\"Choose a picture\" OnClick=\"surfaceImageEdit_Click\" CausesValidation=\"false\" data-fieldId=\"" + f.recId + "\" />";
             else if (Is(f, FieldType.Attachment))
-                input = "<div id=\"" + n + "LabelfAttachments\" runat=\"server\"></div><div id=\"" + n + "fAttachments\" runat=\"server\" class=\"surface-files\"></div>";
+                input = "<div id=\"" + n + "LabelfAttachments\" runat=\"server\"></div><div id=\"" + n + "fAttachments\" runat=\"server\" class=\"surface-files\"></div>"
+                    + "<asp:LinkButton ID=\"" + n + "\" runat=\"server\" Text=\"Add a file\" OnClick=\"btnfAddFile_Click\" CausesValidation=\"false\" />";
             else if (Is(f, FieldType.Notes))
-                input = "<div id=\"" + n + "LabelfNotes\" runat=\"server\"></div><div id=\"" + n + "fNotes\" runat=\"server\" class=\"surface-notes\"></div>";
+                input = "<div id=\"" + n + "LabelfNotes\" runat=\"server\"></div><div id=\"" + n + "fNotes\" runat=\"server\" class=\"surface-notes\"></div>"
+                    + "<asp:LinkButton ID=\"" + n + "\" runat=\"server\" Text=\"Add a note\" OnClick=\"btnfAddNotes_Click\" CausesValidation=\"false\" />";
+            else if (Is(f, FieldType.CustomControl))
+                input = ModuleControl(f);
             else if (Is(f, FieldType.Grid))
                 input = ChildGrid(surface, f);
             if (input == null)
@@ -170,6 +176,13 @@ namespace framework_business
             else if (f.required && Is(f, FieldType.Picklist, FieldType.LookupDropdown))
                 input += string.Format(required, " InitialValue=\"0\"");
             sb.AppendFormat("<div class=\"form-group surface-field\">{0}{1}</div>\n", label, input);
+        }
+
+        /// <summary>The upload {name} of each picture field (SaveSurfaceForm saves its file with the item), in the pop-up surfaceImageEdit_Click opens.</summary>
+        private static string Uploads(List<oSurfaceField> fields)
+        {
+            return string.Concat(fields.Where(f => Is(f, FieldType.ImageUpload)).Select(f => string.Format(
+                "<div class=\"form-group\"><label>{0}</label><telerik:RadAsyncUpload ID=\"{1}\" runat=\"server\" /></div>\n", HttpUtility.HtmlEncode(f.surfaceFieldDisplay), f.surfaceFieldName)));
         }
 
         /// <summary>The active items of the field's lookup category (a list bound to a module object gets its items at run time).</summary>
@@ -204,6 +217,15 @@ namespace framework_business
                 return "";
             return string.Format("<asp:TextBox ID=\"reason{0}\" runat=\"server\" CssClass=\"form-control\" placeholder=\"Reason\" />"
                 + "<asp:RequiredFieldValidator ID=\"req{0}\" runat=\"server\" ControlToValidate=\"reason{0}\" Enabled=\"false\" Text=\"A reason is required\" Display=\"Dynamic\" CssClass=\"text-danger\" />", f.surfaceFieldName);
+        }
+
+        /// <summary>The control of the module a custom control field names (controlledValue), as {objectName}{name}: SetSurfaceControlState reloads it.</summary>
+        private static string ModuleControl(oSurfaceField f)
+        {
+            oModule module = xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", f.controlledValue ?? "", "", "pal_", false).Cast<oModule>().FirstOrDefault();
+            if (module == null)
+                return null;
+            return string.Format("<%@ Register Src=\"~/controls/{0}\" TagName=\"{1}\" TagPrefix=\"module\" %><module:{1} ID=\"{1}{2}\" runat=\"server\" />", module.control, module.objectName, f.surfaceFieldName);
         }
 
         /// <summary>The grid of a child surface inside the form: div{name}, pnlSurfaceGrid_{surfaceId}_{name} and its repeater rpt{fieldId}.</summary>

@@ -24,8 +24,8 @@ namespace Telerik.Web.UI
 
         protected override void RenderContents(HtmlTextWriter writer)
         {
-            // a text area drops one leading line break, so keep the content's own
-            writer.WriteLine();
+            // a text area drops one leading line break, so keep the content's own (Write: WriteLine would indent the content)
+            writer.Write(writer.NewLine);
             writer.WriteEncodedText(Content);
         }
 

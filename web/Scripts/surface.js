@@ -2,7 +2,8 @@
 function ExpandSurfaceGroupAccordian(ids) {
     $.each((ids || '').split(','), function (i, id) { if (id) $('#' + id).addClass('in show'); });
 }
-function forcePostBack(id) { __doPostBack(id, ''); }
+/* Deferred: on a full page the startup scripts run before the form's submit and AJAX scripts are ready. */
+function forcePostBack(id) { setTimeout(function () { __doPostBack(id, ''); }, 0); }
 function CloseAllModals() { $('.modal').modal('hide'); }
 function setCurrentTab(index) { $('.surface-tabs li:eq(' + index + ') a').tab('show'); }
 function ActivateNextTab() { $('.surface-tabs li.active, .surface-tabs li:has(a.active)').next('li').find('a').tab('show'); }
@@ -20,3 +21,15 @@ function ValidateSurfaceWizardTabs() {
 }
 function setChildFocus(cell) { $(cell).find('input, select, textarea').first().focus(); }
 function SetDatePicker() { $('.input-group.date input').attr('placeholder', 'dd/mm/yyyy'); }
+/* A button that posts files reloads the page: the pop-ups open at its click (but its own, unless it stays) open again. */
+function KeepSurfaceModals(button, stay) {
+    sessionStorage.setItem('surfaceModals', $('.modal.show').not(stay ? [] : $(button).closest('.modal')).map(function () { return this.id; }).get().join(','));
+}
+$(function () {
+    $.each((sessionStorage.getItem('surfaceModals') || '').split(','), function (i, id) { if (id) $('#' + id).modal(); });
+    sessionStorage.removeItem('surfaceModals');
+});
+$(document).on('show.bs.modal', '#image-preview', function (e) {
+    var link = $(e.relatedTarget);
+    $(this).find('img').attr('src', link.data('image')); $(this).find('.modal-title').text(link.data('title')); $(this).find('p').text(link.data('caption'));
+});

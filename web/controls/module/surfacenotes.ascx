@@ -1,8 +1,9 @@
 <%@ Control Language="C#" Inherits="controls_module_surfacenotes" %>
 <%@ Register Assembly="Telerik.Web.UI" Namespace="Telerik.Web.UI" TagPrefix="telerik" %>
 <%@ Import Namespace="framework_library" %>
-<%-- Save posts the whole page, so that the chosen files go with it --%>
-<asp:UpdatePanel ID="upSurfaceNotes" runat="server">
+<%-- Save posts the whole page, so that the chosen files go with it. Conditional: a form may hold the control inside its own
+     update panels, which Mono cannot render when an always-updating panel sits in one that updates --%>
+<asp:UpdatePanel ID="upSurfaceNotes" runat="server" UpdateMode="Conditional">
     <Triggers><asp:PostBackTrigger ControlID="btnSave" /></Triggers>
     <ContentTemplate>
         <div class="d-flex justify-content-between mb-2">
@@ -39,7 +40,7 @@
                             <div id="divSurfaceNoteFiles" runat="server"></div>
                         </div>
                         <div class="modal-footer">
-                            <asp:Button ID="btnSave" runat="server" CssClass="btn btn-primary" Text="Save" CausesValidation="false" OnClick="btnSave_Click" />
+                            <asp:Button ID="btnSave" runat="server" CssClass="btn btn-primary" Text="Save" CausesValidation="false" OnClick="btnSave_Click" OnClientClick="KeepSurfaceModals(this);" />
                             <asp:Button ID="btnCancelSurfaceNote" runat="server" CssClass="btn btn-secondary" Text="Cancel" CausesValidation="false"
                                 OnClick="btnCancelSurfaceNote_Click" />
                         </div>

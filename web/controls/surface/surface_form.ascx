@@ -10,6 +10,8 @@
      copies it to ~/controls/surface/{app}.ascx and {app}_form.ascx and puts the app's tabs, fields and grid
      in place of the surface: comments below. --%>
 <script src="/Scripts/surface.js"></script>
+<%-- the notes the form lists are Bootstrap 3 panels: the first open (collapse in), each with its toggle --%>
+<style>.surface .collapse.in { display: block; } .surface .glyphicon-resize-vertical::before { content: "\2195"; }</style>
 <div class="surface">
 <asp:UpdatePanel ID="upHeading" runat="server" UpdateMode="Conditional"><ContentTemplate>
     <div class="surface-heading">
@@ -68,6 +70,8 @@
                 <asp:LinkButton ID="lnkSave" runat="server" Text="Save" OnClick="btnSave_Click" OnClientClick="javascript:return ValidateSurfaceWizardTabs();" />
                 <asp:LinkButton ID="lnkRefresh" runat="server" Text="Refresh" OnClick="lnkRefresh_Click" CausesValidation="false" />
                 <asp:LinkButton ID="lnkBack" runat="server" Text="Back" OnClick="btnCancel_Click" CausesValidation="false" />
+                <asp:LinkButton ID="btnNotes" runat="server" Text="Notes" OnClick="btnNotes_Click" CausesValidation="false" />
+                <asp:LinkButton ID="btnAttachments" runat="server" Text="Files" OnClick="btnAttachments_Click" CausesValidation="false" />
             </div>
         </ContentTemplate><Triggers>
             <%-- a save posts the whole page: the form, the grid and the result all change, and file fields upload --%>
@@ -103,10 +107,11 @@
 
 <%-- Notes and files of an item --%>
 <div class="modal fade" id="modNotes<%= SurfaceApp == null ? "" : SurfaceApp.name %>" tabindex="-1"><div class="modal-dialog"><div class="modal-content">
-    <div class="modal-body"><uc:surfacenotes ID="notes" runat="server" /></div>
+    <asp:UpdatePanel ID="upNotes" runat="server" UpdateMode="Conditional"><ContentTemplate><div class="modal-body"><uc:surfacenotes ID="notes" runat="server" /></div></ContentTemplate>
+        <Triggers><asp:AsyncPostBackTrigger ControlID="btnNotes" /></Triggers></asp:UpdatePanel>
 </div></div></div>
 <div class="modal fade" id="modFiles<%= SurfaceApp == null ? "" : SurfaceApp.name %>" tabindex="-1"><div class="modal-dialog"><div class="modal-content">
-    <div class="modal-body"><uc:files ID="files" runat="server" /></div>
+    <asp:UpdatePanel ID="upFiles" runat="server"><ContentTemplate><div class="modal-body"><uc:files ID="files" runat="server" /></div></ContentTemplate></asp:UpdatePanel>
 </div></div></div>
 <div class="modal fade" id="modAddFile<%= SurfaceApp == null ? "" : SurfaceApp.name %>" tabindex="-1"><div class="modal-dialog"><div class="modal-content">
 <asp:UpdatePanel ID="upAddFile" runat="server" UpdateMode="Conditional"><ContentTemplate>
@@ -116,10 +121,10 @@
         <telerik:RadAsyncUpload ID="radUpload" runat="server" OnFileUploaded="radUpload_FileUploaded" />
     </div>
     <div class="modal-footer">
-        <asp:Button ID="btnUploadFile" runat="server" Text="Upload" CssClass="btn btn-primary" CausesValidation="false" />
-        <asp:Button ID="btnCloseFileModal" runat="server" Text="Close" CssClass="btn btn-link" OnClick="btnCloseFileModal_Click" CausesValidation="false" />
+        <asp:Button ID="btnUploadFile" runat="server" Text="Upload" CssClass="btn btn-primary" CausesValidation="false" OnClientClick="KeepSurfaceModals(this, true);" />
+        <asp:Button ID="btnCloseFileModal" runat="server" Text="Close" CssClass="btn btn-link" OnClick="btnCloseFileModal_Click" CausesValidation="false" OnClientClick="KeepSurfaceModals(this);" />
     </div>
-</ContentTemplate><Triggers><asp:PostBackTrigger ControlID="btnUploadFile" /></Triggers></asp:UpdatePanel>
+</ContentTemplate><Triggers><asp:PostBackTrigger ControlID="btnUploadFile" /><asp:PostBackTrigger ControlID="btnCloseFileModal" /></Triggers></asp:UpdatePanel>
 </div></div></div>
 <div class="modal fade" id="modAddNote<%= SurfaceApp == null ? "" : SurfaceApp.name %>" tabindex="-1"><div class="modal-dialog"><div class="modal-content">
 <asp:UpdatePanel ID="upAddNote" runat="server" UpdateMode="Conditional"><ContentTemplate>
@@ -134,10 +139,22 @@
         <telerik:RadAsyncUpload ID="radUploadNotes" runat="server" OnFileUploaded="radUploadNotes_FileUploaded" />
     </div>
     <div class="modal-footer">
-        <asp:Button ID="btnSaveNote" runat="server" Text="Save note" CssClass="btn btn-primary" OnClick="btnSaveNote_Click" CausesValidation="false" />
-        <asp:Button ID="btnCancelNote" runat="server" Text="Cancel" CssClass="btn btn-link" OnClick="btnCancelNote_Click" CausesValidation="false" />
+        <asp:Button ID="btnSaveNote" runat="server" Text="Save note" CssClass="btn btn-primary" OnClick="btnSaveNote_Click" CausesValidation="false" OnClientClick="KeepSurfaceModals(this);" />
+        <asp:Button ID="btnCancelNote" runat="server" Text="Cancel" CssClass="btn btn-link" OnClick="btnCancelNote_Click" CausesValidation="false" OnClientClick="$(this).closest('.modal').modal('hide');" />
     </div>
 </ContentTemplate><Triggers><asp:PostBackTrigger ControlID="btnSaveNote" /></Triggers></asp:UpdatePanel>
+</div></div></div>
+<%-- The pictures of the item's picture fields (surfaceImageEdit_Click opens it): the file chosen goes with the form's Save --%>
+<div class="modal fade" id="modImageUpload" tabindex="-1"><div class="modal-dialog"><div class="modal-content">
+    <div class="modal-header"><h4 class="modal-title">Picture</h4></div>
+    <div class="modal-body"><%-- surface:images --%></div>
+    <div class="modal-footer"><button type="button" class="btn btn-primary" data-dismiss="modal">Done</button></div>
+</div></div></div>
+
+<%-- A picture of the notes and files lists (their links name it: data-image, data-title, data-caption) --%>
+<div class="modal fade" id="image-preview" tabindex="-1"><div class="modal-dialog"><div class="modal-content">
+    <div class="modal-header"><h4 class="modal-title"></h4></div>
+    <div class="modal-body"><img class="img-fluid" alt="" /><p class="small"></p></div>
 </div></div></div>
 
 <%-- Mail sent by the form --%>
