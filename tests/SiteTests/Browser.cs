@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
 using System.Text.RegularExpressions;
 
 namespace SiteTests
@@ -37,13 +39,34 @@ namespace SiteTests
         /// <summary>Posts the page's form back with its current field values, the given changes, and the button or event target.</summary>
         public Browser PostBack(Dictionary<string, string> changes = null, string button = null, string eventTarget = "")
         {
+            return Submit(new FormUrlEncodedContent(Form(changes, button, eventTarget)));
+        }
+
+        /// <summary>Posts the form back as multipart/form-data with a file in the file input, as a browser does.</summary>
+        public Browser PostFile(Dictionary<string, string> changes, string button, string input, string fileName, byte[] file)
+        {
+            var content = new MultipartFormDataContent();
+            foreach (var f in Form(changes, button, "")) content.Add(new ByteArrayContent(Encoding.UTF8.GetBytes(f.Value)), "\"" + f.Key + "\"");
+            var part = new ByteArrayContent(file);
+            part.Headers.ContentType = new MediaTypeHeaderValue(fileName.EndsWith(".png") ? "image/png" : "text/plain");
+            content.Add(part, "\"" + input + "\"", "\"" + fileName + "\"");
+            return Submit(content);
+        }
+
+        private Dictionary<string, string> Form(Dictionary<string, string> changes, string button, string eventTarget)
+        {
             var form = new Dictionary<string, string>(fields);
             form["__EVENTTARGET"] = eventTarget;
             form["__EVENTARGUMENT"] = "";
             if (changes != null) foreach (var c in changes) form[c.Key] = c.Value;
             if (button != null) form[button] = "x";
+            return form;
+        }
+
+        private Browser Submit(HttpContent content)
+        {
             string action = WebUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
-            return Read(client.PostAsync(new Uri(Url, action), new FormUrlEncodedContent(form)).Result);
+            return Read(client.PostAsync(new Uri(Url, action), content).Result);
         }
 
         public Browser SignIn(string email, string password)
