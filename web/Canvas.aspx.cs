@@ -72,6 +72,9 @@ public partial class Canvas : System.Web.UI.Page
             ClientScript.RegisterClientScriptResource(typeof(BaseValidator), "WebUIValidation_2.0.js");
             Control app = LoadControl(file);
             app.ID = surface.name;
+            // in form mode the page is the app's form (an item reopened after a redirect): a modal app's form opens at once
+            if (formMode && surface.isModal)
+                ScriptManager.RegisterStartupScript(this, GetType(), "showSurfaceFormModal", "$('#modSurfaceForm" + surface.name + "').modal();", true);
             return app;
         }
         return new LiteralControl();

@@ -225,9 +225,9 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                 if (childRepeaterControl.GetType() == typeof(Repeater))
                                 {
                                     childRepeater = (Repeater)childRepeaterControl;
-                                    // Aggregates are seeded from the main surface's grid options
+                                    // Aggregates are seeded from the child surface's grid options
                                     // before the repeater binds, so the footers can read them.
-                                    SetAggregates(childGrid, s.recId);
+                                    SetAggregates(childGrid, childSurfaceId);
                                     childRepeater.DataSource = childGrid;
                                     childRepeater.DataBind();
                                 }

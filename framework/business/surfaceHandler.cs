@@ -96,6 +96,13 @@ namespace framework_business
                     AppendChildren(sb, surface, fields, f.recId, group);
                     sb.Append("</div></div>\n</ContentTemplate></asp:UpdatePanel>\n");
                 }
+                else if (f.isHidden)
+                {
+                    // a hidden field (ParentSurfaceItemId) keeps its control for the code, but nothing of it is shown
+                    StringBuilder hidden = new StringBuilder();
+                    AppendField(hidden, surface, f, group);
+                    sb.Append("<asp:PlaceHolder runat=\"server\" Visible=\"false\">" + hidden + "</asp:PlaceHolder>\n");
+                }
                 else
                     AppendField(sb, surface, f, group);
             }
@@ -206,26 +213,67 @@ namespace framework_business
                 + "<asp:RequiredFieldValidator ID=\"req{0}\" runat=\"server\" ControlToValidate=\"reason{0}\" Enabled=\"false\" Text=\"A reason is required\" Display=\"Dynamic\" CssClass=\"text-danger\" />", f.surfaceFieldName);
         }
 
-        /// <summary>The grid of a child surface inside the form: div{name}, pnlSurfaceGrid_{surfaceId}_{name} and its repeater rpt{fieldId}.</summary>
+        /// <summary>
+        /// The grid of a child surface inside the form: div{name}, pnlSurfaceGrid_{surfaceId}_{name}, the New button
+        /// btnNewChild_{childId}_{fieldId} and the repeater rpt{child}Child0{name} (as SaveChildSurfaceData looks it up),
+        /// with the row links the child's grid options allow, under the IDs the row code finds and with the child
+        /// handlers, and in the footer the totals of the child's aggregate fields.
+        /// </summary>
         private static string ChildGrid(oSurface surface, oSurfaceField f)
         {
             oSurface child = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "name", f.relationalSurface ?? "", "", "pal_", false).Cast<oSurface>().FirstOrDefault();
             if (child == null)
                 return null;
-            List<oSurfaceField> columns = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,isActive,isGrid", child.recId + ",1,1", "sequence", "pal_", false).Cast<oSurfaceField>().ToList();
-            StringBuilder sb = new StringBuilder();
-            sb.AppendFormat("<div id=\"div{0}\" runat=\"server\"><asp:Panel ID=\"pnlSurfaceGrid_{1}_{0}\" runat=\"server\">", f.surfaceFieldName, surface.recId);
-            sb.AppendFormat("<asp:LinkButton ID=\"btnNewChild_{0}_{1}\" runat=\"server\" Text=\"New\" CssClass=\"btn btn-default btn-sm\" OnClick=\"btnNewChild_Click\" CausesValidation=\"false\" />", child.recId, f.recId);
-            sb.AppendFormat("<asp:Repeater ID=\"rpt{0}\" runat=\"server\" OnItemDataBound=\"rptSurfaceChildGrid_ItemDataBound\">", f.recId);
-            sb.AppendFormat("<HeaderTemplate><table class=\"table table-sm surface-child-grid\"><tr><asp:HiddenField ID=\"hfChildSurfaceId\" runat=\"server\" Value=\"{0}\" />", child.recId);
+            List<oSurfaceField> columns = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,isActive,isGrid", child.recId + ",1,1", "sequence", "pal_", false).Cast<oSurfaceField>()
+                .Where(c => !IsTab(c) && !Is(c, FieldType.Group, FieldType.Scroller, FieldType.Grid)).ToList();
+            oSurfaceGridOptions options = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", child.recId.ToString(), "", "pal_", false)
+                .Cast<oSurfaceGridOptions>().FirstOrDefault() ?? new oSurfaceGridOptions();
+            List<int> totals = options.showAggregate ? xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridAggregate), "surfaceId", child.recId.ToString(), "", "pal_", false)
+                .Cast<oSurfaceGridAggregate>().Select(a => a.surfaceFieldId).ToList() : new List<int>();
+            // a grid edited in its rows (edit types 2 and 3) has in each row the box SetRowMode shows for a text or number
+            bool inline = options.surfaceGridEditTypeId == (int)pNums.SurfaceGridEditType.RowEditing || options.surfaceGridEditTypeId == (int)pNums.SurfaceGridEditType.WholeGrid;
+            StringBuilder head = new StringBuilder(), row = new StringBuilder(), foot = new StringBuilder();
             foreach (oSurfaceField c in columns)
-                sb.AppendFormat("<th>{0}</th>", HttpUtility.HtmlEncode(c.surfaceFieldDisplay));
-            sb.Append("<th id=\"thEdit\" runat=\"server\"></th></tr></HeaderTemplate><ItemTemplate><tr>");
-            foreach (oSurfaceField c in columns)
-                sb.AppendFormat("<td>{0}</td>", Cell(c));
-            sb.Append("<td><asp:LinkButton ID=\"lnkEditChild\" runat=\"server\" Text=\"Edit\" CommandArgument='<%# Eval(\"itemId\") %>' OnClick=\"lnkEditChild_Click\" CausesValidation=\"false\" /></td></tr></ItemTemplate>");
-            sb.Append("<FooterTemplate></table></FooterTemplate></asp:Repeater></asp:Panel></div>");
-            return sb.ToString();
+            {
+                head.AppendFormat("<th>{0}</th>", HttpUtility.HtmlEncode(c.surfaceFieldDisplay));
+                row.AppendFormat("<td><asp:Label ID=\"lbl{0}\" runat=\"server\" Text='{1}' /><asp:Label ID=\"lblToSort{0}\" runat=\"server\" CssClass=\"noShow\" />{2}</td>", c.surfaceFieldName, Cell(c),
+                    inline && Is(c, FieldType.Text, FieldType.Number, FieldType.TextArea) ? "<asp:TextBox ID=\"" + c.surfaceFieldName + "\" runat=\"server\" CssClass=\"form-control noShow\" />" : "");
+                foot.Append(totals.Contains(c.recId) ? "<td><%# getTotalFor(\"" + c.surfaceFieldName + "\", \"0.00\") %></td>" : "<td></td>");
+            }
+            // SetRowMode takes ParentSurfaceItemId into every row it edits: its box and labels, never shown
+            if (inline)
+                row.Append("<td class=\"noShow\"><asp:Label ID=\"lblParentSurfaceItemId\" runat=\"server\" /><asp:Label ID=\"lblToSortParentSurfaceItemId\" runat=\"server\" />"
+                    + "<asp:TextBox ID=\"ParentSurfaceItemId\" runat=\"server\" /></td>");
+            // lnkEdit, lnkSaveRow and lnkCancel sit in a server cell (their handlers reach the row through Parent.Parent),
+            // lnkClone and lnkUserLink straight in the row (through Parent)
+            string id = "CommandArgument='<%# Eval(\"itemId\") %>' CausesValidation=\"false\"";
+            if (child.linkUser)
+                ChildColumn(head, row, foot, "UserLink", "", "<td><asp:LinkButton ID=\"lnkUserLink\" runat=\"server\" CssClass=\"fa fa-users\" OnClick=\"lnkUserLinkChild_Click\" " + id + " /></td>");
+            if (options.allowView)
+                ChildColumn(head, row, foot, "View", "View", "<td><asp:LinkButton ID=\"lnkView\" runat=\"server\" Text=\"View\" OnClick=\"lnkViewChild_Click\" " + id + " /></td>");
+            if (options.allowEdit)
+                ChildColumn(head, row, foot, "Edit", "Edit", "<td id=\"tdEdit\" runat=\"server\"><asp:LinkButton ID=\"lnkEdit\" runat=\"server\" Text=\"Edit\" OnClick=\"lnkEditChild_Click\" " + id + " />"
+                    + "<asp:LinkButton ID=\"lnkSaveRow\" runat=\"server\" Text=\"Save\" CssClass=\"noShow\" OnClick=\"lnkSaveRowChild_Click\" " + id + " /></td>");
+            if (options.allowClone)
+                ChildColumn(head, row, foot, "Clone", "Copy", "<td><asp:LinkButton ID=\"lnkClone\" runat=\"server\" Text=\"Copy\" OnClick=\"lnkCloneChild_Click\" " + id + " /></td>");
+            if (options.allowRemove)
+                ChildColumn(head, row, foot, "Remove", "Delete", "<td id=\"tdRemove\" runat=\"server\"><asp:LinkButton ID=\"lnkRemove\" runat=\"server\" Text=\"Delete\" OnClick=\"lnkRemoveChild_Click\" OnClientClick=\"return confirm('Delete this item?');\" " + id + " />"
+                    + "<asp:LinkButton ID=\"lnkCancel\" runat=\"server\" Text=\"Cancel\" CssClass=\"noShow\" OnClick=\"lnkCancelChild_Click\" " + id + " /></td>");
+
+            return string.Format("<div id=\"div{0}\" runat=\"server\"><asp:Panel ID=\"pnlSurfaceGrid_{1}_{0}\" runat=\"server\">", f.surfaceFieldName, surface.recId)
+                + string.Format("<asp:LinkButton ID=\"btnNewChild_{0}_{1}\" runat=\"server\" Text=\"New\" CssClass=\"btn btn-default btn-sm\" OnClick=\"btnNewChild_Click\" CausesValidation=\"false\" />", child.recId, f.recId)
+                + string.Format("<asp:Repeater ID=\"rpt{0}Child0{1}\" runat=\"server\" OnItemDataBound=\"rptSurfaceChildGrid_ItemDataBound\">", child.name, f.surfaceFieldName)
+                + string.Format("<HeaderTemplate><table class=\"table table-sm surface-child-grid\" id=\"grid{0}\"><thead><tr><asp:HiddenField ID=\"hfChildSurfaceId\" runat=\"server\" Value=\"{1}\" />", f.surfaceFieldName, child.recId)
+                + head + "</tr></thead><tbody></HeaderTemplate><ItemTemplate><tr>" + row + "</tr></ItemTemplate><FooterTemplate></tbody><tfoot><tr>" + foot
+                + "</tr></tfoot></table></FooterTemplate></asp:Repeater></asp:Panel></div>";
+        }
+
+        /// <summary>A row-action column of a child grid: th{name} and tf{name}, which rptSurfaceChildGrid_ItemDataBound shows by the grid options.</summary>
+        private static void ChildColumn(StringBuilder head, StringBuilder row, StringBuilder foot, string name, string title, string cell)
+        {
+            head.AppendFormat("<th id=\"th{0}\" runat=\"server\">{1}</th>", name, title);
+            row.Append(cell);
+            foot.AppendFormat("<td id=\"tf{0}\" runat=\"server\"></td>", name);
         }
 
         /// <summary>The cell of a field in a grid row: its value in the query table, shown as GridText shows it.</summary>
