@@ -80,6 +80,25 @@ public partial class Canvas : System.Web.UI.Page
         return new LiteralControl();
     }
 
+    /// <summary>
+    /// The form of a child's child sits in the Sub pop-up, where its code closes the pop-up after a save or posts
+    /// again to list what it saved: its saves post back in the pop-up, not the whole page as a form on its own does.
+    /// </summary>
+    protected override void OnPreRender(EventArgs e)
+    {
+        base.OnPreRender(e);
+        foreach (Control form in plcChildAppSub.Controls)
+        {
+            // and they post for the page's panels (Mono renders no panel inside another it renders)
+            UpdatePanel buttons = form.FindControl("upButtons") as UpdatePanel;
+            if (buttons != null)
+                buttons.ChildrenAsTriggers = false;
+            foreach (string id in new[] { "btnSave", "btnSaveAndNew", "btnSaveBack" })
+                if (form.FindControl(id) != null)
+                    smCanvas.RegisterAsyncPostBackControl(form.FindControl(id));
+        }
+    }
+
     /// <summary>A button that validates posts back only when its validators pass (as the browser checks them first).</summary>
     protected override void RaisePostBackEvent(IPostBackEventHandler sourceControl, string eventArgument)
     {
