@@ -1,0 +1,139 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace SiteTests
+{
+    /// <summary>
+    /// Child surfaces: the consultations of a patient listed in the patient's form (a Grid field), a consultation
+    /// opened, saved, copied and deleted from there, and the prescriptions of a consultation in the Sub pop-up.
+    /// Tests that change consultations work on a patient of their own.
+    /// </summary>
+    public class SurfaceChildTests
+    {
+        private static Browser OpenApp()
+        {
+            return new Browser().SignIn("staff@example.com", "staff-pass").Get("/pages/patients");
+        }
+
+        private static string Target(Browser browser, string pattern)
+        {
+            string target = Regex.Match(browser.Html, "__doPostBack\\(&#39;(" + pattern + ")&#39;").Groups[1].Value;
+            Assert.NotEqual("", target);
+            return target;
+        }
+
+        /// <summary>The rows and then the footer of a grid, each the text of its cells joined by "|".</summary>
+        private static List<string> Rows(Browser browser, string gridId)
+        {
+            string grid = Regex.Match(browser.Html, "<table[^>]*id=\"" + gridId + "\">(.*?)</table>", RegexOptions.Singleline).Groups[1].Value;
+            return Regex.Matches(Regex.Replace(grid, "<thead>.*?</thead>", "", RegexOptions.Singleline), "<tr>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>()
+                .Select(r => string.Join("|", Regex.Matches(r.Groups[1].Value, "<td[^>]*>(.*?)</td>", RegexOptions.Singleline).Cast<Match>()
+                    .Select(c => WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(c.Groups[1].Value, "<[^>]+>", " "), "\\s+", " ").Trim())))).ToList();
+        }
+
+        /// <summary>A new patient, saved by the New of its consultations grid, which opens the new consultation's form.</summary>
+        private static Browser NewPatientsConsultation(string surname)
+        {
+            var browser = OpenApp();
+            browser.PostBack(null, null, Target(browser, "[^&]*\\$btnNew"));
+            browser.PostBack(new Dictionary<string, string> { { browser.Field("Surname"), surname } }, null, Target(browser, "patients\\$btnNewChild_[^&]*"));
+            Assert.Equal("/pages/patients", browser.Path);
+            Assert.Contains("<h2 class=\"surface-title\">Consultations</h2>", browser.Html);
+            return browser;
+        }
+
+        private static Browser SaveConsultation(Browser browser, string date, string reason, string fee)
+        {
+            return browser.PostBack(new Dictionary<string, string> {
+                { browser.Field("ConsultationDate"), date }, { browser.Field("Reason"), reason }, { browser.Field("Fee"), fee } }, browser.Field("btnSaveBack"));
+        }
+
+        /// <summary>The patient's form again, opened on the patient: the consultations Save or Cancel left.</summary>
+        private static void AssertBackOnPatient(Browser browser, string surname)
+        {
+            Assert.Matches("<input[^>]*value=\"" + surname + "\"[^>]*name=\"patients\\$Surname\"", browser.Html);
+            Assert.Contains("$('#modSurfaceFormpatients').modal();", browser.Html);
+        }
+
+        [Fact]
+        public void ChildRowsAreListedInTheParentFormWithTheirTotal()
+        {
+            var browser = OpenApp();
+            browser.PostBack(null, null, Target(browser, "[^&]*\\$rptSurfaceGrid\\$ctl01\\$lnkEdit"));
+            Assert.Equal(new[] { "05/03/2024|Check-up|350.00|View|Edit Save|Copy|Delete Cancel", "10/04/2024|Flu|420.50|View|Edit Save|Copy|Delete Cancel", "||770.50||||" },
+                Rows(browser, "gridConsultations"));
+        }
+
+        [Fact]
+        public void NewChildIsSavedUnderItsParentOnly()
+        {
+            var browser = NewPatientsConsultation("Childnew");
+            // the field that holds the parent, hidden, is not an input of the form
+            Assert.DoesNotContain("name=\"consultations$ParentSurfaceItemId\"", browser.Html);
+
+            SaveConsultation(browser, "02/07/2024", "Sprain", "275.5");
+            AssertBackOnPatient(browser, "Childnew");
+            Assert.Equal(new[] { "02/07/2024|Sprain|275.50|View|Edit Save|Copy|Delete Cancel", "||275.50||||" }, Rows(browser, "gridConsultations"));
+
+            var other = OpenApp();
+            other.PostBack(null, null, Target(other, "[^&]*\\$rptSurfaceGrid\\$ctl01\\$lnkEdit"));
+            Assert.DoesNotContain(Rows(other, "gridConsultations"), r => r.Contains("Sprain"));
+        }
+
+        [Fact]
+        public void ChildIsEditedCopiedAndCancelled()
+        {
+            var browser = SaveConsultation(NewPatientsConsultation("Childedit"), "03/07/2024", "Cough", "300");
+            browser.PostBack(null, null, Target(browser, "[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkEdit"));
+            browser.PostBack(new Dictionary<string, string> { { browser.Field("Reason"), "Dry cough" } }, browser.Field("btnSaveBack"));
+            Assert.Equal("03/07/2024|Dry cough|300.00|View|Edit Save|Copy|Delete Cancel", Rows(browser, "gridConsultations")[0]);
+
+            // a copy opens the form filled from the consultation and saves a new one
+            browser.PostBack(null, null, Target(browser, "[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkClone"));
+            browser.PostBack(new Dictionary<string, string> { { browser.Field("Fee"), "150" } }, browser.Field("btnSaveBack"));
+            Assert.Equal(new[] { "03/07/2024|Dry cough|300.00|View|Edit Save|Copy|Delete Cancel", "03/07/2024|Dry cough|150.00|View|Edit Save|Copy|Delete Cancel", "||450.00||||" },
+                Rows(browser, "gridConsultations"));
+
+            browser.PostBack(null, null, Target(browser, "[^&]*rptconsultationsChild0Consultations\\$ctl02\\$lnkEdit"));
+            browser.PostBack(new Dictionary<string, string> { { browser.Field("Reason"), "Not kept" } }, browser.Field("btnCancel"));
+            AssertBackOnPatient(browser, "Childedit");
+            Assert.DoesNotContain(Rows(browser, "gridConsultations"), r => r.Contains("Not kept"));
+        }
+
+        [Fact]
+        public void DeletedChildLeavesTheGridAndTheTotal()
+        {
+            var browser = SaveConsultation(NewPatientsConsultation("Childdelete"), "04/07/2024", "Rash", "100");
+            browser.PostBack(null, null, Target(browser, "patients\\$btnNewChild_[^&]*"));
+            SaveConsultation(browser, "05/07/2024", "Burn", "60");
+            browser.PostBack(null, null, Target(browser, "[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkRemove"));
+            Assert.Equal(new[] { "05/07/2024|Burn|60.00|View|Edit Save|Copy|Delete Cancel", "||60.00||||" }, Rows(browser, "gridConsultations"));
+        }
+
+        [Fact]
+        public void SubChildIsSavedInThePopUpAndEditedInItsRow()
+        {
+            var browser = SaveConsultation(NewPatientsConsultation("Childsub"), "06/07/2024", "Fever", "80");
+            browser.PostBack(null, null, Target(browser, "[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkEdit"));
+            browser.PostBack(null, null, Target(browser, "consultations\\$btnNewChild_[^&]*"));
+            Assert.Contains("$('#modChildAppSub').modal();", browser.Html);
+
+            // Save asks for a postback that lists the saved prescription in the consultation's form
+            browser.PostBack(new Dictionary<string, string> { { browser.Field("prescriptions0$Medicine"), "Paracetamol" } }, browser.Field("prescriptions0$btnSave"));
+            Assert.Contains("forcePostBack('prescriptions0_pnlSurfaceForm');", browser.Html);
+            browser.PostBack();
+            Assert.Equal(new[] { "Paracetamol|||Edit Save|Delete Cancel", "|||" }, Rows(browser, "gridPrescriptions"));
+
+            // the prescriptions grid edits its rows in place (in a form that has no pop-up open: it lists its rows again at each postback)
+            browser.PostBack(null, browser.Field("btnCancel"));
+            browser.PostBack(null, null, Target(browser, "[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkEdit"));
+            browser.PostBack(null, null, Target(browser, "[^&]*rptprescriptionsChild0Prescriptions\\$ctl01\\$lnkEdit"));
+            browser.PostBack(new Dictionary<string, string> { { browser.Field("rptprescriptionsChild0Prescriptions$ctl01$Dosage"), "500 mg" } }, null,
+                Target(browser, "[^&]*rptprescriptionsChild0Prescriptions\\$ctl01\\$lnkSaveRow"));
+            Assert.Equal("Paracetamol|500 mg||Edit Save|Delete Cancel", Rows(browser, "gridPrescriptions")[0]);
+        }
+    }
+}
