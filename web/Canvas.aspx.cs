@@ -68,35 +68,16 @@ public partial class Canvas : System.Web.UI.Page
                 surfaceHandler.BuildSurfaceAppTemplate(surface, controlPath + template.control, surfacePath, true);
             if (!IsPostBack && parcel == null)
                 Session["SurfaceControlParcel"] = new oSurfaceControlParcel { SurfaceApp = surface, SurfaceAppItem = new oSurfaceItem { surfaceId = surface.recId } };
+            // in form mode the page is the app's form (an item reopened after a redirect): a modal app's form opens at once
+            if (formMode && surface.isModal)
+                ScriptManager.RegisterStartupScript(this, GetType(), "showSurfaceFormModal", "$('#modSurfaceForm" + surface.name + "').modal();", true);
             // the form's validators first render in a partial update, which does not bring their script
             ClientScript.RegisterClientScriptResource(typeof(BaseValidator), "WebUIValidation_2.0.js");
             Control app = LoadControl(file);
             app.ID = surface.name;
-            // in form mode the page is the app's form (an item reopened after a redirect): a modal app's form opens at once
-            if (formMode && surface.isModal)
-                ScriptManager.RegisterStartupScript(this, GetType(), "showSurfaceFormModal", "$('#modSurfaceForm" + surface.name + "').modal();", true);
             return app;
         }
         return new LiteralControl();
-    }
-
-    /// <summary>
-    /// The form of a child's child sits in the Sub pop-up, where its code closes the pop-up after a save or posts
-    /// again to list what it saved: its saves post back in the pop-up, not the whole page as a form on its own does.
-    /// </summary>
-    protected override void OnPreRender(EventArgs e)
-    {
-        base.OnPreRender(e);
-        foreach (Control form in plcChildAppSub.Controls)
-        {
-            // and they post for the page's panels (Mono renders no panel inside another it renders)
-            UpdatePanel buttons = form.FindControl("upButtons") as UpdatePanel;
-            if (buttons != null)
-                buttons.ChildrenAsTriggers = false;
-            foreach (string id in new[] { "btnSave", "btnSaveAndNew", "btnSaveBack" })
-                if (form.FindControl(id) != null)
-                    smCanvas.RegisterAsyncPostBackControl(form.FindControl(id));
-        }
     }
 
     /// <summary>A button that validates posts back only when its validators pass (as the browser checks them first).</summary>
@@ -110,5 +91,23 @@ public partial class Canvas : System.Web.UI.Page
                 return;
         }
         base.RaisePostBackEvent(sourceControl, eventArgument);
+    }
+
+    /// <summary>
+    /// The form of a child's child sits in the Sub pop-up, where its code closes the pop-up after a save or posts
+    /// again to list what it saved: its saves post back in the pop-up, not the whole page as a form on its own does.
+    /// </summary>
+    protected void Page_PreRender(object sender, EventArgs e)
+    {
+        foreach (Control form in plcChildAppSub.Controls)
+        {
+            // and they post for the page's panels (Mono renders no panel inside another it renders)
+            UpdatePanel buttons = form.FindControl("upButtons") as UpdatePanel;
+            if (buttons != null)
+                buttons.ChildrenAsTriggers = false;
+            foreach (string id in new[] { "btnSave", "btnSaveAndNew", "btnSaveBack" })
+                if (form.FindControl(id) != null)
+                    smCanvas.RegisterAsyncPostBackControl(form.FindControl(id));
+        }
     }
 }
