@@ -9,6 +9,8 @@ using framework_business;
 public partial class Canvas : System.Web.UI.Page
 {
     private const string controlPath = "~/controls/", surfacePath = "~/controls/surface/";
+    // the buttons after whose postback a surface grid shows its rows again (see RaisePostBackEvent)
+    private static readonly string[] gridChanges = { "btnSave", "btnSaveAndNew", "btnSaveSingle", "lnkSave", "lnkRemove", "lnkSaveRow", "lnkCancel", "btnLinkUser" };
 
     protected void Page_Init(object sender, EventArgs e)
     {
@@ -70,6 +72,9 @@ public partial class Canvas : System.Web.UI.Page
                 Session["SurfaceControlParcel"] = new oSurfaceControlParcel { SurfaceApp = surface, SurfaceAppItem = new oSurfaceItem { surfaceId = surface.recId } };
             // the form's validators first render in a partial update, which does not bring their script
             ClientScript.RegisterClientScriptResource(typeof(BaseValidator), "WebUIValidation_2.0.js");
+            // the form's own redirect to form mode shows its item: the form of a modal app opens at once
+            if (formMode && !IsPostBack && surface.isModal)
+                ScriptManager.RegisterStartupScript(this, GetType(), "showSurfaceFormModal", "$('#modSurfaceForm" + surface.name + "').modal();", true);
             Control app = LoadControl(file);
             app.ID = surface.name;
             return app;
@@ -77,7 +82,11 @@ public partial class Canvas : System.Web.UI.Page
         return new LiteralControl();
     }
 
-    /// <summary>A button that validates posts back only when its validators pass (as the browser checks them first).</summary>
+    /// <summary>
+    /// A button that validates posts back only when its validators pass (as the browser checks them first).
+    /// A surface grid is bound to its data source on the first load only: after a postback that saves or deletes items
+    /// or ends the edit of its rows, it is bound again to show the current rows.
+    /// </summary>
     protected override void RaisePostBackEvent(IPostBackEventHandler sourceControl, string eventArgument)
     {
         IButtonControl button = sourceControl as IButtonControl;
@@ -88,5 +97,15 @@ public partial class Canvas : System.Web.UI.Page
                 return;
         }
         base.RaisePostBackEvent(sourceControl, eventArgument);
+        Control source = sourceControl as Control;
+        if (source != null && Array.IndexOf(gridChanges, source.ID) >= 0)
+            for (Control form = source.Parent; form != null; form = form.Parent)
+                if (form is ISurfaceBase)
+                {
+                    Repeater grid = form.FindControl("rptSurfaceGrid") as Repeater;
+                    if (grid != null)
+                        grid.DataBind();
+                    break;
+                }
     }
 }

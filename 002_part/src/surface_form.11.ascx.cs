@@ -170,7 +170,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                 if (e.Item.FindControl("thUserLink") != null) { ((System.Web.UI.HtmlControls.HtmlTableCell)e.Item.FindControl("thUserLink")).Visible = (this.SurfaceApp.linkUser && (user.userType >= 4)); }
 
                 //Set the visibility on all GridView Columns based on the user's access level
-                foreach (oSurfaceField field in this.MainFieldTable.Select("surfaceFieldTypeId=" + 22).AsEnumerable().Cast<oSurfaceField>())
+                foreach (oSurfaceField field in this.MainFieldTable.Select("surfaceFieldTypeId=" + 22).Select(r => (oSurfaceField)utils.ConvertDataRow(r, typeof(oSurfaceField))))
                 {
                     // Type 22 fields are grid columns. A column shows when userType is at least
                     // the field's accessLevel, e.g. accessLevel 3 is shown to userType 3 and
@@ -196,7 +196,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                 if (e.Item.FindControl("tfUserLink") != null) { ((System.Web.UI.HtmlControls.HtmlTableCell)e.Item.FindControl("tfUserLink")).Visible = (this.SurfaceApp.linkUser && (user.userType >= 4)); }
 
                 //Set the visibility on all GridView Columns based on the user's access level
-                foreach (oSurfaceField field in this.MainFieldTable.Select("surfaceFieldTypeId=" + 22).AsEnumerable().Cast<oSurfaceField>())
+                foreach (oSurfaceField field in this.MainFieldTable.Select("surfaceFieldTypeId=" + 22).Select(r => (oSurfaceField)utils.ConvertDataRow(r, typeof(oSurfaceField))))
                 {
                     // Same rule as the header, with cells found as "tf" plus the field name.
                     if (e.Item.FindControl("tf" + field.surfaceFieldName) != null) { ((HtmlTableCell)e.Item.FindControl("tf" + field.surfaceFieldName)).Visible = (user.userType >= field.accessLevel); }

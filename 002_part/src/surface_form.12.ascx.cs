@@ -817,7 +817,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
     protected void lnkRefresh_Click(object sender, EventArgs e)
     {
         //repopulate surface
-        PopulateSurfaceForm(base.SurfaceAppItem, false);
+        PopulateSurfaceForm(base.SurfaceAppItem ?? new oSurfaceItem { surfaceId = SurfaceApp.recId }, base.SurfaceAppItem == null);
 
         //display panel
         TogglePanels("pnlSurfaceForm");

@@ -205,6 +205,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                 SurfaceAppItem = si;
                 SurfaceAppItemId = si.recId;
                 ActiveTabPanel = string.Empty;
+                IsClone = false;
 
                 switch ((pNums.SurfaceGridEditType)(Enum.ToObject(typeof(pNums.SurfaceGridEditType), SurfaceAppGridEditTypeId)))
                 {

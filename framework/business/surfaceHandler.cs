@@ -263,44 +263,57 @@ namespace framework_business
             oSurfaceGridOptions options = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", surface.recId.ToString(), "", "pal_", false)
                 .Cast<oSurfaceGridOptions>().LastOrDefault() ?? new oSurfaceGridOptions();
             List<oSurfaceField> columns = fields.Where(f => f.isGrid && !IsTab(f) && !Is(f, FieldType.Group, FieldType.Scroller, FieldType.Grid)).ToList();
+            bool inPlace = options.surfaceGridEditTypeId == (int)pNums.SurfaceGridEditType.RowEdit || options.surfaceGridEditTypeId == (int)pNums.SurfaceGridEditType.WholeGrid;
             StringBuilder head = new StringBuilder(), row = new StringBuilder(), foot = new StringBuilder();
             foreach (oSurfaceField c in columns)
             {
                 head.AppendFormat("<th id=\"th{0}\" runat=\"server\">{1}</th>", c.surfaceFieldName, HttpUtility.HtmlEncode(c.surfaceFieldDisplay));
-                row.AppendFormat("<td id=\"td{0}\" runat=\"server\"><asp:Label ID=\"lbl{0}\" runat=\"server\" Text='{1}' /><asp:Label ID=\"lblToSort{0}\" runat=\"server\" CssClass=\"noShow\" /></td>",
-                    c.surfaceFieldName, Cell(c));
+                if (Is(c, FieldType.Button))
+                    // a button column shows from the field's access level, as rptSurfaceGrid_ItemDataBound shows its th and tf
+                    row.AppendFormat("<td id=\"td{0}\" runat=\"server\" Visible='<%# framework_business.handler.ReturnUser().userType >= {1} %>'><asp:LinkButton ID=\"{0}\" runat=\"server\" Text=\"{2}\" CommandArgument='<%# Eval(\"itemId\") %>' CausesValidation=\"false\" /></td>",
+                        c.surfaceFieldName, c.accessLevel, Attr(c.surfaceFieldDisplay));
+                else
+                    row.AppendFormat("<td id=\"td{0}\" runat=\"server\">{1}</td>", c.surfaceFieldName, RowCell(c, inPlace));
                 foot.AppendFormat("<td id=\"tf{0}\" runat=\"server\"></td>", c.surfaceFieldName);
+            }
+            if (options.showWizardStatus)
+            {
+                head.Append("<th id=\"thStatus\" runat=\"server\">Status</th>");
+                row.Append("<td id=\"tdStatus\" runat=\"server\" Visible='<%# MainGridOptions.showWizardStatus %>'><%# framework_business.surfaceHandler.WizardStatus(Eval(\"itemId\")) %></td>");
+                foot.Append("<td id=\"tfStatus\" runat=\"server\"></td>");
             }
             if (surface.linkUser)
             {
-                head.Append("<th id=\"thUserLink\" runat=\"server\"></th>");
-                row.Append("<td id=\"tdUserLink\" runat=\"server\"><asp:LinkButton ID=\"lnkUserLink\" runat=\"server\" CssClass=\"fa fa-users\" CommandArgument='<%# Eval(\"itemId\") %>' OnClick=\"lnkUserLink_Click\" CausesValidation=\"false\" /></td>");
+                head.Append("<th id=\"thUserLink\" runat=\"server\">Users</th>");
+                row.Append("<td id=\"tdUserLink\" runat=\"server\"><asp:LinkButton ID=\"lnkUserLink\" runat=\"server\" Text=\"Users\" CssClass=\"fa fa-users\" CommandArgument='<%# Eval(\"itemId\") %>' OnClick=\"lnkUserLink_Click\" CausesValidation=\"false\" /></td>");
                 foot.Append("<td id=\"tfUserLink\" runat=\"server\"></td>");
             }
             if (options.allowView)
             {
                 head.Append("<th id=\"thView\" runat=\"server\">View</th>");
-                row.Append("<td><asp:LinkButton ID=\"lnkView\" runat=\"server\" Text=\"View\" CommandArgument='<%# Eval(\"itemId\") %>' OnClick=\"lnkView_Click\" CausesValidation=\"false\" /></td>");
+                row.Append("<td id=\"tdView\" runat=\"server\" Visible='<%# " + Shows("allowView", "viewAccessType") + " %>'><asp:LinkButton ID=\"lnkView\" runat=\"server\" Text=\"View\" CommandArgument='<%# Eval(\"itemId\") %>' OnClick=\"lnkView_Click\" CausesValidation=\"false\" /></td>");
                 foot.Append("<td id=\"tfView\" runat=\"server\"></td>");
             }
             if (options.allowEdit)
             {
                 head.Append("<th id=\"thEdit\" runat=\"server\">Edit</th>");
-                row.Append("<td id=\"tdEdit\" runat=\"server\"><asp:LinkButton ID=\"lnkEdit\" runat=\"server\" Text=\"Edit\" CommandArgument='<%# Eval(\"itemId\") %>' OnClick=\"lnkEdit_Click\" CausesValidation=\"false\" />"
+                row.Append("<td id=\"tdEdit\" runat=\"server\" Visible='<%# " + Shows("allowEdit", "editAccessType") + " %>'><asp:LinkButton ID=\"lnkEdit\" runat=\"server\" Text=\"Edit\" CommandArgument='<%# Eval(\"itemId\") %>' OnClick=\"lnkEdit_Click\" CausesValidation=\"false\" />"
                     + "<asp:LinkButton ID=\"lnkSaveRow\" runat=\"server\" Text=\"Save\" CssClass=\"noShow\" OnClick=\"lnkSaveRow_Click\" CausesValidation=\"false\" /></td>");
                 foot.Append("<td id=\"tfEdit\" runat=\"server\"></td>");
             }
             if (options.allowClone)
             {
                 head.Append("<th id=\"thClone\" runat=\"server\">Copy</th>");
-                row.Append("<td id=\"tdClone\" runat=\"server\"><asp:LinkButton ID=\"lnkClone\" runat=\"server\" Text=\"Copy\" CommandArgument='<%# Eval(\"itemId\") %>' OnClick=\"lnkClone_Click\" CausesValidation=\"false\" /></td>");
+                row.Append("<td id=\"tdClone\" runat=\"server\" Visible='<%# " + Shows("allowClone", "cloneAccessType") + " %>'><asp:LinkButton ID=\"lnkClone\" runat=\"server\" Text=\"Copy\" CommandArgument='<%# Eval(\"itemId\") %>' OnClick=\"lnkClone_Click\" CausesValidation=\"false\" /></td>");
                 foot.Append("<td id=\"tfClone\" runat=\"server\"></td>");
             }
             if (options.allowRemove)
             {
+                // lnkCancel_Click takes the link's parent for its row: this cell is no server control, its links hide instead
+                string shows = Shows("allowRemove", "removeAccessType");
                 head.Append("<th id=\"thRemove\" runat=\"server\">Delete</th>");
-                row.Append("<td><asp:LinkButton ID=\"lnkRemove\" runat=\"server\" Text=\"Delete\" CommandArgument='<%# Eval(\"itemId\") %>' OnClick=\"lnkRemove_Click\" CausesValidation=\"false\" OnClientClick=\"return confirm('Delete this item?');\" />"
-                    + "<asp:LinkButton ID=\"lnkCancel\" runat=\"server\" Text=\"Cancel\" CssClass=\"noShow\" OnClick=\"lnkCancel_Click\" CausesValidation=\"false\" /></td>");
+                row.Append("<td class='<%# " + shows + " ? \"\" : \"noShow\" %>'><asp:LinkButton ID=\"lnkRemove\" runat=\"server\" Text=\"Delete\" CommandArgument='<%# Eval(\"itemId\") %>' OnClick=\"lnkRemove_Click\" CausesValidation=\"false\" OnClientClick=\"return confirm('Delete this item?');\" Visible='<%# " + shows + " %>' />"
+                    + "<asp:LinkButton ID=\"lnkCancel\" runat=\"server\" Text=\"Cancel\" CssClass=\"noShow\" OnClick=\"lnkCancel_Click\" CausesValidation=\"false\" Visible='<%# " + shows + " %>' /></td>");
                 foot.Append("<td id=\"tfRemove\" runat=\"server\"></td>");
             }
             return "<asp:ObjectDataSource ID=\"odsSurfaceGrid\" runat=\"server\" TypeName=\"framework_business.surfaceHandler\" SelectMethod=\"GetSurfaceGridData\">"
@@ -309,6 +322,52 @@ namespace framework_business
                 + "<HeaderTemplate><table class=\"table table-striped surface-grid-table\" id=\"grid" + surface.name + "\"><thead><tr>" + head + "</tr></thead><tbody></HeaderTemplate>\n"
                 + "<ItemTemplate><tr>" + row + "</tr></ItemTemplate>\n"
                 + "<FooterTemplate></tbody><tfoot><tr>" + foot + "</tr></tfoot></table></FooterTemplate>\n</asp:Repeater>\n";
+        }
+
+        /// <summary>The rule by which rptSurfaceGrid_ItemDataBound shows the th and tf of an action column, for its cells in the rows.</summary>
+        private static string Shows(string allow, string accessType)
+        {
+            return "MainGridOptions." + allow + " && framework_business.handler.ReturnUser().userType >= MainGridOptions." + accessType;
+        }
+
+        /// <summary>
+        /// A field's cell in a grid row: its label; in a grid that edits in place (edit types 2 and 3) also the inputs that
+        /// SetRowMode, ToggleGridEdit and SaveSurfaceGrid look up for its type, hidden until they show them and holding the
+        /// row's value (a box shows it in the read-only box lblchk{name}, a list keeps its item id in sel{name}).
+        /// </summary>
+        private static string RowCell(oSurfaceField c, bool inPlace)
+        {
+            string n = c.surfaceFieldName, label = "<asp:Label ID=\"lbl" + n + "\" runat=\"server\" Text='" + Cell(c) + "' />";
+            string sort = "<asp:Label ID=\"lblToSort" + n + "\" runat=\"server\" CssClass=\"noShow\" />", cell = label + sort;
+            if (!inPlace)
+                return cell;
+            Func<int, string> value = type => "'<%# framework_business.surfaceHandler.GridText(Container.DataItem, \"" + n + "\", " + type + ") %>'";
+            string box = "<asp:TextBox ID=\"" + n + "\" runat=\"server\" CssClass=\"form-control{0}\" Text=" + value(c.surfaceFieldTypeId) + "{1} />";
+            if (Is(c, FieldType.Checkbox))
+                return sort + string.Format("<asp:CheckBox ID=\"lblchk{0}\" runat=\"server\" Enabled=\"false\" Checked={1} /><asp:CheckBox ID=\"{0}\" runat=\"server\" CssClass=\"noShow\" Checked={1} />",
+                    n, value(c.surfaceFieldTypeId).Replace(") %>", ") == \"Yes\" %>"));
+            if (Is(c, FieldType.Date))
+                return cell + "<div id=\"dvdt" + n + "\" runat=\"server\" class=\"input-group date noShow\">" + string.Format(box, "", "") + "</div>";
+            if (Is(c, FieldType.RichTextArea))
+                return cell + string.Format(box, " noShow", " TextMode=\"MultiLine\"");
+            if (Is(c, FieldType.DropDown, FieldType.DatePickMY, FieldType.DropDownPlusText, FieldType.DB1Manual, FieldType.Lookup))
+                return cell + "<div id=\"div" + n + "\" runat=\"server\" class=\"noShow\"><asp:DropDownList ID=\"" + n + "\" runat=\"server\" CssClass=\"form-control\">" + LookupItems(c, true) + "</asp:DropDownList>"
+                    + (Is(c, FieldType.DropDownPlusText) || Reason(c) != "" ? "<asp:TextBox ID=\"reason" + n + "\" runat=\"server\" CssClass=\"form-control\" placeholder=\"Reason\" />" : "")
+                    + "</div><asp:TextBox ID=\"sel" + n + "\" runat=\"server\" CssClass=\"noShow\" Text=" + value((int)FieldType.Text) + " />";
+            if (Is(c, FieldType.MultiPicklist, FieldType.LookupMulti))
+                return cell + "<asp:ListBox ID=\"" + n + "\" runat=\"server\" CssClass=\"form-control\" SelectionMode=\"Multiple\" Visible=\"false\">" + LookupItems(c, false) + "</asp:ListBox>";
+            if (c.isCurrency && Is(c, FieldType.Currency, FieldType.Decimal))
+                return "<div runat=\"server\" class=\"input-group\">" + label + "</div>" + sort + "<div runat=\"server\" class=\"input-group noShow\">" + string.Format(box, "", "") + "</div>";
+            if (Is(c, FieldType.Text, FieldType.Number, FieldType.Currency, FieldType.Decimal, FieldType.Dynamic, FieldType.Document, FieldType.Tag))
+                return cell + string.Format(box, " noShow", "");
+            return cell;
+        }
+
+        /// <summary>The wizard status of a grid row's item: Completed, else In progress.</summary>
+        public static string WizardStatus(object itemId)
+        {
+            oSurfaceItem item = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", Convert.ToString(itemId), "", "pal_", false).Cast<oSurfaceItem>().FirstOrDefault();
+            return item == null ? "" : item.isWizardCompleted ? "Completed" : "In progress";
         }
     }
 }

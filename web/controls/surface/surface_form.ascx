@@ -96,9 +96,9 @@
     <div class="modal-body"><asp:Literal ID="litModCleanBody" runat="server" /></div>
 </div></div></div>
 
-<%-- Users linked to an item --%>
+<%-- Users linked to an item (the userLink control links them; ddUserLink is filled only by BindUsersToLink, which nothing calls) --%>
 <div class="modal fade" id="modUserLinks<%= SurfaceApp == null ? "" : SurfaceApp.name %>" tabindex="-1"><div class="modal-dialog"><div class="modal-content">
-    <div class="modal-body"><uc:userLink ID="userLink" runat="server" /><asp:DropDownList ID="ddUserLink" runat="server" CssClass="form-control" /></div>
+    <div class="modal-body"><uc:userLink ID="userLink" runat="server" /><asp:DropDownList ID="ddUserLink" runat="server" CssClass="form-control" Visible="false" /></div>
 </div></div></div>
 
 <%-- Notes and files of an item --%>
