@@ -109,3 +109,20 @@ INSERT INTO pal_oSurfaceItemCode (userId, prefix, startNumber, endNumber, status
   SELECT recId, 'P', 1001, 1999, 'Active' FROM pal_oUser WHERE email = 'admin@example.com';
 
 INSERT INTO pal_oCanvas (name, moduleId, surfaceId) VALUES ('patientinformation', 10, @app);
+
+-- Sum on save: a patient's consultation fees, the total of the Fee of the patient's consultations (actionValue the child
+-- app, actionSource its field), listed in the patients grid; Naidoo's stored total is that of the consultations of db/08.
+SET @patients = (SELECT recId FROM pal_oSurface WHERE name = 'patients');
+SET @consultations = (SELECT recId FROM pal_oSurface WHERE name = 'consultations');
+INSERT INTO pal_oSurfaceField (surfaceId, parentId, surfaceFieldTypeId, surfaceFieldName, surfaceFieldDisplay, sequence, isGrid, actionType, action, actionSource, actionValue)
+  SELECT @patients, g.recId, 35, 'Fees', 'Consultation fees', 9, 1, 6, (SELECT recId FROM pal_oSurfaceAction WHERE action = 'Sum'), fee.recId, @consultations
+  FROM pal_oSurfaceField g JOIN pal_oSurfaceField fee ON fee.surfaceId = @consultations AND fee.surfaceFieldName = 'Fee'
+  WHERE g.surfaceId = @patients AND g.surfaceFieldName = 'PatientDetails';
+SET @fees = LAST_INSERT_ID();
+SET @naidoo = (SELECT MIN(recId) FROM pal_oSurfaceItem WHERE surfaceId = @patients);
+INSERT INTO pal_oSurfaceFieldData (surfaceId, surfaceItemId, surfaceFieldID, surfaceFieldValueDecimal)
+  VALUES (@patients, @naidoo, @fees, 770.50);
+SET @query = CONCAT('ALTER TABLE pal_surfaceQuery', @patients, ' ADD COLUMN Fees TEXT NULL');
+PREPARE statement FROM @query; EXECUTE statement; DEALLOCATE PREPARE statement;
+SET @query = CONCAT('UPDATE pal_surfaceQuery', @patients, ' SET Fees = ''770.50'' WHERE itemId = ?');
+PREPARE statement FROM @query; EXECUTE statement USING @naidoo; DEALLOCATE PREPARE statement;

@@ -32,9 +32,9 @@ namespace SiteTests
         }
 
         /// <summary>The rows of the grid, each the text of its cells joined by "|".</summary>
-        private static List<string> Rows(Browser browser)
+        private static List<string> Rows(Browser browser, string gridId = "gridPatientInformation")
         {
-            string grid = Regex.Match(browser.Html, "<table[^>]*id=\"gridPatientInformation\">.*?<tbody>(.*?)</tbody>", RegexOptions.Singleline).Groups[1].Value;
+            string grid = Regex.Match(browser.Html, "<table[^>]*id=\"" + gridId + "\">.*?<tbody>(.*?)</tbody>", RegexOptions.Singleline).Groups[1].Value;
             return Regex.Matches(grid, "<tr>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>()
                 .Select(r => string.Join("|", Regex.Matches(r.Groups[1].Value, "<td[^>]*>(.*?)</td>", RegexOptions.Singleline).Cast<Match>()
                     .Select(c => WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(c.Groups[1].Value, "<[^>]+>", " "), "\\s+", " ").Trim())))).ToList();
@@ -147,6 +147,19 @@ namespace SiteTests
             Save(browser, new Dictionary<string, string> { { Details + "Surname", "Code" + Run }, { Details + "IDNumber", "C" + Run } });
             Assert.Equal("P" + (int.Parse(first.Substring(1)) + 1), Input(browser, Details + "FileNumber"));
             Assert.Contains("|" + first + "|", Row(browser, "Code" + Run));
+        }
+
+        [Fact]
+        public void SumOfTheChildRowsIsStoredAndListedWhenTheParentIsSaved()
+        {
+            // a patient of this test (saved by the New of its consultations) with two consultations, then saved again
+            string surname = "Sum" + Run;
+            var browser = new Browser().SignIn("staff@example.com", "staff-pass").Get("/pages/patients").PostBack(null, null, "ctl00$main$patients$btnNew");
+            string newConsultation = Regex.Match(browser.Html, "__doPostBack\\(&#39;(ctl00\\$main\\$patients\\$btnNewChild_[^&]*)&#39;").Groups[1].Value;
+            browser.PostBack(new Dictionary<string, string> { { browser.Field("Surname"), surname } }, null, newConsultation);
+            Save(browser, new Dictionary<string, string> { { "Reason", "Check-up" }, { "Fee", "100" } }).PostBack(null, null, newConsultation);
+            Save(browser, new Dictionary<string, string> { { "Reason", "Flu" }, { "Fee", "25.50" } }).PostBack(null, browser.Field("btnSaveBack"));
+            Assert.EndsWith("|" + surname + "|||0|0.00|No|125.50|Edit Save|Delete Cancel", Rows(browser, "gridpatients").Single(r => r.Contains("|" + surname + "|")));
         }
 
         [Fact]

@@ -1,7 +1,10 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
+using framework_business;
 using Xunit;
 
 namespace SiteTests
@@ -111,6 +114,27 @@ namespace SiteTests
             SaveConsultation(browser, "05/07/2024", "Burn", "60");
             browser.PostBack(null, null, Target(browser, "[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkRemove"));
             Assert.Equal(new[] { "05/07/2024|Burn|60.00|View|Edit Save|Copy|Delete Cancel", "||60.00||||" }, Rows(browser, "gridConsultations"));
+        }
+
+        [Fact]
+        public void DeletedParentTakesItsChildrenWithIt()
+        {
+            SaveConsultation(NewPatientsConsultation("Childgone"), "07/07/2024", "Sore throat", "90");
+            int patients = SurfaceId("patients"), consultations = SurfaceId("consultations");
+            int patient = (int)xData.GetSurfaceDataAll(patients, false, false).Rows.Cast<DataRow>().Single(r => Convert.ToString(r["Surname"]) == "Childgone")["itemId"];
+            int consultation = (int)xData.GetChildSurfaceQueryData(consultations, patient, 0).Rows.Cast<DataRow>().Single()["itemId"];
+
+            var browser = OpenApp();
+            int row = Rows(browser, "gridpatients").FindIndex(r => r.Contains("|Childgone|"));
+            browser.PostBack(null, null, Target(browser, "[^&]*\\$rptSurfaceGrid\\$ctl" + (row + 1).ToString("00") + "\\$lnkRemove"));
+            Assert.DoesNotContain(Rows(browser, "gridpatients"), r => r.Contains("|Childgone|"));
+            Assert.Empty(xData.GetChildSurfaceQueryData(consultations, patient, 0).Rows);
+            Assert.True(xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", consultation.ToString(), "", "pal_").Cast<oSurfaceItem>().Single().isDeleted);
+        }
+
+        private static int SurfaceId(string name)
+        {
+            return xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "name", name, "", "pal_").Cast<oSurface>().Single().recId;
         }
 
         [Fact]

@@ -48,9 +48,9 @@ namespace SiteTests
         public void GridListsTheSeededItemsWithTheirValues()
         {
             var rows = Rows(OpenApp());
-            Assert.Equal("Mrs|Naidoo|Priya|14/05/1980|3|250.00|Yes|Edit Save|Delete Cancel", rows[0]);
-            Assert.Equal("Mr|Botha|Johan|02/11/1975|1|0.00|No|Edit Save|Delete Cancel", rows[1]);
-            Assert.Equal("Dr|Mokoena|Thandi|30/01/1990|7|1200.50|Yes|Edit Save|Delete Cancel", rows[2]);
+            Assert.Equal("Mrs|Naidoo|Priya|14/05/1980|3|250.00|Yes|770.50|Edit Save|Delete Cancel", rows[0]);
+            Assert.Equal("Mr|Botha|Johan|02/11/1975|1|0.00|No||Edit Save|Delete Cancel", rows[1]);
+            Assert.Equal("Dr|Mokoena|Thandi|30/01/1990|7|1200.50|Yes||Edit Save|Delete Cancel", rows[2]);
         }
 
         [Fact]
@@ -64,7 +64,7 @@ namespace SiteTests
                 { browser.Field("MedicalAid"), "on" }, { browser.Field("Remarks"), "Allergic to penicillin" } }, browser.Field("btnSaveBack"));
 
             // the grid reads the item's row in the query table
-            Assert.Contains("Ms|Dlamini|Sipho|07/08/1985|2|99.95|Yes|Edit Save|Delete Cancel", Rows(browser));
+            Assert.Contains("Ms|Dlamini|Sipho|07/08/1985|2|99.95|Yes||Edit Save|Delete Cancel", Rows(browser));
 
             // the form reads the item's field data
             int row = Rows(browser).FindIndex(r => r.Contains("|Dlamini|"));
@@ -78,7 +78,7 @@ namespace SiteTests
 
             // saved again, the item is updated in place
             browser.PostBack(new Dictionary<string, string> { { browser.Field("Visits"), "3" } }, browser.Field("btnSaveBack"));
-            Assert.Equal("Ms|Dlamini|Sipho|07/08/1985|3|99.95|Yes|Edit Save|Delete Cancel", Rows(browser).Single(r => r.Contains("|Dlamini|")));
+            Assert.Equal("Ms|Dlamini|Sipho|07/08/1985|3|99.95|Yes||Edit Save|Delete Cancel", Rows(browser).Single(r => r.Contains("|Dlamini|")));
         }
 
         [Fact]
