@@ -294,8 +294,9 @@ namespace framework_business
                 if (columns.Contains(field.surfaceFieldName, StringComparer.OrdinalIgnoreCase) || field.surfaceFieldName.Length > 64)
                     continue;
                 string sqlType, valueColumn = ValueColumn(field.surfaceFieldTypeId, out sqlType);
+                // IF NOT EXISTS: two saves at once may both find the column missing
                 if (!existing.Contains(field.surfaceFieldName))
-                    Execute(new MySqlCommand("ALTER TABLE " + table + " ADD COLUMN " + Quote(field.surfaceFieldName) + " " + sqlType + " NULL"));
+                    Execute(new MySqlCommand("ALTER TABLE " + table + " ADD COLUMN IF NOT EXISTS " + Quote(field.surfaceFieldName) + " " + sqlType + " NULL"));
                 // the latest value row of the field; a text field whose text is empty shows the number it may hold instead
                 oSurfaceFieldData value = data.Cast<oSurfaceFieldData>().LastOrDefault(d => d.surfaceFieldID == field.recId);
                 object stored = value == null ? null : typeof(oSurfaceFieldData).GetProperty(valueColumn).GetValue(value, null);
