@@ -18,7 +18,7 @@ mariadbd --datadir="$run/db" --port=3307 --bind-address=127.0.0.1 --socket="$run
 for i in $(seq 120); do mariadb-admin --socket="$run/mysql.sock" ping >/dev/null 2>&1 && break; sleep 0.5; done
 for f in "$root"/db/*.sql; do mariadb --socket="$run/mysql.sock" < "$f"; done
 # the surface app controls generated from the former data are written again on first use
-find "$root/web/controls/surface" -name '*.ascx' ! -name surface_form.ascx ! -name surfaceLookups.ascx ! -name surfaceGrids.ascx -delete 2>/dev/null || true
+find "$root/web/controls/surface" -name '*.ascx' ! -name surface_form.ascx ! -name surfaceLookups.ascx ! -name surfaceGrids.ascx ! -name surface_view.ascx -delete 2>/dev/null || true
 
 nohup mono "$root/stubs/StubServers/bin/StubServers.exe" http://127.0.0.1:8090/ > "$run/stubs.log" 2>&1 &
 echo $! > "$run/stubs.pid"

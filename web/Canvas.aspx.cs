@@ -59,19 +59,24 @@ public partial class Canvas : System.Web.UI.Page
             return new LiteralControl();
         }
         oSurfaceControlParcel parcel = Session["SurfaceControlParcel"] as oSurfaceControlParcel;
-        bool formMode = Request.QueryString["mode"] == "form" && Session["childAppName"] != null;
+        // in view mode the item's app (the canvas's or a child) shows in its view control, {app}_view.ascx: the app
+        // the parcel names on the first load, kept in childAppName for the postbacks
+        string mode = Request.QueryString["mode"];
+        if (mode == "view" && !IsPostBack && parcel != null && parcel.SurfaceApp != null)
+            Session["childAppName"] = parcel.SurfaceApp.name;
+        bool formMode = (mode == "form" || mode == "view") && Session["childAppName"] != null;
         string criteria = formMode ? "name" : "recId", value = formMode ? Session["childAppName"].ToString() : surfaceId.ToString();
         if (!IsPostBack && parcel != null && parcel.SurfaceApp != null && !formMode)
             value = parcel.SurfaceApp.recId.ToString();
         foreach (oSurface surface in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), criteria, value, "", "pal_"))
         {
-            string file = surfacePath + surface.name + (formMode ? "_form.ascx" : ".ascx");
+            string file = surfacePath + surface.name + (!formMode ? ".ascx" : mode == "view" ? "_view.ascx" : "_form.ascx");
             if (!File.Exists(Server.MapPath(file)))
                 surfaceHandler.BuildSurfaceAppTemplate(surface, controlPath + template.control, surfacePath, true);
             if (!IsPostBack && parcel == null)
                 Session["SurfaceControlParcel"] = new oSurfaceControlParcel { SurfaceApp = surface, SurfaceAppItem = new oSurfaceItem { surfaceId = surface.recId } };
             // in form mode the page is the app's form (an item reopened after a redirect): a modal app's form opens at once
-            if (formMode && surface.isModal)
+            if (formMode && mode == "form" && surface.isModal)
                 ScriptManager.RegisterStartupScript(this, GetType(), "showSurfaceFormModal", "$('#modSurfaceForm" + surface.name + "').modal();", true);
             // the form's validators first render in a partial update, which does not bring their script
             ClientScript.RegisterClientScriptResource(typeof(BaseValidator), "WebUIValidation_2.0.js");

@@ -104,7 +104,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
     /// Fills one compare dropdown per column from the first field, by sequence, that is marked both
     /// filter and comparable. If no field qualifies, nothing is bound.
     /// </summary>
-    private void BindCompareDropdowns(oSurface surface, string parentSurface = "")
+    protected void BindCompareDropdowns(oSurface surface, string parentSurface = "")
     {
         try
         {

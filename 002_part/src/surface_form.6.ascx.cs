@@ -223,7 +223,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
     /// Only "pnlSurfaceForm" changes panel visibility. Any other name still refreshes the heading
     /// and hides the result message.
     /// </summary>
-    private void TogglePanels(string panelName)
+    protected void TogglePanels(string panelName)
     {
         if (panelName == "pnlSurfaceForm")
         {
@@ -240,7 +240,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
     /// Switches the header captions, the row buttons and each editable field of every row between
     /// display and inline edit. Fields are read in their configured sequence.
     /// </summary>
-    void ToggleGridEdit(bool editMode, Repeater rptEdit, int itemID, int surfaceId)
+    protected void ToggleGridEdit(bool editMode, Repeater rptEdit, int itemID, int surfaceId)
     {
         try
         {           
@@ -531,7 +531,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
     /// Acts only on the row whose edit button's CommandArgument equals itemId. A missing button or
     /// non-numeric argument throws and goes to the error path.
     /// </summary>
-    void ToggleRowEdit(int itemId, oSurfaceItem item, bool editMode, RepeaterItem rptItem)
+    protected void ToggleRowEdit(int itemId, oSurfaceItem item, bool editMode, RepeaterItem rptItem)
     {
         try
         {

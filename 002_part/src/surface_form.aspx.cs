@@ -16,7 +16,7 @@ using FieldType = framework_business.pNums.FieldType;
 public partial class controls_surface_surface_form : ISurfaceBase
 {
     #region Declarations
-    private const string surfacePath = "~/controls/surface/",
+    protected const string surfacePath = "~/controls/surface/",
     controlPath = "~/controls/",
     tempPath = "~/upload/temp/";
 

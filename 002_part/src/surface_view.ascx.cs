@@ -1,4 +1,3 @@
-using Microsoft.Reporting.WebForms;
 using System;
 using System.Collections.Generic;
 using System.Drawing.Drawing2D;
@@ -14,9 +13,8 @@ using System.Web.UI.WebControls.WebParts;
 
 using fwb = framework_business;
 using flb = framework_library;
-using fws = framework_web;
 
-public partial class controls_surface_surface_view : fwb.ISurfaceBase
+public partial class controls_surface_surface_view : controls_surface_surface_form
 {
     #region Events
 

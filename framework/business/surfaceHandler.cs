@@ -23,9 +23,10 @@ namespace framework_business
         private const string tabsMark = "<%-- surface:tabs --%>", fieldsMark = "<%-- surface:fields --%>", gridMark = "<%-- surface:grid --%>";
         private const string modalsMark = "<%-- surface:modals --%>";
         private const string imagesMark = "<%-- surface:images --%>";
+        private const string viewMark = "<%-- surface:view --%>", compareMark = "<%-- surface:compare --%>";
 
         /// <summary>
-        /// Writes {surfacePath}{app}.ascx (grid and form) and {app}_form.ascx (the form alone) from the template.
+        /// Writes {surfacePath}{app}.ascx (grid and form), {app}_form.ascx (the form alone) and {app}_view.ascx (an item read-only) from the template.
         /// Files that exist are written again only when overwrite is set.
         /// </summary>
         public static void BuildSurfaceAppTemplate(oSurface surface, string templatePath, string surfacePath, bool overwrite)
@@ -47,7 +48,62 @@ namespace framework_business
             Type compiled = overwrite ? Compiled(surfacePath + surface.name + ".ascx") : null;
             Write(HostingEnvironment.MapPath(surfacePath + surface.name + ".ascx"), form.Replace(gridMark, Grid(surface, fields)), overwrite);
             Write(HostingEnvironment.MapPath(surfacePath + surface.name + "_form.ascx"), form.Replace(gridMark, ""), overwrite);
+            Write(HostingEnvironment.MapPath(surfacePath + surface.name + "_view.ascx"), View(surface, fields, form, surfacePath), overwrite);
             AwaitRecompile(surfacePath + surface.name + ".ascx", compiled);
+        }
+
+        /// <summary>
+        /// The view of an item ({app}_view.ascx; its class controls_surface_surface_view extends the surface form): the app's form
+        /// under the view's directive, with the view's own markup (surface_view.ascx) in place of the grid. The view holds the
+        /// Grid and Compare links and the compare panel, so the form's are left out; in it go the app's compare columns and,
+        /// for each Grid field, the child's grid (IDs with _v, as the view's handlers find them) and its compare columns.
+        /// </summary>
+        private static string View(oSurface surface, List<oSurfaceField> fields, string form, string surfacePath)
+        {
+            string view = File.ReadAllText(HostingEnvironment.MapPath(surfacePath + "surface_view.ascx"));
+            string directive = Regex.Match(view, "<%@ Control[^>]*%>").Value;
+            StringBuilder children = new StringBuilder();
+            foreach (oSurfaceField f in fields.Where(x => Is(x, FieldType.Grid)))
+            {
+                string grid = ChildGrid(surface, f), key = surface.recId + "_" + f.surfaceFieldName;
+                if (grid == null)
+                    continue;
+                children.AppendFormat("<div class=\"surface-view-child\"><h4>{0}</h4>\n", HttpUtility.HtmlEncode(f.surfaceFieldDisplay));
+                if (f.isComparable)
+                    children.AppendFormat("<asp:LinkButton ID=\"btnGridViewChild_v{0}\" runat=\"server\" Text=\"Grid\" OnClick=\"btnGridViewChild_Click\" CausesValidation=\"false\" /> "
+                        + "<asp:LinkButton ID=\"btnCompareViewChild_v{0}\" runat=\"server\" Text=\"Compare\" OnClick=\"btnCompareViewChild_Click\" CausesValidation=\"false\" />\n", key);
+                children.Append(grid.Replace("id=\"div" + f.surfaceFieldName + "\"", "id=\"divv" + f.surfaceFieldName + "\"").Replace("ID=\"pnlSurfaceGrid_", "ID=\"pnlSurfaceGrid_v")
+                    .Replace("ID=\"btnNewChild_", "ID=\"btnNewChild_Form").Replace("ID=\"rpt", "ID=\"rptv").Replace("id=\"grid", "id=\"gridv"));
+                if (f.isComparable)
+                    children.Append("\n<asp:Panel ID=\"pnlSurfaceCompare_v" + key + "\" runat=\"server\" Visible=\"false\" CssClass=\"surface-compare row\">"
+                        + CompareColumns(xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "name", f.relationalSurface, "", "pal_", false).Cast<oSurface>().First(), "__" + f.surfaceFieldName, "Child") + "</asp:Panel>");
+                children.Append("</div>\n");
+            }
+            view = view.Replace(directive, "").Replace(compareMark, CompareColumns(surface, "", "")).Replace(viewMark, children.ToString());
+            form = Regex.Replace(form, "<asp:(LinkButton|Panel) ID=\"(lnkGridView|lnkCompareView|pnlSurfaceCompare)\"[^>]*/>", "");
+            return Regex.Replace(form, "<%@ Control[^>]*%>", m => directive).Replace(gridMark, view);
+        }
+
+        /// <summary>
+        /// The columns of a compare panel: the list ddlCompare_{i}__{app}{suffix} that BindCompareDropdowns fills, and the Edit and
+        /// Copy links (lnkEdit..., lnkClone...: their handlers find the list by the link's ID) that the app's grid options allow.
+        /// </summary>
+        private static string CompareColumns(oSurface surface, string suffix, string handler)
+        {
+            oSurfaceGridOptions options = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", surface.recId.ToString(), "", "pal_", false)
+                .Cast<oSurfaceGridOptions>().FirstOrDefault() ?? new oSurfaceGridOptions();
+            StringBuilder columns = new StringBuilder();
+            for (int i = 1; i <= surface.columnCount; i++)
+            {
+                string id = "_" + i + "__" + surface.recId + suffix;
+                columns.AppendFormat("<div class=\"col surface-compare-column\"><asp:DropDownList ID=\"ddlCompare{0}\" runat=\"server\" CssClass=\"form-control\" />", id);
+                if (options.allowEdit)
+                    columns.AppendFormat("<asp:LinkButton ID=\"lnkEdit{0}\" runat=\"server\" Text=\"Edit\" OnClick=\"lnkEditCompare{1}_Click\" CausesValidation=\"false\" /> ", id, handler);
+                if (options.allowClone)
+                    columns.AppendFormat("<asp:LinkButton ID=\"lnkClone{0}\" runat=\"server\" Text=\"Copy\" OnClick=\"lnkCloneCompare{1}_Click\" CausesValidation=\"false\" />", id, handler);
+                columns.Append("</div>");
+            }
+            return columns.ToString();
         }
 
         /// <summary>Writes the app's controls again from the template that oModule 10 names, as the form's BuildControl does.</summary>
