@@ -75,7 +75,7 @@ namespace framework_business
                 children.Append(grid.Replace("id=\"div" + f.surfaceFieldName + "\"", "id=\"divv" + f.surfaceFieldName + "\"").Replace("ID=\"pnlSurfaceGrid_", "ID=\"pnlSurfaceGrid_v")
                     .Replace("ID=\"btnNewChild_", "ID=\"btnNewChild_Form").Replace("ID=\"rpt", "ID=\"rptv").Replace("id=\"grid", "id=\"gridv"));
                 if (f.isComparable)
-                    children.Append("\n<asp:Panel ID=\"pnlSurfaceCompare_v" + key + "\" runat=\"server\" Visible=\"false\" CssClass=\"surface-compare row\">"
+                    children.Append("\n<asp:Panel ID=\"pnlSurfaceCompare_v" + key + "\" runat=\"server\" Visible=\"false\" CssClass=\"surface-compare d-flex\">"
                         + CompareColumns(xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "name", f.relationalSurface, "", "pal_", false).Cast<oSurface>().First(), "__" + f.surfaceFieldName, "Child") + "</asp:Panel>");
                 children.Append("</div>\n");
             }

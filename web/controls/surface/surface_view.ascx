@@ -11,7 +11,7 @@
         <asp:LinkButton ID="lnkGridView" runat="server" Text="Grid" OnClick="lnkGridView_Click" CausesValidation="false" Visible="false" />
         <asp:LinkButton ID="btnViewCancel" runat="server" Text="Cancel" OnClick="btnCancelWizzard_Click" CausesValidation="false" />
     </div>
-    <asp:Panel ID="pnlSurfaceCompare" runat="server" CssClass="surface-compare row"><%-- surface:compare --%></asp:Panel>
+    <asp:Panel ID="pnlSurfaceCompare" runat="server" CssClass="surface-compare d-flex"><%-- surface:compare --%></asp:Panel>
     <asp:Literal ID="litSurfaceView" runat="server" />
     <%-- surface:view --%>
 </asp:Panel>
