@@ -47,3 +47,18 @@ $(document).on('show.bs.modal', '#image-preview', function (e) {
     var link = $(e.relatedTarget);
     $(this).find('img').attr('src', link.data('image')); $(this).find('.modal-title').text(link.data('title')); $(this).find('p').text(link.data('caption'));
 });
+/* A partial update that renders an open pop-up again (the form's, in upSurface) replaces its markup, which leaves it
+   hidden behind its backdrop: it is shown again, unless the update's own scripts show or hide it or show another. */
+(function () {
+    if (!window.Sys || !Sys.WebForms) return;
+    var reopen = {}, modal = $.fn.modal, prm = Sys.WebForms.PageRequestManager.getInstance();
+    var shown = function () { return $('.modal').filter(function () { var m = $(this).data('bs.modal'); return m && m._isShown; }); };
+    $.fn.modal = $.extend(function () { this.each(function () { delete reopen[this.id]; }); return modal.apply(this, arguments); }, modal);
+    prm.add_pageLoading(function () { reopen = {}; shown().each(function () { reopen[this.id] = true; }); });
+    prm.add_endRequest(function () {
+        if (!shown().length)
+            $.each(reopen, function (id) { $('.modal-backdrop').remove(); $('#' + id).modal('show'); });
+        reopen = {};
+        if (!shown().length) { $('.modal-backdrop').remove(); $('body').removeClass('modal-open'); }
+    });
+})();
