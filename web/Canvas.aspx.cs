@@ -72,7 +72,7 @@ public partial class Canvas : System.Web.UI.Page
         {
             string file = surfacePath + surface.name + (!formMode ? ".ascx" : mode == "view" ? "_view.ascx" : "_form.ascx");
             if (!File.Exists(Server.MapPath(file)))
-                surfaceHandler.BuildSurfaceAppTemplate(surface, controlPath + template.control, surfacePath, true);
+                surfaceHandler.BuildSurfaceAppTemplate(surface, controlPath + template.control, surfacePath, false);
             if (!IsPostBack && parcel == null)
                 Session["SurfaceControlParcel"] = new oSurfaceControlParcel { SurfaceApp = surface, SurfaceAppItem = new oSurfaceItem { surfaceId = surface.recId } };
             // in form mode the page is the app's form (an item reopened after a redirect): a modal app's form opens at once

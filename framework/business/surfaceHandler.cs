@@ -159,16 +159,22 @@ namespace framework_business
             return xData.GetChildSurfaceQueryData(surfaceId, 0, 0, false);
         }
 
+        private static readonly object writing = new object();
+
         private static void Write(string file, string content, bool overwrite)
         {
-            if (File.Exists(file) && !overwrite)
-                return;
-            // written beside and moved, so that a request never compiles half a file
-            string temp = file + "." + Guid.NewGuid().ToString("N") + ".tmp";
-            File.WriteAllText(temp, content, Encoding.UTF8);
-            if (File.Exists(file))
-                File.Delete(file);
-            File.Move(temp, file);
+            // one request at a time: the first requests of an app may all find its control missing
+            lock (writing)
+            {
+                if (File.Exists(file) && !overwrite)
+                    return;
+                // written beside and moved, so that a request never compiles half a file
+                string temp = file + "." + Guid.NewGuid().ToString("N") + ".tmp";
+                File.WriteAllText(temp, content, Encoding.UTF8);
+                if (File.Exists(file))
+                    File.Delete(file);
+                File.Move(temp, file);
+            }
         }
 
         private static bool Is(oSurfaceField field, params FieldType[] types)
