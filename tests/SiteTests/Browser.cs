@@ -6,12 +6,29 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Text.RegularExpressions;
+using framework_business;
 
 namespace SiteTests
 {
     /// <summary>Tests that change the setup row (its code) run alone and put it back.</summary>
     [Xunit.CollectionDefinition("setup code", DisableParallelization = true)]
-    public class SetupCodeCollection { }
+    public class SetupCodeCollection
+    {
+        /// <summary>Runs the test under the setup code, then puts the former code back.</summary>
+        public static void Under(string code, Action test)
+        {
+            oSetup setup = (oSetup)xData.GetTypedByCriteriaSpecific("recId", typeof(oSetup), "isActive", "1", "recId", "pal_")[0];
+            string former = setup.code;
+            setup.code = code;
+            xData.UpdateTyped("recId", setup.recId.ToString(), typeof(oSetup), setup, "pal_");
+            try { test(); }
+            finally
+            {
+                setup.code = former;
+                xData.UpdateTyped("recId", setup.recId.ToString(), typeof(oSetup), setup, "pal_");
+            }
+        }
+    }
 
     /// <summary>A browser session against the running site: cookies, redirects, and Web Forms postbacks.</summary>
     public class Browser
@@ -51,6 +68,30 @@ namespace SiteTests
             part.Headers.ContentType = new MediaTypeHeaderValue(fileName.EndsWith(".png") ? "image/png" : "text/plain");
             content.Add(part, "\"" + input + "\"", "\"" + fileName + "\"");
             return Submit(content);
+        }
+
+        /// <summary>The value of the input whose name is the id or ends with "$" + id; null when there is none.</summary>
+        public string Input(string id)
+        {
+            Match input = Regex.Match(Html, "<input[^>]*name=\"(?:[^\"]*\\$)?" + Regex.Escape(id) + "\"[^>]*>");
+            return input.Success ? WebUtility.HtmlDecode(Regex.Match(input.Value, " value=\"([^\"]*)\"").Groups[1].Value) : null;
+        }
+
+        /// <summary>The rows of the body of the table with the id, each the text of its cells joined by "|".</summary>
+        public List<string> Rows(string tableId)
+        {
+            string body = Regex.Match(Html, "<table[^>]*id=\"" + tableId + "\">.*?<tbody>(.*?)</tbody>", RegexOptions.Singleline).Groups[1].Value;
+            return Regex.Matches(body, "<tr>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>()
+                .Select(r => string.Join("|", Regex.Matches(r.Groups[1].Value, "<td[^>]*>(.*?)</td>", RegexOptions.Singleline).Cast<Match>()
+                    .Select(c => WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(c.Groups[1].Value, "<[^>]+>", " "), "\\s+", " ").Trim())))).ToList();
+        }
+
+        /// <summary>The event target of the first postback link whose target matches the pattern (there must be one).</summary>
+        public string Target(string pattern)
+        {
+            string target = Regex.Match(Html, "__doPostBack\\(&#39;(" + pattern + ")&#39;").Groups[1].Value;
+            Xunit.Assert.NotEqual("", target);
+            return target;
         }
 
         private Dictionary<string, string> Form(Dictionary<string, string> changes, string button, string eventTarget)

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Text.RegularExpressions;
-using framework_business;
 using Xunit;
 
 namespace SiteTests
@@ -25,24 +23,9 @@ namespace SiteTests
             return browser;
         }
 
-        internal static string Input(Browser browser, string id)
-        {
-            string input = Regex.Match(browser.Html, "<input[^>]*name=\"[^\"]*\\$" + id + "\"[^>]*>").Value;
-            return WebUtility.HtmlDecode(Regex.Match(input, " value=\"([^\"]*)\"").Groups[1].Value);
-        }
-
-        /// <summary>The rows of the grid, each the text of its cells joined by "|".</summary>
-        private static List<string> Rows(Browser browser, string gridId = "gridPatientInformation")
-        {
-            string grid = Regex.Match(browser.Html, "<table[^>]*id=\"" + gridId + "\">.*?<tbody>(.*?)</tbody>", RegexOptions.Singleline).Groups[1].Value;
-            return Regex.Matches(grid, "<tr>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>()
-                .Select(r => string.Join("|", Regex.Matches(r.Groups[1].Value, "<td[^>]*>(.*?)</td>", RegexOptions.Singleline).Cast<Match>()
-                    .Select(c => WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(c.Groups[1].Value, "<[^>]+>", " "), "\\s+", " ").Trim())))).ToList();
-        }
-
         private static string Row(Browser browser, string surname)
         {
-            return Rows(browser).SingleOrDefault(r => r.StartsWith(surname + "|"));
+            return browser.Rows("gridPatientInformation").SingleOrDefault(r => r.StartsWith(surname + "|"));
         }
 
         /// <summary>Posts the new values as a browser does when the field changes (its own postback).</summary>
@@ -60,14 +43,14 @@ namespace SiteTests
         public void ChangedFieldsRecalculateTheirTargets()
         {
             var browser = Change(OpenApp(), Billing + "Amount", "1234.50");
-            Assert.Equal("185.18", Input(browser, Billing + "VAT"));    // 15% of the setup
+            Assert.Equal("185.18", browser.Input(Billing + "VAT"));    // 15% of the setup
 
             Change(browser, Details + "IDNumber", "8505140800083");
-            Assert.Equal("Female", Input(browser, Details + "Gender"));
+            Assert.Equal("Female", browser.Input(Details + "Gender"));
 
             // a date of birth as the form writes dates (dd/MM/yyyy)
             Change(browser, Details + "DateofBirth", "25/12/1990");
-            Assert.Equal(Age(new DateTime(1990, 12, 25)).ToString(), Input(browser, Details + "Age"));
+            Assert.Equal(Age(new DateTime(1990, 12, 25)).ToString(), browser.Input(Details + "Age"));
         }
 
         [Fact]
@@ -131,9 +114,9 @@ namespace SiteTests
 
             // saved again, the item keeps its own value
             browser = OpenApp();
-            int row = Rows(browser).FindIndex(r => r.StartsWith("First" + Run + "|"));
-            browser.PostBack(null, null, Regex.Match(browser.Html, "__doPostBack\\(&#39;([^&]*\\$rptSurfaceGrid\\$ctl" + (row + 1).ToString("00") + "\\$lnkEdit)").Groups[1].Value);
-            Assert.Equal(id, Input(browser, Details + "IDNumber"));
+            int row = browser.Rows("gridPatientInformation").FindIndex(r => r.StartsWith("First" + Run + "|"));
+            browser.PostBack(null, null, browser.Target("[^&]*\\$rptSurfaceGrid\\$ctl" + (row + 1).ToString("00") + "\\$lnkEdit"));
+            Assert.Equal(id, browser.Input(Details + "IDNumber"));
             browser.PostBack(null, browser.Field("btnSave"));
             Assert.Contains("your item was updated successfully.", browser.Html);
         }
@@ -142,10 +125,10 @@ namespace SiteTests
         public void NewItemsGetTheNextCodesOfTheirUser()
         {
             var browser = OpenApp("admin@example.com", "admin-pass");
-            string first = Input(browser, Details + "FileNumber");
+            string first = browser.Input(Details + "FileNumber");
             Assert.Matches("^P\\d+$", first);
             Save(browser, new Dictionary<string, string> { { Details + "Surname", "Code" + Run }, { Details + "IDNumber", "C" + Run } });
-            Assert.Equal("P" + (int.Parse(first.Substring(1)) + 1), Input(browser, Details + "FileNumber"));
+            Assert.Equal("P" + (int.Parse(first.Substring(1)) + 1), browser.Input(Details + "FileNumber"));
             Assert.Contains("|" + first + "|", Row(browser, "Code" + Run));
         }
 
@@ -155,11 +138,11 @@ namespace SiteTests
             // a patient of this test (saved by the New of its consultations) with two consultations, then saved again
             string surname = "Sum" + Run;
             var browser = new Browser().SignIn("staff@example.com", "staff-pass").Get("/pages/patients").PostBack(null, null, "ctl00$main$patients$btnNew");
-            string newConsultation = Regex.Match(browser.Html, "__doPostBack\\(&#39;(ctl00\\$main\\$patients\\$btnNewChild_[^&]*)&#39;").Groups[1].Value;
+            string newConsultation = browser.Target("ctl00\\$main\\$patients\\$btnNewChild_[^&]*");
             browser.PostBack(new Dictionary<string, string> { { browser.Field("Surname"), surname } }, null, newConsultation);
             Save(browser, new Dictionary<string, string> { { "Reason", "Check-up" }, { "Fee", "100" } }).PostBack(null, null, newConsultation);
             Save(browser, new Dictionary<string, string> { { "Reason", "Flu" }, { "Fee", "25.50" } }).PostBack(null, browser.Field("btnSaveBack"));
-            Assert.EndsWith("|" + surname + "|||0|0.00|No|125.50|Edit Save|Delete Cancel", Rows(browser, "gridpatients").Single(r => r.Contains("|" + surname + "|")));
+            Assert.EndsWith("|" + surname + "|||0|0.00|No|125.50|Edit Save|Delete Cancel", browser.Rows("gridpatients").Single(r => r.Contains("|" + surname + "|")));
         }
 
         [Fact]
@@ -182,22 +165,13 @@ namespace SiteTests
         [Fact]
         public void UserWithoutCodesGetsTheNoticeUnderStud1()
         {
-            var setup = (oSetup)xData.GetTypedByCriteriaSpecific("recId", typeof(oSetup), "isActive", "1", "recId", "pal_")[0];
-            string code = setup.code;
-            try
+            SetupCodeCollection.Under("STUD-1", () =>
             {
-                setup.code = "STUD-1";
-                xData.UpdateTyped("recId", setup.recId.ToString(), typeof(oSetup), setup, "pal_");
                 var browser = SurfaceBehaviourTests.OpenApp();
-                browser.PostBack(null, null, Regex.Match(browser.Html, "__doPostBack\\(&#39;([^&]*\\$btnNew)&#39;").Groups[1].Value);
+                browser.PostBack(null, null, browser.Target("[^&]*\\$btnNew"));
                 Assert.Contains("$('#modCleanPatientInformation').modal();", browser.Html);
                 Assert.Contains("All Exam Numbers used", browser.Html);
-            }
-            finally
-            {
-                setup.code = code;
-                xData.UpdateTyped("recId", setup.recId.ToString(), typeof(oSetup), setup, "pal_");
-            }
+            });
         }
     }
 }

@@ -29,7 +29,7 @@ namespace SiteTests
         internal static Browser Save(string email, string password, string app, Dictionary<string, string> values)
         {
             var browser = new Browser().SignIn(email, password).Get("/pages/" + app);
-            browser.PostBack(null, null, Regex.Match(browser.Html, "__doPostBack\\(&#39;([^&]*\\$btnNew)&#39;").Groups[1].Value);
+            browser.PostBack(null, null, browser.Target("[^&]*\\$btnNew"));
             browser.PostBack(values.ToDictionary(v => browser.Field(v.Key), v => v.Value), browser.Field("btnSave"));
             return browser.Get("/pages/" + app);
         }
@@ -142,11 +142,7 @@ namespace SiteTests
         [Fact]
         public void ClientUserSavingANewPatientSendsTheRegistrationMailOnce()
         {
-            oSetup setup = (oSetup)xData.GetTypedByCriteriaSpecific("recId", typeof(oSetup), "isActive", "1", "recId", "pal_")[0];
-            string code = setup.code;
-            setup.code = "SHOU-1";
-            xData.UpdateTyped("recId", setup.recId.ToString(), typeof(oSetup), setup, "pal_");
-            try
+            SetupCodeCollection.Under("SHOU-1", () =>
             {
                 const string patient = "PatientInformation_PatientDetails_";
                 string surname = SurfaceButtonsTests.Unique("Registree");
@@ -159,12 +155,7 @@ namespace SiteTests
                 browser.PostBack(new Dictionary<string, string> { { browser.Field(patient + "MobileNumber"), "0831112222" } }, browser.Field("btnSave"));
                 Assert.Equal("0831112222", SurfaceButtonsTests.QueryRow("registrations", patient + "Surname", surname)[patient + "MobileNumber"]);
                 Assert.Single(SurfaceButtonsTests.Mails(surname));
-            }
-            finally
-            {
-                setup.code = code;
-                xData.UpdateTyped("recId", setup.recId.ToString(), typeof(oSetup), setup, "pal_");
-            }
+            });
         }
     }
 }

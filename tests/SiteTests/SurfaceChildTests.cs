@@ -21,13 +21,6 @@ namespace SiteTests
             return new Browser().SignIn("staff@example.com", "staff-pass").Get("/pages/patients");
         }
 
-        private static string Target(Browser browser, string pattern)
-        {
-            string target = Regex.Match(browser.Html, "__doPostBack\\(&#39;(" + pattern + ")&#39;").Groups[1].Value;
-            Assert.NotEqual("", target);
-            return target;
-        }
-
         /// <summary>The rows and then the footer of a grid, each the text of its cells joined by "|".</summary>
         private static List<string> Rows(Browser browser, string gridId)
         {
@@ -41,8 +34,8 @@ namespace SiteTests
         private static Browser NewPatientsConsultation(string surname)
         {
             var browser = OpenApp();
-            browser.PostBack(null, null, Target(browser, "[^&]*\\$btnNew"));
-            browser.PostBack(new Dictionary<string, string> { { browser.Field("Surname"), surname } }, null, Target(browser, "ctl00\\$main\\$patients\\$btnNewChild_[^&]*"));
+            browser.PostBack(null, null, browser.Target("[^&]*\\$btnNew"));
+            browser.PostBack(new Dictionary<string, string> { { browser.Field("Surname"), surname } }, null, browser.Target("ctl00\\$main\\$patients\\$btnNewChild_[^&]*"));
             Assert.Equal("/pages/patients", browser.Path);
             Assert.Contains("<h2 class=\"surface-title\">Consultations</h2>", browser.Html);
             return browser;
@@ -65,7 +58,7 @@ namespace SiteTests
         public void ChildRowsAreListedInTheParentFormWithTheirTotal()
         {
             var browser = OpenApp();
-            browser.PostBack(null, null, Target(browser, "[^&]*\\$rptSurfaceGrid\\$ctl01\\$lnkEdit"));
+            browser.PostBack(null, null, browser.Target("[^&]*\\$rptSurfaceGrid\\$ctl01\\$lnkEdit"));
             Assert.Equal(new[] { "05/03/2024|Check-up|350.00|View|Edit Save|Copy|Delete Cancel", "10/04/2024|Flu|420.50|View|Edit Save|Copy|Delete Cancel", "||770.50||||" },
                 Rows(browser, "gridConsultations"));
         }
@@ -82,7 +75,7 @@ namespace SiteTests
             Assert.Equal(new[] { "02/07/2024|Sprain|275.50|View|Edit Save|Copy|Delete Cancel", "||275.50||||" }, Rows(browser, "gridConsultations"));
 
             var other = OpenApp();
-            other.PostBack(null, null, Target(other, "[^&]*\\$rptSurfaceGrid\\$ctl01\\$lnkEdit"));
+            other.PostBack(null, null, other.Target("[^&]*\\$rptSurfaceGrid\\$ctl01\\$lnkEdit"));
             Assert.DoesNotContain(Rows(other, "gridConsultations"), r => r.Contains("Sprain"));
         }
 
@@ -90,17 +83,17 @@ namespace SiteTests
         public void ChildIsEditedCopiedAndCancelled()
         {
             var browser = SaveConsultation(NewPatientsConsultation("Childedit"), "03/07/2024", "Cough", "300");
-            browser.PostBack(null, null, Target(browser, "[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkEdit"));
+            browser.PostBack(null, null, browser.Target("[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkEdit"));
             browser.PostBack(new Dictionary<string, string> { { browser.Field("Reason"), "Dry cough" } }, browser.Field("btnSaveBack"));
             Assert.Equal("03/07/2024|Dry cough|300.00|View|Edit Save|Copy|Delete Cancel", Rows(browser, "gridConsultations")[0]);
 
             // a copy opens the form filled from the consultation and saves a new one
-            browser.PostBack(null, null, Target(browser, "[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkClone"));
+            browser.PostBack(null, null, browser.Target("[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkClone"));
             browser.PostBack(new Dictionary<string, string> { { browser.Field("Fee"), "150" } }, browser.Field("btnSaveBack"));
             Assert.Equal(new[] { "03/07/2024|Dry cough|300.00|View|Edit Save|Copy|Delete Cancel", "03/07/2024|Dry cough|150.00|View|Edit Save|Copy|Delete Cancel", "||450.00||||" },
                 Rows(browser, "gridConsultations"));
 
-            browser.PostBack(null, null, Target(browser, "[^&]*rptconsultationsChild0Consultations\\$ctl02\\$lnkEdit"));
+            browser.PostBack(null, null, browser.Target("[^&]*rptconsultationsChild0Consultations\\$ctl02\\$lnkEdit"));
             browser.PostBack(new Dictionary<string, string> { { browser.Field("Reason"), "Not kept" } }, browser.Field("btnCancel"));
             AssertBackOnPatient(browser, "Childedit");
             Assert.DoesNotContain(Rows(browser, "gridConsultations"), r => r.Contains("Not kept"));
@@ -110,9 +103,9 @@ namespace SiteTests
         public void DeletedChildLeavesTheGridAndTheTotal()
         {
             var browser = SaveConsultation(NewPatientsConsultation("Childdelete"), "04/07/2024", "Rash", "100");
-            browser.PostBack(null, null, Target(browser, "ctl00\\$main\\$patients\\$btnNewChild_[^&]*"));
+            browser.PostBack(null, null, browser.Target("ctl00\\$main\\$patients\\$btnNewChild_[^&]*"));
             SaveConsultation(browser, "05/07/2024", "Burn", "60");
-            browser.PostBack(null, null, Target(browser, "[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkRemove"));
+            browser.PostBack(null, null, browser.Target("[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkRemove"));
             Assert.Equal(new[] { "05/07/2024|Burn|60.00|View|Edit Save|Copy|Delete Cancel", "||60.00||||" }, Rows(browser, "gridConsultations"));
         }
 
@@ -126,7 +119,7 @@ namespace SiteTests
 
             var browser = OpenApp();
             int row = Rows(browser, "gridpatients").FindIndex(r => r.Contains("|Childgone|"));
-            browser.PostBack(null, null, Target(browser, "[^&]*\\$rptSurfaceGrid\\$ctl" + (row + 1).ToString("00") + "\\$lnkRemove"));
+            browser.PostBack(null, null, browser.Target("[^&]*\\$rptSurfaceGrid\\$ctl" + (row + 1).ToString("00") + "\\$lnkRemove"));
             Assert.DoesNotContain(Rows(browser, "gridpatients"), r => r.Contains("|Childgone|"));
             Assert.Empty(xData.GetChildSurfaceQueryData(consultations, patient, 0).Rows);
             Assert.True(xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceItem), "recId", consultation.ToString(), "", "pal_").Cast<oSurfaceItem>().Single().isDeleted);
@@ -141,8 +134,8 @@ namespace SiteTests
         public void SubChildIsSavedInThePopUpAndEditedInItsRow()
         {
             var browser = SaveConsultation(NewPatientsConsultation("Childsub"), "06/07/2024", "Fever", "80");
-            browser.PostBack(null, null, Target(browser, "[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkEdit"));
-            browser.PostBack(null, null, Target(browser, "ctl00\\$main\\$consultations\\$btnNewChild_[^&]*"));
+            browser.PostBack(null, null, browser.Target("[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkEdit"));
+            browser.PostBack(null, null, browser.Target("ctl00\\$main\\$consultations\\$btnNewChild_[^&]*"));
             Assert.Contains("$('#modChildAppSub').modal();", browser.Html);
 
             // Save asks for a postback that lists the saved prescription in the consultation's form
@@ -153,10 +146,10 @@ namespace SiteTests
 
             // the prescriptions grid edits its rows in place (in a form that has no pop-up open: it lists its rows again at each postback)
             browser.PostBack(null, browser.Field("btnCancel"));
-            browser.PostBack(null, null, Target(browser, "[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkEdit"));
-            browser.PostBack(null, null, Target(browser, "[^&]*rptprescriptionsChild0Prescriptions\\$ctl01\\$lnkEdit"));
+            browser.PostBack(null, null, browser.Target("[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkEdit"));
+            browser.PostBack(null, null, browser.Target("[^&]*rptprescriptionsChild0Prescriptions\\$ctl01\\$lnkEdit"));
             browser.PostBack(new Dictionary<string, string> { { browser.Field("rptprescriptionsChild0Prescriptions$ctl01$Dosage"), "500 mg" } }, null,
-                Target(browser, "[^&]*rptprescriptionsChild0Prescriptions\\$ctl01\\$lnkSaveRow"));
+                browser.Target("[^&]*rptprescriptionsChild0Prescriptions\\$ctl01\\$lnkSaveRow"));
             Assert.Equal("Paracetamol|500 mg||Edit Save|Delete Cancel", Rows(browser, "gridPrescriptions")[0]);
         }
     }

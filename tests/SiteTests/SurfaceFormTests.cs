@@ -17,29 +17,9 @@ namespace SiteTests
             return browser;
         }
 
-        /// <summary>The rows of the app's grid, each the text of its cells joined by "|".</summary>
-        private static List<string> Rows(Browser browser)
-        {
-            string grid = Regex.Match(browser.Html, "<table[^>]*id=\"gridpatients\">.*?<tbody>(.*?)</tbody>", RegexOptions.Singleline).Groups[1].Value;
-            return Regex.Matches(grid, "<tr>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>()
-                .Select(r => string.Join("|", Regex.Matches(r.Groups[1].Value, "<td[^>]*>(.*?)</td>", RegexOptions.Singleline).Cast<Match>()
-                    .Select(c => WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(c.Groups[1].Value, "<[^>]+>", " "), "\\s+", " ").Trim())))).ToList();
-        }
-
-        private static string Target(Browser browser, string pattern)
-        {
-            return Regex.Match(browser.Html, "__doPostBack\\(&#39;(" + pattern + ")&#39;").Groups[1].Value;
-        }
-
-        private static string Input(Browser browser, string id)
-        {
-            string input = Regex.Match(browser.Html, "<input[^>]*name=\"[^\"]*\\$" + id + "\"[^>]*>").Value;
-            return WebUtility.HtmlDecode(Regex.Match(input, " value=\"([^\"]*)\"").Groups[1].Value);
-        }
-
         private static Browser New(Browser browser)
         {
-            browser.PostBack(null, null, Target(browser, "[^&]*\\$btnNew"));
+            browser.PostBack(null, null, browser.Target("[^&]*\\$btnNew"));
             Assert.Contains("$('#modSurfaceFormpatients').modal();", browser.Html);
             return browser;
         }
@@ -47,7 +27,7 @@ namespace SiteTests
         [Fact]
         public void GridListsTheSeededItemsWithTheirValues()
         {
-            var rows = Rows(OpenApp());
+            var rows = OpenApp().Rows("gridpatients");
             Assert.Equal("Mrs|Naidoo|Priya|14/05/1980|3|250.00|Yes|770.50|Edit Save|Delete Cancel", rows[0]);
             Assert.Equal("Mr|Botha|Johan|02/11/1975|1|0.00|No||Edit Save|Delete Cancel", rows[1]);
             Assert.Equal("Dr|Mokoena|Thandi|30/01/1990|7|1200.50|Yes||Edit Save|Delete Cancel", rows[2]);
@@ -64,21 +44,21 @@ namespace SiteTests
                 { browser.Field("MedicalAid"), "on" }, { browser.Field("Remarks"), "Allergic to penicillin" } }, browser.Field("btnSaveBack"));
 
             // the grid reads the item's row in the query table
-            Assert.Contains("Ms|Dlamini|Sipho|07/08/1985|2|99.95|Yes||Edit Save|Delete Cancel", Rows(browser));
+            Assert.Contains("Ms|Dlamini|Sipho|07/08/1985|2|99.95|Yes||Edit Save|Delete Cancel", browser.Rows("gridpatients"));
 
             // the form reads the item's field data
-            int row = Rows(browser).FindIndex(r => r.Contains("|Dlamini|"));
-            browser.PostBack(null, null, Target(browser, "[^&]*\\$rptSurfaceGrid\\$ctl" + (row + 1).ToString("00") + "\\$lnkEdit"));
-            Assert.Equal("Dlamini", Input(browser, "Surname"));
-            Assert.Equal("07/08/1985", Input(browser, "DateOfBirth"));
-            Assert.Equal("99.95", Input(browser, "Balance"));
-            Assert.Equal("Allergic to penicillin", Input(browser, "Remarks"));
+            int row = browser.Rows("gridpatients").FindIndex(r => r.Contains("|Dlamini|"));
+            browser.PostBack(null, null, browser.Target("[^&]*\\$rptSurfaceGrid\\$ctl" + (row + 1).ToString("00") + "\\$lnkEdit"));
+            Assert.Equal("Dlamini", browser.Input("Surname"));
+            Assert.Equal("07/08/1985", browser.Input("DateOfBirth"));
+            Assert.Equal("99.95", browser.Input("Balance"));
+            Assert.Equal("Allergic to penicillin", browser.Input("Remarks"));
             Assert.Matches("<option selected=\"selected\" value=\"" + ms + "\">Ms</option>", browser.Html);
             Assert.Matches("<input[^>]*name=\"[^\"]*\\$MedicalAid\"[^>]*checked", browser.Html);
 
             // saved again, the item is updated in place
             browser.PostBack(new Dictionary<string, string> { { browser.Field("Visits"), "3" } }, browser.Field("btnSaveBack"));
-            Assert.Equal("Ms|Dlamini|Sipho|07/08/1985|3|99.95|Yes||Edit Save|Delete Cancel", Rows(browser).Single(r => r.Contains("|Dlamini|")));
+            Assert.Equal("Ms|Dlamini|Sipho|07/08/1985|3|99.95|Yes||Edit Save|Delete Cancel", browser.Rows("gridpatients").Single(r => r.Contains("|Dlamini|")));
         }
 
         [Fact]

@@ -48,12 +48,6 @@ namespace SiteTests
             return WebUtility.HtmlDecode(Regex.Match(browser.Html, "id=\"ctl00_main_" + app + "_rptSurfaceGrid_" + row + "_lbl" + field + "[^\"]*\"[^>]*>([^<]*)<").Groups[1].Value);
         }
 
-        private static string Input(Browser browser, string name)
-        {
-            string input = Regex.Match(browser.Html, "<input[^>]*name=\"[^\"]*\\$" + Regex.Escape(name) + "\"[^>]*>").Value;
-            return WebUtility.HtmlDecode(Regex.Match(input, " value=\"([^\"]*)\"").Groups[1].Value);
-        }
-
         [Theory]
         [InlineData("user@example.com", "user-pass", "Name|Company|Calls|View|Copy")]
         [InlineData("staff@example.com", "staff-pass", "Name|Company|Calls|Report|View|Edit|Copy|Delete")]
@@ -115,8 +109,8 @@ namespace SiteTests
         public void CloneIsSavedAsANewItemAndTheOriginalIsThenEditedInPlace()
         {
             var browser = Click(Open("contacts"), "contacts", "Ben Brown", "lnkClone");
-            Assert.Equal("Ben Brown", Input(browser, "FullName"));
-            Assert.Equal("Bolt Ltd", Input(browser, "Company"));
+            Assert.Equal("Ben Brown", browser.Input("FullName"));
+            Assert.Equal("Bolt Ltd", browser.Input("Company"));
             browser.PostBack(new Dictionary<string, string> { { browser.Field("FullName"), "Bea Brown" } }, browser.Field("btnSave"));
             Assert.Contains("Bea Brown|Bolt Ltd|5", string.Join("\n", Rows(browser, "contacts")));
 
@@ -142,12 +136,12 @@ namespace SiteTests
             var browser = Click(Open("contacts"), "contacts", "Ann Adams", "lnkEdit");
             browser.PostBack(new Dictionary<string, string> { { browser.Field("FullName"), "typed" } }, null, "ctl00$main$contacts$lnkRefresh");
             Assert.Equal("/pages/contacts", browser.Path);
-            Assert.Equal("Ann Adams", Input(browser, "FullName"));
+            Assert.Equal("Ann Adams", browser.Input("FullName"));
 
             browser.PostBack(null, null, "ctl00$main$contacts$btnNew");
             browser.PostBack(new Dictionary<string, string> { { browser.Field("FullName"), "typed" } }, null, "ctl00$main$contacts$lnkRefresh");
             Assert.Equal("/pages/contacts", browser.Path);
-            Assert.Equal("", Input(browser, "FullName"));
+            Assert.Equal("", browser.Input("FullName"));
         }
 
         [Fact]

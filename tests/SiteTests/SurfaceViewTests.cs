@@ -15,9 +15,7 @@ namespace SiteTests
 
         private static Browser Click(Browser browser, string pattern)
         {
-            string target = Regex.Match(browser.Html, "__doPostBack\\(&#39;(" + pattern + ")&#39;").Groups[1].Value;
-            Assert.NotEqual("", target);
-            return browser.PostBack(null, null, target);
+            return browser.PostBack(null, null, browser.Target(pattern));
         }
 
         /// <summary>The view of the project in the grid's row (ctl01 Apollo, ctl02 Borealis).</summary>
@@ -35,13 +33,6 @@ namespace SiteTests
                 .Select(m => WebUtility.HtmlDecode(m.Groups[1].Value + ": " + m.Groups[2].Value)));
         }
 
-        /// <summary>The value of the form's input of the field, null when the page has none.</summary>
-        private static string Input(Browser browser, string field)
-        {
-            Match input = Regex.Match(browser.Html, "<input[^>]*name=\"[^\"]*\\$" + field + "\"[^>]*>");
-            return input.Success ? WebUtility.HtmlDecode(Regex.Match(input.Value, "value=\"([^\"]*)\"").Groups[1].Value) : null;
-        }
-
         /// <summary>The item chosen in each compare list of the page whose ID ends with the suffix.</summary>
         private static string[] Chosen(Browser browser, string suffix)
         {
@@ -55,14 +46,14 @@ namespace SiteTests
             var browser = View();
             Assert.Equal("Project: Apollo|Client: Acme|Budget: 1000", Values(browser));
             Assert.Matches("id=\"gridvMilestones\">.*Design.*01/06/2024.*Launch.*01/09/2024", Regex.Replace(browser.Html, "\\s+", " "));
-            Assert.Null(Input(browser, "ProjectName"));
+            Assert.Null(browser.Input("ProjectName"));
 
             Click(browser, App + "btnViewEdit");
-            Assert.Equal("Apollo", Input(browser, "ProjectName"));
+            Assert.Equal("Apollo", browser.Input("ProjectName"));
             Assert.Contains("$('#modSurfaceFormprojects').modal();", browser.Html);
 
             Click(browser, App + "lnkViewRefresh");
-            Assert.Null(Input(browser, "ProjectName"));
+            Assert.Null(browser.Input("ProjectName"));
             Assert.Equal("Project: Apollo|Client: Acme|Budget: 1000", Values(browser));
 
             Click(browser, App + "btnViewCancel");
@@ -88,7 +79,7 @@ namespace SiteTests
             Assert.DoesNotContain("lnkCompareView", browser.Html);
 
             Click(browser, App + "lnkEdit_2__\\d+");
-            Assert.Equal("Borealis", Input(browser, "ProjectName"));
+            Assert.Equal("Borealis", browser.Input("ProjectName"));
 
             Click(browser, App + "lnkGridView");
             Assert.Equal("/pages/projects", browser.Url.PathAndQuery);
@@ -108,7 +99,7 @@ namespace SiteTests
 
             Click(Click(browser, App + "btnCompareViewChild_v\\d+_Milestones"), App + "lnkEdit_2__\\d+__Milestones");
             Assert.Equal("/pages/projects?mode=form", browser.Url.PathAndQuery);
-            Assert.Equal("Launch", Input(browser, "Milestone"));
+            Assert.Equal("Launch", browser.Input("Milestone"));
         }
 
         [Fact]
@@ -121,7 +112,7 @@ namespace SiteTests
 
             Click(browser, "ctl00\\$main\\$milestones\\$btnViewCancel");
             Assert.Equal("/pages/projects", browser.Url.PathAndQuery);
-            Assert.Equal("Apollo", Input(browser, "ProjectName"));
+            Assert.Equal("Apollo", browser.Input("ProjectName"));
         }
     }
 }

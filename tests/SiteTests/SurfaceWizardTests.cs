@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Text.RegularExpressions;
-using framework_business;
 using Xunit;
 
 namespace SiteTests
@@ -33,7 +31,7 @@ namespace SiteTests
 
         private static Browser Click(Browser browser, string pattern)
         {
-            return browser.PostBack(null, null, Regex.Match(browser.Html, "__doPostBack\\(&#39;(" + pattern + ")&#39;").Groups[1].Value);
+            return browser.PostBack(null, null, browser.Target(pattern));
         }
 
         /// <summary>The labels of the tabs shown (those without display: none).</summary>
@@ -48,35 +46,6 @@ namespace SiteTests
             return string.Join(",", Regex.Matches(browser.Html, "name=\"(?:[^\"]*\\$)?enrolment\\$btn(CancelWizzard|Previous|Next|Finish|Save)\"").Cast<Match>().Select(m => m.Groups[1].Value));
         }
 
-        private static string Input(Browser browser, string id)
-        {
-            string input = Regex.Match(browser.Html, "<input[^>]*name=\"[^\"]*\\$" + id + "\"[^>]*>").Value;
-            return WebUtility.HtmlDecode(Regex.Match(input, " value=\"([^\"]*)\"").Groups[1].Value);
-        }
-
-        /// <summary>The rows of the app's grid, each the text of its cells joined by "|".</summary>
-        private static List<string> Rows(Browser browser)
-        {
-            string grid = Regex.Match(browser.Html, "<table[^>]*id=\"gridenrolment\">.*?<tbody>(.*?)</tbody>", RegexOptions.Singleline).Groups[1].Value;
-            return Regex.Matches(grid, "<tr>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>()
-                .Select(r => string.Join("|", Regex.Matches(r.Groups[1].Value, "<td[^>]*>(.*?)</td>", RegexOptions.Singleline).Cast<Match>()
-                    .Select(c => WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(c.Groups[1].Value, "<[^>]+>", " "), "\\s+", " ").Trim())))).ToList();
-        }
-
-        private static void UnderSetupCode(string code, Action test)
-        {
-            oSetup setup = (oSetup)xData.GetTypedByCriteriaSpecific("recId", typeof(oSetup), "isActive", "1", "recId")[0];
-            string former = setup.code;
-            setup.code = code;
-            xData.UpdateTyped("recId", setup.recId.ToString(), typeof(oSetup), setup, "pal_");
-            try { test(); }
-            finally
-            {
-                setup.code = former;
-                xData.UpdateTyped("recId", setup.recId.ToString(), typeof(oSetup), setup, "pal_");
-            }
-        }
-
         [Fact]
         public void NextIsRefusedOnAnEmptyRequiredFieldAndCancelLeavesTheItem()
         {
@@ -89,7 +58,7 @@ namespace SiteTests
             Assert.Equal("Applicant (Step 1 of 3)", Tabs(browser));
 
             Post(browser, "btnCancelWizzard");
-            Assert.Equal("", Input(browser, "FirstNames"));
+            Assert.Equal("", browser.Input("FirstNames"));
             Assert.DoesNotContain("Nemo", browser.Html);
         }
 
@@ -109,29 +78,29 @@ namespace SiteTests
 
             Post(browser, "btnPrevious");
             Assert.Equal("Contact (Step 2 of 3)", Tabs(browser));
-            Assert.Equal("sam@example.com", Input(browser, "Email"));
+            Assert.Equal("sam@example.com", browser.Input("Email"));
 
             Post(browser, "btnNext");
             Post(browser, "btnFinish", "Agreed", "on");
-            Assert.Equal(surname + "|Sam|sam@example.com|Yes|Completed|Edit Save", Rows(browser).Single(r => r.StartsWith(surname + "|")));
+            Assert.Equal(surname + "|Sam|sam@example.com|Yes|Completed|Edit Save", browser.Rows("gridenrolment").Single(r => r.StartsWith(surname + "|")));
         }
 
         [Fact]
         public void HalfDoneItemOpensAtItsLastTab()
         {
             var browser = OpenApp();
-            Assert.Equal("Halfway|Hana|||In progress|Edit Save", Rows(browser)[0]);
+            Assert.Equal("Halfway|Hana|||In progress|Edit Save", browser.Rows("gridenrolment")[0]);
 
             Click(browser, "[^&]*\\$rptSurfaceGrid\\$ctl01\\$lnkEdit");
             Assert.Equal("Contact (Step 2 of 3)", Tabs(browser));
             Assert.Equal("Previous,Next", Buttons(browser));
-            Assert.Equal("Halfway", Input(browser, "Surname"));
+            Assert.Equal("Halfway", browser.Input("Surname"));
         }
 
         [Fact]
         public void UnderShou1StaffOpenTheFormAtTheTabOfTheMasterPage()
         {
-            UnderSetupCode("SHOU-1", () =>
+            SetupCodeCollection.Under("SHOU-1", () =>
             {
                 var browser = OpenApp("staff");
                 Assert.Matches("<input type=\"hidden\" id=\"hfTabIndex\" name=\"[^\"]*\" value=\"2\" />", browser.Html);
@@ -147,7 +116,7 @@ namespace SiteTests
         [Fact]
         public void UnderGlob1StaffWalkTheWizard()
         {
-            UnderSetupCode("GLOB-1", () =>
+            SetupCodeCollection.Under("GLOB-1", () =>
             {
                 var browser = Click(OpenApp("staff"), "[^&]*\\$rptSurfaceGrid\\$ctl01\\$lnkEdit");
                 Assert.Equal("Contact (Step 2 of 3)", Tabs(browser));
@@ -158,7 +127,7 @@ namespace SiteTests
         [Fact]
         public void UnderShou1AUserWhoFinishesIsSignedOutAndThanked()
         {
-            UnderSetupCode("SHOU-1", () =>
+            SetupCodeCollection.Under("SHOU-1", () =>
             {
                 var browser = Click(OpenApp(), "[^&]*\\$btnNew");
                 Post(browser, "btnNext", "Surname", "Finisher" + DateTime.Now.Ticks);
