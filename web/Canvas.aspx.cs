@@ -90,6 +90,8 @@ public partial class Canvas : System.Web.UI.Page
     }
 
     /// <summary>
+    /// The form of a child's child sits in the Sub pop-up, where its code closes the pop-up after a save or posts
+    /// again to list what it saved: its saves post back in the pop-up, not the whole page as a form on its own does.
     /// Mono writes an update panel that sits in one taking its children as triggers only into that one's output, so a
     /// partial postback of a field that posts back on change (a surface field in its group's panel) refreshes the
     /// outermost panel of that chain.
@@ -98,6 +100,16 @@ public partial class Canvas : System.Web.UI.Page
     {
         base.OnPreRender(e);
         ScriptManager manager = ScriptManager.GetCurrent(this);
+        foreach (Control form in plcChildAppSub.Controls)
+        {
+            // and they post for the page's panels (Mono renders no panel inside another it renders)
+            UpdatePanel buttons = form.FindControl("upButtons") as UpdatePanel;
+            if (buttons != null)
+                buttons.ChildrenAsTriggers = false;
+            foreach (string id in new[] { "btnSave", "btnSaveAndNew", "btnSaveBack" })
+                if (form.FindControl(id) != null)
+                    manager.RegisterAsyncPostBackControl(form.FindControl(id));
+        }
         Control source = manager.IsInAsyncPostBack ? FindControl(manager.AsyncPostBackSourceElementID) : null;
         UpdatePanel outer = null;
         for (Control c = source is IPostBackDataHandler ? source.Parent : null; c != null; c = c.Parent)
@@ -136,23 +148,5 @@ public partial class Canvas : System.Web.UI.Page
                         grid.DataBind();
                     break;
                 }
-    }
-
-    /// <summary>
-    /// The form of a child's child sits in the Sub pop-up, where its code closes the pop-up after a save or posts
-    /// again to list what it saved: its saves post back in the pop-up, not the whole page as a form on its own does.
-    /// </summary>
-    protected void Page_PreRender(object sender, EventArgs e)
-    {
-        foreach (Control form in plcChildAppSub.Controls)
-        {
-            // and they post for the page's panels (Mono renders no panel inside another it renders)
-            UpdatePanel buttons = form.FindControl("upButtons") as UpdatePanel;
-            if (buttons != null)
-                buttons.ChildrenAsTriggers = false;
-            foreach (string id in new[] { "btnSave", "btnSaveAndNew", "btnSaveBack" })
-                if (form.FindControl(id) != null)
-                    ScriptManager.GetCurrent(this).RegisterAsyncPostBackControl(form.FindControl(id));
-        }
     }
 }

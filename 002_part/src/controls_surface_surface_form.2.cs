@@ -818,7 +818,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
             }
         }
     }
-    protected static void BuildControl(oSurface surface)
+    public static void BuildControl(oSurface surface)
     {
         foreach (oModule module in xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", 10.ToString(), "", "pal_", false))
             surfaceHandler.BuildSurfaceAppTemplate(surface, controlPath + module.control, surfacePath, true);

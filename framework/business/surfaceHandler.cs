@@ -90,8 +90,7 @@ namespace framework_business
         /// </summary>
         private static string CompareColumns(oSurface surface, string suffix, string handler)
         {
-            oSurfaceGridOptions options = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", surface.recId.ToString(), "", "pal_", false)
-                .Cast<oSurfaceGridOptions>().FirstOrDefault() ?? new oSurfaceGridOptions();
+            oSurfaceGridOptions options = GridOptions(surface.recId);
             StringBuilder columns = new StringBuilder();
             for (int i = 1; i <= surface.columnCount; i++)
             {
@@ -104,13 +103,6 @@ namespace framework_business
                 columns.Append("</div>");
             }
             return columns.ToString();
-        }
-
-        /// <summary>Writes the app's controls again from the template that oModule 10 names, as the form's BuildControl does.</summary>
-        public static void RebuildSurfaceApp(oSurface surface)
-        {
-            foreach (oModule module in xData.GetTypedByCriteriaSpecific("recId", typeof(oModule), "recId", "10", "", "pal_", false))
-                BuildSurfaceAppTemplate(surface, "~/controls/" + module.control, "~/controls/surface/", true);
         }
 
         /// <summary>
@@ -433,18 +425,15 @@ namespace framework_business
                 return null;
             List<oSurfaceField> columns = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "surfaceId,isActive,isGrid", child.recId + ",1,1", "sequence", "pal_", false).Cast<oSurfaceField>()
                 .Where(c => !IsTab(c) && !Is(c, FieldType.Group, FieldType.Scroller, FieldType.Grid)).ToList();
-            oSurfaceGridOptions options = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", child.recId.ToString(), "", "pal_", false)
-                .Cast<oSurfaceGridOptions>().FirstOrDefault() ?? new oSurfaceGridOptions();
+            oSurfaceGridOptions options = GridOptions(child.recId);
             List<int> totals = options.showAggregate ? xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridAggregate), "surfaceId", child.recId.ToString(), "", "pal_", false)
                 .Cast<oSurfaceGridAggregate>().Select(a => a.surfaceFieldId).ToList() : new List<int>();
-            // a grid edited in its rows (edit types 2 and 3) has in each row the box SetRowMode shows for a text or number
-            bool inline = options.surfaceGridEditTypeId == (int)pNums.SurfaceGridEditType.RowEditing || options.surfaceGridEditTypeId == (int)pNums.SurfaceGridEditType.WholeGrid;
+            bool inline = EditsInPlace(options);
             StringBuilder head = new StringBuilder(), row = new StringBuilder(), foot = new StringBuilder();
             foreach (oSurfaceField c in columns)
             {
                 head.AppendFormat("<th>{0}</th>", HttpUtility.HtmlEncode(c.surfaceFieldDisplay));
-                row.AppendFormat("<td><asp:Label ID=\"lbl{0}\" runat=\"server\" Text='{1}' /><asp:Label ID=\"lblToSort{0}\" runat=\"server\" CssClass=\"noShow\" />{2}</td>", c.surfaceFieldName, Cell(c),
-                    inline && Is(c, FieldType.Text, FieldType.Number, FieldType.TextArea) ? "<asp:TextBox ID=\"" + c.surfaceFieldName + "\" runat=\"server\" CssClass=\"form-control noShow\" />" : "");
+                row.Append("<td>" + RowCell(c, inline) + "</td>");
                 foot.Append(totals.Contains(c.recId) ? "<td><%# getTotalFor(\"" + c.surfaceFieldName + "\", \"0.00\") %></td>" : "<td></td>");
             }
             // SetRowMode takes ParentSurfaceItemId into every row it edits: its box and labels, never shown
@@ -532,10 +521,9 @@ namespace framework_business
         /// <summary>The app's grid: rptSurfaceGrid with a column per grid field and the row actions its grid options allow.</summary>
         private static string Grid(oSurface surface, List<oSurfaceField> fields)
         {
-            oSurfaceGridOptions options = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", surface.recId.ToString(), "", "pal_", false)
-                .Cast<oSurfaceGridOptions>().LastOrDefault() ?? new oSurfaceGridOptions();
+            oSurfaceGridOptions options = GridOptions(surface.recId);
             List<oSurfaceField> columns = fields.Where(f => f.isGrid && !IsTab(f) && !Is(f, FieldType.Group, FieldType.Scroller, FieldType.Grid)).ToList();
-            bool inPlace = options.surfaceGridEditTypeId == (int)pNums.SurfaceGridEditType.RowEdit || options.surfaceGridEditTypeId == (int)pNums.SurfaceGridEditType.WholeGrid;
+            bool inPlace = EditsInPlace(options);
             StringBuilder head = new StringBuilder(), row = new StringBuilder(), foot = new StringBuilder();
             foreach (oSurfaceField c in columns)
             {
@@ -589,6 +577,19 @@ namespace framework_business
                 + "<HeaderTemplate><table class=\"table table-striped surface-grid-table\" id=\"grid" + surface.name + "\"><thead><tr>" + head + "</tr></thead><tbody></HeaderTemplate>\n"
                 + "<ItemTemplate><tr>" + row + "</tr></ItemTemplate>\n"
                 + "<FooterTemplate></tbody><tfoot><tr>" + foot + "</tr></tfoot></table></FooterTemplate>\n</asp:Repeater>\n";
+        }
+
+        /// <summary>The grid options of an app (the last row, as the form's loops over them keep), or the defaults.</summary>
+        public static oSurfaceGridOptions GridOptions(int surfaceId)
+        {
+            return xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", surfaceId.ToString(), "", "pal_", false)
+                .Cast<oSurfaceGridOptions>().LastOrDefault() ?? new oSurfaceGridOptions();
+        }
+
+        /// <summary>Whether the grid edits its items in its rows (edit types 2 and 3), whose cells then hold the inputs of RowCell.</summary>
+        private static bool EditsInPlace(oSurfaceGridOptions options)
+        {
+            return options.surfaceGridEditTypeId == (int)pNums.SurfaceGridEditType.RowEdit || options.surfaceGridEditTypeId == (int)pNums.SurfaceGridEditType.WholeGrid;
         }
 
         /// <summary>The rule by which rptSurfaceGrid_ItemDataBound shows the th and tf of an action column, for its cells in the rows.</summary>

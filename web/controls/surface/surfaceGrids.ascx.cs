@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Reflection;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -23,7 +22,7 @@ public partial class controls_surface_surfaceGrids : UserControl
             lblSurfaceGrids.Text = surface != null ? surface.surface : "";
             if (surface == null)
                 return;
-            oSurfaceGridOptions options = Options(surface);
+            oSurfaceGridOptions options = surfaceHandler.GridOptions(surface.recId);
             Select(ddEditType, options.surfaceGridEditTypeId);
             chkAllowEdit.Checked = options.allowEdit;
             Select(ddEditAccess, options.editAccessType);
@@ -59,7 +58,7 @@ public partial class controls_surface_surfaceGrids : UserControl
             oSurface surface = Session["surface"] as oSurface;
             if (surface == null)
                 return;
-            oSurfaceGridOptions options = Options(surface);
+            oSurfaceGridOptions options = surfaceHandler.GridOptions(surface.recId);
             options.surfaceId = surface.recId;
             options.surfaceGridEditTypeId = int.Parse(ddEditType.SelectedValue);
             options.allowEdit = chkAllowEdit.Checked;
@@ -81,7 +80,7 @@ public partial class controls_surface_surfaceGrids : UserControl
                 if (field.Selected)
                     xData.SaveTyped("recId", typeof(oSurfaceGridAggregate), new oSurfaceGridAggregate { surfaceId = surface.recId, surfaceFieldId = int.Parse(field.Value) }, "pal_", false);
 
-            surfaceHandler.RebuildSurfaceApp(surface);
+            controls_surface_surface_form.BuildControl(surface);
             Session["Inline"] = 0;
             Response.Redirect("/pages/" + handler.GetRoutedData("canvas-title"), false);
         }
@@ -90,12 +89,6 @@ public partial class controls_surface_surfaceGrids : UserControl
             exception.HandleException("surfaceGrids:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
             Response.Redirect("/error", false);
         }
-    }
-
-    private static oSurfaceGridOptions Options(oSurface surface)
-    {
-        return xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", surface.recId.ToString(), "", "pal_", false)
-            .Cast<oSurfaceGridOptions>().LastOrDefault() ?? new oSurfaceGridOptions();
     }
 
     /// <summary>Selects the value in the list; the user types fill the access lists first.</summary>

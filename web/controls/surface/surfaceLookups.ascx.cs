@@ -130,7 +130,7 @@ public partial class controls_surface_surfaceLookups : UserControl
             foreach (int surfaceId in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceField), "lookupCategory", entry.categoryId.ToString(), "", "pal_", false)
                 .Cast<oSurfaceField>().Select(f => f.surfaceId).Distinct())
                 foreach (oSurface surface in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", surfaceId.ToString(), "", "pal_", false))
-                    surfaceHandler.RebuildSurfaceApp(surface);
+                    controls_surface_surface_form.BuildControl(surface);
             BindEntries();
         }
         catch (Exception ex)
