@@ -51,11 +51,10 @@ public partial class Canvas : System.Web.UI.Page
     /// </summary>
     private Control LoadSurfaceApp(int surfaceId, oModule template)
     {
-        // the surface forms work for the signed-in user
+        // the surface forms work for the signed-in user: the request ends here (a postback has no control to load its state into)
         if (handler.ReturnUser() == null)
         {
-            Response.Redirect("/admin", false);
-            Context.ApplicationInstance.CompleteRequest();
+            Response.Redirect("/admin");
             return new LiteralControl();
         }
         oSurfaceControlParcel parcel = Session["SurfaceControlParcel"] as oSurfaceControlParcel;

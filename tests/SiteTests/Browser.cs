@@ -35,6 +35,7 @@ namespace SiteTests
     {
         public static readonly string Site = Environment.GetEnvironmentVariable("SITE_URL") ?? "http://127.0.0.1:8080";
         private readonly HttpClient client;
+        private readonly CookieContainer cookies = new CookieContainer();
         public string Html { get; private set; }
         public Uri Url { get; private set; }
         public HttpStatusCode Status { get; private set; }
@@ -42,7 +43,7 @@ namespace SiteTests
 
         public Browser()
         {
-            client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true });
+            client = new HttpClient(new HttpClientHandler { CookieContainer = cookies, AllowAutoRedirect = true });
             client.Timeout = TimeSpan.FromSeconds(120);
         }
 
@@ -59,6 +60,57 @@ namespace SiteTests
             return Submit(new FormUrlEncodedContent(Form(changes, button, eventTarget)));
         }
 
+        /// <summary>
+        /// Posts back as the browser posts a control of an update panel (a partial postback): the script manager's field
+        /// names the panel and the target (a button by its name, else the event target). The panels and hidden fields of
+        /// the answer (Answer) take their place in the page, and a redirect in it is followed.
+        /// </summary>
+        public Browser PartialPostBack(string panel, string target, Dictionary<string, string> changes = null, bool button = false)
+        {
+            var form = Form(changes, button ? target : null, button ? "" : target);
+            form["ctl00$smCanvas"] = panel + "|" + target;
+            form["__ASYNCPOST"] = "true";
+            var request = new HttpRequestMessage(HttpMethod.Post, new Uri(Url, WebUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value)))
+                { Content = new FormUrlEncodedContent(form) };
+            request.Headers.Add("X-MicrosoftAjax", "Delta=true");
+            var response = client.SendAsync(request).Result;
+            Status = response.StatusCode;
+            Answer = response.Content.ReadAsStringAsync().Result;
+            var hidden = new Dictionary<string, string>();
+            string page = Html, redrawn = "";
+            // the answer is a list of "length|type|id|content|"
+            for (int at = 0; at < Answer.Length;)
+            {
+                string[] head = Answer.Substring(at).Split(new[] { '|' }, 4);
+                int length = int.Parse(head[0]);
+                string content = head[3].Substring(0, length);
+                at += head[0].Length + head[1].Length + head[2].Length + 3 + length + 1;
+                if (head[1] == "pageRedirect")
+                    return Get(WebUtility.UrlDecode(content));
+                if (head[1] == "hiddenField")
+                    hidden[head[2]] = content;
+                if (head[1] == "updatePanel")
+                {
+                    Match start = Regex.Match(page, "<div[^>]* id=\"" + Regex.Escape(head[2]) + "\"[^>]*>");
+                    Match tag = Regex.Match(page.Substring(start.Index + start.Length), "<div\\b|</div>");
+                    for (int depth = 1; (depth += tag.Value == "</div>" ? -1 : 1) > 0;) tag = tag.NextMatch();
+                    page = page.Substring(0, start.Index + start.Length) + content + page.Substring(start.Index + start.Length + tag.Index);
+                    redrawn += content;
+                }
+            }
+            // the fields the answer did not draw again keep what was typed in them
+            Html = page;
+            fields = Parse(page);
+            var drawn = Parse(redrawn);
+            foreach (var name in fields.Keys.ToList())
+                if (!drawn.ContainsKey(name) && form.ContainsKey(name)) fields[name] = form[name];
+            foreach (var h in hidden) fields[h.Key] = h.Value;
+            return this;
+        }
+
+        /// <summary>The last answer of a partial postback as it came.</summary>
+        public string Answer { get; private set; }
+
         /// <summary>Posts the form back as multipart/form-data with a file in the file input, as a browser does.</summary>
         public Browser PostFile(Dictionary<string, string> changes, string button, string input, string fileName, byte[] file)
         {
@@ -70,11 +122,11 @@ namespace SiteTests
             return Submit(content);
         }
 
-        /// <summary>The value of the input whose name is the id or ends with "$" + id; null when there is none.</summary>
+        /// <summary>The value the form holds for the field whose name is the id or ends with "$" + id; null when there is none.</summary>
         public string Input(string id)
         {
-            Match input = Regex.Match(Html, "<input[^>]*name=\"(?:[^\"]*\\$)?" + Regex.Escape(id) + "\"[^>]*>");
-            return input.Success ? WebUtility.HtmlDecode(Regex.Match(input.Value, " value=\"([^\"]*)\"").Groups[1].Value) : null;
+            string name = fields.Keys.FirstOrDefault(n => n == id || n.EndsWith("$" + id));
+            return name == null ? null : fields[name];
         }
 
         /// <summary>The rows of the body of the table with the id, each the text of its cells joined by "|".</summary>
@@ -110,6 +162,13 @@ namespace SiteTests
             return Read(client.PostAsync(new Uri(Url, action), content).Result);
         }
 
+        /// <summary>Drops the cookies, as a session that ended leaves the page open with none.</summary>
+        public Browser DropCookies()
+        {
+            foreach (Cookie cookie in cookies.GetCookies(new Uri(Site))) cookie.Expired = true;
+            return this;
+        }
+
         public Browser SignIn(string email, string password)
         {
             Get("/admin");
@@ -128,8 +187,15 @@ namespace SiteTests
             Status = response.StatusCode;
             Url = response.RequestMessage.RequestUri;
             Html = response.Content.ReadAsStringAsync().Result;
-            fields = new Dictionary<string, string>();
-            foreach (Match input in Regex.Matches(Html, "<input[^>]*>"))
+            fields = Parse(Html);
+            return this;
+        }
+
+        /// <summary>The fields that the form of the markup posts, with their values.</summary>
+        private static Dictionary<string, string> Parse(string html)
+        {
+            var fields = new Dictionary<string, string>();
+            foreach (Match input in Regex.Matches(html, "<input[^>]*>"))
             {
                 string name = Attr(input.Value, "name");
                 string type = Attr(input.Value, "type") ?? "text";
@@ -137,16 +203,16 @@ namespace SiteTests
                 if ((type == "checkbox" || type == "radio") && !input.Value.Contains("checked")) continue;
                 fields[name] = WebUtility.HtmlDecode(Attr(input.Value, "value") ?? (type == "checkbox" || type == "radio" ? "on" : "")); // a box without a value posts "on"
             }
-            foreach (Match select in Regex.Matches(Html, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
+            foreach (Match select in Regex.Matches(html, "<select[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
             {
                 var selected = Regex.Match(select.Groups[2].Value, "<option[^>]*selected=\"selected\"[^>]*value=\"([^\"]*)\"");
                 var first = Regex.Match(select.Groups[2].Value, "<option[^>]*value=\"([^\"]*)\"");
                 if (!first.Success) continue; // a list with no options posts nothing
                 fields[select.Groups[1].Value] = WebUtility.HtmlDecode((selected.Success ? selected : first).Groups[1].Value);
             }
-            foreach (Match area in Regex.Matches(Html, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
+            foreach (Match area in Regex.Matches(html, "<textarea[^>]*name=\"([^\"]*)\"[^>]*>(.*?)</textarea>", RegexOptions.Singleline))
                 fields[area.Groups[1].Value] = WebUtility.HtmlDecode(area.Groups[2].Value.TrimStart('\r', '\n'));
-            return this;
+            return fields;
         }
 
         private static string Attr(string tag, string name)

@@ -77,5 +77,14 @@ namespace SiteTests
             var browser = new Browser().Get("/pages/patients");
             Assert.Equal("/admin", browser.Path);
         }
+
+        [Fact]
+        public void PostbackAfterTheSessionEndedIsSentToSignIn()
+        {
+            var browser = OpenApp().DropCookies();
+            browser.PartialPostBack("ctl00$main$patients$upHeading", "ctl00$main$patients$btnNew");
+            Assert.Equal("/admin", browser.Path);
+            Assert.Equal(HttpStatusCode.OK, browser.Status);
+        }
     }
 }

@@ -133,14 +133,14 @@ namespace SiteTests
         [Fact]
         public void RefreshReloadsASavedItemAndANewForm()
         {
-            var browser = Click(Open("contacts"), "contacts", "Ann Adams", "lnkEdit");
-            browser.PostBack(new Dictionary<string, string> { { browser.Field("FullName"), "typed" } }, null, "ctl00$main$contacts$lnkRefresh");
-            Assert.Equal("/pages/contacts", browser.Path);
+            // Refresh sits in the form's buttons panel: the browser posts it for that panel
+            var browser = Open("contacts");
+            browser.PartialPostBack("ctl00$main$contacts$upSurface", "ctl00$main$contacts$rptSurfaceGrid$" + Row(browser, "contacts", "Ann Adams") + "$lnkEdit");
+            browser.PartialPostBack("ctl00$main$contacts$upButtons", "ctl00$main$contacts$lnkRefresh", new Dictionary<string, string> { { browser.Field("FullName"), "typed" } });
             Assert.Equal("Ann Adams", browser.Input("FullName"));
 
-            browser.PostBack(null, null, "ctl00$main$contacts$btnNew");
-            browser.PostBack(new Dictionary<string, string> { { browser.Field("FullName"), "typed" } }, null, "ctl00$main$contacts$lnkRefresh");
-            Assert.Equal("/pages/contacts", browser.Path);
+            browser.PartialPostBack("ctl00$main$contacts$upHeading", "ctl00$main$contacts$btnNew");
+            browser.PartialPostBack("ctl00$main$contacts$upButtons", "ctl00$main$contacts$lnkRefresh", new Dictionary<string, string> { { browser.Field("FullName"), "typed" } });
             Assert.Equal("", browser.Input("FullName"));
         }
 

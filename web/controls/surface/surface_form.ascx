@@ -82,7 +82,7 @@
         </Triggers></asp:UpdatePanel>
     </asp:Panel>
     </div></div></div></div>
-</ContentTemplate><Triggers><asp:AsyncPostBackTrigger ControlID="btnNew" EventName="Click" /><asp:AsyncPostBackTrigger ControlID="btnPrevious" EventName="Click" /></Triggers></asp:UpdatePanel>
+</ContentTemplate><Triggers><asp:AsyncPostBackTrigger ControlID="btnNew" EventName="Click" /><asp:AsyncPostBackTrigger ControlID="btnPrevious" EventName="Click" /><asp:AsyncPostBackTrigger ControlID="lnkRefresh" EventName="Click" /></Triggers></asp:UpdatePanel>
 <%-- the app's own pop-ups (outside upSurface: a panel inside another is not updated alone) --%>
 <%-- surface:modals --%>
 
