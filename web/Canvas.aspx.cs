@@ -92,13 +92,14 @@ public partial class Canvas : System.Web.UI.Page
     /// The form of a child's child sits in the Sub pop-up, where its code closes the pop-up after a save or posts
     /// again to list what it saved: its saves post back in the pop-up, not the whole page as a form on its own does.
     /// Mono writes an update panel that sits in one taking its children as triggers only into that one's output, so a
-    /// partial postback of a field that posts back on change (a surface field in its group's panel) refreshes the
-    /// outermost panel of that chain.
+    /// partial postback of a field that posts back on change (a surface field in its group's panel) or of a link in a
+    /// grid's row (a child grid in its group's panel) refreshes the outermost panel of that chain.
     /// </summary>
     protected override void OnPreRender(EventArgs e)
     {
         base.OnPreRender(e);
         ScriptManager manager = ScriptManager.GetCurrent(this);
+        string sourceId = manager.IsInAsyncPostBack ? manager.AsyncPostBackSourceElementID : "";
         foreach (Control form in plcChildAppSub.Controls)
         {
             // and they post for the page's panels (Mono renders no panel inside another it renders)
@@ -108,10 +109,16 @@ public partial class Canvas : System.Web.UI.Page
             foreach (string id in new[] { "btnSave", "btnSaveAndNew", "btnSaveBack" })
                 if (form.FindControl(id) != null)
                     manager.RegisterAsyncPostBackControl(form.FindControl(id));
+            // what the Sub saved is listed in the grid of the form beneath it (a panel inside that form's upSurface), on
+            // the Sub's postbacks: its saves and the one they force (which names the form's panel by its client ID)
+            if (sourceId.StartsWith(form.UniqueID + "$") || sourceId.StartsWith(form.ClientID + "_"))
+                foreach (Control app in phModule.Controls)
+                    if (app.FindControl("upSurface") is UpdatePanel)
+                        ((UpdatePanel)app.FindControl("upSurface")).Update();
         }
-        Control source = manager.IsInAsyncPostBack ? FindControl(manager.AsyncPostBackSourceElementID) : null;
+        Control source = manager.IsInAsyncPostBack ? FindControl(sourceId) : null;
         UpdatePanel outer = null;
-        for (Control c = source is IPostBackDataHandler ? source.Parent : null; c != null; c = c.Parent)
+        for (Control c = source is IPostBackDataHandler || source != null && source.NamingContainer is RepeaterItem ? source.Parent : null; c != null; c = c.Parent)
             if (c is UpdatePanel)
             {
                 if (!((UpdatePanel)c).ChildrenAsTriggers)
@@ -125,7 +132,7 @@ public partial class Canvas : System.Web.UI.Page
     /// <summary>
     /// A button that validates posts back only when its validators pass (as the browser checks them first).
     /// A surface grid is bound to its data source on the first load only: after a postback that saves or deletes items
-    /// or ends the edit of its rows, it is bound again to show the current rows.
+    /// or ends the edit of its rows, it is bound again to show the current rows (a child grid's row, its child grid too).
     /// </summary>
     protected override void RaisePostBackEvent(IPostBackEventHandler sourceControl, string eventArgument)
     {
@@ -136,8 +143,13 @@ public partial class Canvas : System.Web.UI.Page
             if (!IsValid)
                 return;
         }
-        base.RaisePostBackEvent(sourceControl, eventArgument);
         Control source = sourceControl as Control;
+        // a row of a child grid (its header holds the child app's id): while a Sub is open, the form binds that grid
+        // again in Load, which makes its rows anew with the stored values; the row's link reads them as the browser posted them
+        HiddenField child = source != null && source.NamingContainer is RepeaterItem ? source.NamingContainer.Parent.Controls[0].FindControl("hfChildSurfaceId") as HiddenField : null;
+        if (child != null)
+            LoadPostedRows(source.NamingContainer.Parent);
+        base.RaisePostBackEvent(sourceControl, eventArgument);
         if (source != null && Array.IndexOf(gridChanges, source.ID) >= 0)
             for (Control form = source.Parent; form != null; form = form.Parent)
                 if (form is ISurfaceBase)
@@ -145,7 +157,22 @@ public partial class Canvas : System.Web.UI.Page
                     Repeater grid = form.FindControl("rptSurfaceGrid") as Repeater;
                     if (grid != null)
                         grid.DataBind();
+                    // and a child grid's row, that child grid
+                    if (child != null && form is controls_surface_surface_form)
+                        foreach (oSurface surface in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", child.Value, "", "pal_"))
+                            ((controls_surface_surface_form)form).BindChildGrid(surface);
                     break;
                 }
+    }
+
+    /// <summary>The posted values of the shown, enabled inputs under the control loaded into them (a disabled box is not posted).</summary>
+    private void LoadPostedRows(Control control)
+    {
+        foreach (Control c in control.Controls)
+        {
+            if (c is IPostBackDataHandler && c.Visible && (!(c is WebControl) || ((WebControl)c).Enabled))
+                ((IPostBackDataHandler)c).LoadPostData(c.UniqueID, Request.Form);
+            LoadPostedRows(c);
+        }
     }
 }

@@ -120,7 +120,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
     }
 
     //binds the grids and forms of the fields that hold the given child surface
-    private void BindChildGrid(oSurface childSurface)
+    public void BindChildGrid(oSurface childSurface)
     {
         // Errors are logged and the user redirected; endResponse false lets the rest of the
         // request carry on.

@@ -436,10 +436,11 @@ namespace framework_business
                 row.Append("<td>" + RowCell(c, inline) + "</td>");
                 foot.Append(totals.Contains(c.recId) ? "<td><%# getTotalFor(\"" + c.surfaceFieldName + "\", \"0.00\") %></td>" : "<td></td>");
             }
-            // SetRowMode takes ParentSurfaceItemId into every row it edits: its box and labels, never shown
+            // SetRowMode takes ParentSurfaceItemId into every row it edits: its box (the row's parent, which a row saved
+            // from a grid bound again on that postback keeps) and labels, never shown
             if (inline)
                 row.Append("<td class=\"noShow\"><asp:Label ID=\"lblParentSurfaceItemId\" runat=\"server\" /><asp:Label ID=\"lblToSortParentSurfaceItemId\" runat=\"server\" />"
-                    + "<asp:TextBox ID=\"ParentSurfaceItemId\" runat=\"server\" /></td>");
+                    + "<asp:TextBox ID=\"ParentSurfaceItemId\" runat=\"server\" Text='<%# framework_business.surfaceHandler.GridText(Container.DataItem, \"ParentSurfaceItemId\", " + (int)FieldType.Number + ") %>' /></td>");
             // lnkEdit, lnkSaveRow and lnkCancel sit in a server cell (their handlers reach the row through Parent.Parent),
             // lnkClone and lnkUserLink straight in the row (through Parent)
             string id = "CommandArgument='<%# Eval(\"itemId\") %>' CausesValidation=\"false\"";

@@ -130,27 +130,45 @@ namespace SiteTests
             return xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "name", name, "", "pal_").Cast<oSurface>().Single().recId;
         }
 
+        private const string Details = "ctl00$main$consultations$upConsultationDetails", Row = "ctl00$main$consultations$rptprescriptionsChild0Prescriptions$ctl01$";
+
+        /// <summary>
+        /// A consultation's form with a prescription saved in the Sub pop-up, posted as the browser posts it: New in the
+        /// group's panel, the Sub's Save for the script manager, then the postback the Save forces for the Sub's form.
+        /// </summary>
+        private static Browser SubPrescription(string surname, string dosage)
+        {
+            var browser = SaveConsultation(NewPatientsConsultation(surname), "06/07/2024", "Fever", "80");
+            browser.PostBack(null, null, browser.Target("[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkEdit"));
+            browser.PartialPostBack(Details, browser.Target("ctl00\\$main\\$consultations\\$btnNewChild_[^&]*"));
+            Assert.Contains("$('#modChildAppSub').modal();", browser.Answer);
+            browser.PartialPostBack("ctl00$smCanvas", "ctl00$main$prescriptions0$btnSave",
+                new Dictionary<string, string> { { browser.Field("prescriptions0$Medicine"), "Paracetamol" }, { browser.Field("prescriptions0$Dosage"), dosage } }, true);
+            Assert.Contains("forcePostBack('ctl00_main_prescriptions0_pnlSurfaceForm');", browser.Answer);
+            return browser.PartialPostBack("ctl00$main$prescriptions0$upSurface", "ctl00_main_prescriptions0_pnlSurfaceForm");
+        }
+
         [Fact]
         public void SubChildIsSavedInThePopUpAndEditedInItsRow()
         {
-            var browser = SaveConsultation(NewPatientsConsultation("Childsub"), "06/07/2024", "Fever", "80");
-            browser.PostBack(null, null, browser.Target("[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkEdit"));
-            browser.PostBack(null, null, browser.Target("ctl00\\$main\\$consultations\\$btnNewChild_[^&]*"));
-            Assert.Contains("$('#modChildAppSub').modal();", browser.Html);
+            // the postback the Sub's Save forces lists the prescription in the consultation's form
+            var browser = SubPrescription("Childsub", "1 g");
+            Assert.Equal(new[] { "Paracetamol|1 g||Edit Save|Delete Cancel", "|||" }, Rows(browser, "gridPrescriptions"));
 
-            // Save asks for a postback that lists the saved prescription in the consultation's form
-            browser.PostBack(new Dictionary<string, string> { { browser.Field("prescriptions0$Medicine"), "Paracetamol" } }, browser.Field("prescriptions0$btnSave"));
-            Assert.Contains("forcePostBack('ctl00_main_prescriptions0_pnlSurfaceForm');", browser.Html);
-            browser.PostBack();
-            Assert.Equal(new[] { "Paracetamol|||Edit Save|Delete Cancel", "|||" }, Rows(browser, "gridPrescriptions"));
-
-            // the prescriptions grid edits its rows in place (in a form that has no pop-up open: it lists its rows again at each postback)
-            browser.PostBack(null, browser.Field("btnCancel"));
-            browser.PostBack(null, null, browser.Target("[^&]*rptconsultationsChild0Consultations\\$ctl01\\$lnkEdit"));
-            browser.PostBack(null, null, browser.Target("[^&]*rptprescriptionsChild0Prescriptions\\$ctl01\\$lnkEdit"));
-            browser.PostBack(new Dictionary<string, string> { { browser.Field("rptprescriptionsChild0Prescriptions$ctl01$Dosage"), "500 mg" } }, null,
-                browser.Target("[^&]*rptprescriptionsChild0Prescriptions\\$ctl01\\$lnkSaveRow"));
+            // its row, edited in place and saved, keeps its consultation (the form lists its grid again at each postback)
+            browser.PartialPostBack(Details, Row + "lnkEdit");
+            Assert.Matches("name=\"" + Regex.Escape(Row) + "Dosage\"[^>]*class=\"form-control\"", browser.Html);
+            browser.PartialPostBack(Details, Row + "lnkSaveRow", new Dictionary<string, string> { { Row + "Dosage", "500 mg" } });
             Assert.Equal("Paracetamol|500 mg||Edit Save|Delete Cancel", Rows(browser, "gridPrescriptions")[0]);
+        }
+
+        [Fact]
+        public void ChildRowCancelledShowsTheStoredValues()
+        {
+            var browser = SubPrescription("Childcancel", "200 mg");
+            browser.PartialPostBack(Details, Row + "lnkEdit");
+            browser.PartialPostBack(Details, Row + "lnkCancel", new Dictionary<string, string> { { Row + "Dosage", "999" } });
+            Assert.Equal("Paracetamol|200 mg||Edit Save|Delete Cancel", Rows(browser, "gridPrescriptions")[0]);
         }
     }
 }
