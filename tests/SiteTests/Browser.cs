@@ -70,8 +70,7 @@ namespace SiteTests
             var form = Form(changes, button ? target : null, button ? "" : target);
             form["ctl00$smCanvas"] = panel + "|" + target;
             form["__ASYNCPOST"] = "true";
-            var request = new HttpRequestMessage(HttpMethod.Post, new Uri(Url, WebUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value)))
-                { Content = new FormUrlEncodedContent(form) };
+            var request = new HttpRequestMessage(HttpMethod.Post, FormAction) { Content = new FormUrlEncodedContent(form) };
             request.Headers.Add("X-MicrosoftAjax", "Delta=true");
             var response = client.SendAsync(request).Result;
             Status = response.StatusCode;
@@ -158,8 +157,13 @@ namespace SiteTests
 
         private Browser Submit(HttpContent content)
         {
-            string action = WebUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
-            return Read(client.PostAsync(new Uri(Url, action), content).Result);
+            return Read(client.PostAsync(FormAction, content).Result);
+        }
+
+        /// <summary>Where the page's form posts.</summary>
+        private Uri FormAction
+        {
+            get { return new Uri(Url, WebUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value)); }
         }
 
         /// <summary>Drops the cookies, as a session that ended leaves the page open with none.</summary>
