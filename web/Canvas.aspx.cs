@@ -113,8 +113,7 @@ public partial class Canvas : System.Web.UI.Page
             // the Sub's postbacks: its saves and the one they force (which names the form's panel by its client ID)
             if (sourceId.StartsWith(form.UniqueID + "$") || sourceId.StartsWith(form.ClientID + "_"))
                 foreach (Control app in phModule.Controls)
-                    if (app.FindControl("upSurface") is UpdatePanel)
-                        ((UpdatePanel)app.FindControl("upSurface")).Update();
+                    (app.FindControl("upSurface") as UpdatePanel)?.Update();
         }
         Control source = manager.IsInAsyncPostBack ? FindControl(sourceId) : null;
         UpdatePanel outer = null;
@@ -132,7 +131,7 @@ public partial class Canvas : System.Web.UI.Page
     /// <summary>
     /// A button that validates posts back only when its validators pass (as the browser checks them first).
     /// A surface grid is bound to its data source on the first load only: after a postback that saves or deletes items
-    /// or ends the edit of its rows, it is bound again to show the current rows (a child grid's row, its child grid too).
+    /// or ends the edit of its rows, it is bound again to show the current rows (after Cancel on a child grid's row, that child grid too).
     /// </summary>
     protected override void RaisePostBackEvent(IPostBackEventHandler sourceControl, string eventArgument)
     {
@@ -157,8 +156,8 @@ public partial class Canvas : System.Web.UI.Page
                     Repeater grid = form.FindControl("rptSurfaceGrid") as Repeater;
                     if (grid != null)
                         grid.DataBind();
-                    // and a child grid's row, that child grid
-                    if (child != null && form is controls_surface_surface_form)
+                    // and Cancel on a child grid's row, that child grid (its own handlers bind it after a save or a delete)
+                    if (child != null && source.ID == "lnkCancel" && form is controls_surface_surface_form)
                         foreach (oSurface surface in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", child.Value, "", "pal_"))
                             ((controls_surface_surface_form)form).BindChildGrid(surface);
                     break;
