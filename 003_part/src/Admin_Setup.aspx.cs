@@ -16,8 +16,7 @@ public partial class Admin_Setup : System.Web.UI.Page
                 {
                     if (((oUser)Session["user"]).isSetup == false)
                         Response.Redirect("/admin", false);
-
-                    if (Request.QueryString["view"] != null)
+                    else if (Request.QueryString["view"] != null)
                     {
                         string getPanel = Request.QueryString["view"].ToString();
                         dynamic setupControl = setup1;
@@ -26,6 +25,8 @@ public partial class Admin_Setup : System.Web.UI.Page
                     }
                 }
             }
+            // a redirected request sends no page
+            Visible = Response.RedirectLocation == null;
         }
         catch (Exception ex)
         {

@@ -54,6 +54,13 @@ namespace SiteTests
             return Read(client.GetAsync(Site + path).Result);
         }
 
+        /// <summary>The body of the answer to a GET as it came, a redirect's too (not followed).</summary>
+        public string Raw(string path)
+        {
+            using (var raw = new HttpClient(new HttpClientHandler { CookieContainer = cookies, AllowAutoRedirect = false }))
+                return raw.GetAsync(Site + path).Result.Content.ReadAsStringAsync().Result;
+        }
+
         /// <summary>Posts the page's form back with its current field values, the given changes, and the button or event target.</summary>
         public Browser PostBack(Dictionary<string, string> changes = null, string button = null, string eventTarget = "")
         {

@@ -14,6 +14,7 @@ namespace SiteTests
             // refused: Admin.aspx, which sends a user who is not staff on to /home
             var user = new Browser().SignIn("user@example.com", "user-pass").Get("/Admin_Users.aspx");
             Assert.Equal("/home", user.Path);
+            Assert.Equal("/home", user.Get("/Medical_Trauma.aspx").Path);
         }
 
         [Fact]
@@ -41,6 +42,9 @@ namespace SiteTests
 
             var user = new Browser().SignIn("user@example.com", "user-pass").Get("/Admin_Setup.aspx?view=vat");
             Assert.Equal("/admin", user.Path);
+            // the redirects carry no setup
+            Assert.DoesNotContain("setup1_", user.Raw("/Admin_Setup.aspx?view=vat"));
+            Assert.DoesNotContain("setup1_", new Browser().Raw("/Admin_Setup.aspx"));
         }
 
         [Fact]
