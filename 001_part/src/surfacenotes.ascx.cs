@@ -148,6 +148,7 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
 
                 string base64String = Convert.ToBase64String(imageBytes);
                 base64Image = string.Format("data:image/png;base64,{0}", base64String);
+                image.Dispose(); icon.Dispose();
             }
         }
         catch (Exception ex)
@@ -324,8 +325,8 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
             this.Attachment.folderName = folderName;
             this.Attachment.userIdSaved = user.recId;
             this.Attachment.dateSaved = DateTime.Now;
-            this.Attachment.display = e.File.FileName.Remove(e.File.FileName.LastIndexOf("."));
-            this.Attachment.fileName = this.Attachment.entityId + "_" + utils.RandomString(9, true) + e.File.FileName.Substring(e.File.FileName.LastIndexOf("."));
+            this.Attachment.display = Path.GetFileNameWithoutExtension(e.File.FileName);
+            this.Attachment.fileName = this.Attachment.entityId + "_" + utils.RandomString(9, true) + Path.GetExtension(e.File.FileName);
 
             string imgPath = Server.MapPath("~/upload/" + this.Attachment.folderName + "/image/");
             string thmPath = Server.MapPath("~/upload/" + this.Attachment.folderName + "/thumb/");
@@ -355,7 +356,7 @@ public partial class controls_module_surfacenotes : System.Web.UI.UserControl, I
         }
         catch (Exception ex)
         {
-            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, ex, Session["attachment"], true);
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, ex, Session["user"], true);
             Response.Redirect("/error", false);
         }
     }
