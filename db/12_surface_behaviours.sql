@@ -13,7 +13,7 @@ SET @nextCode = (SELECT recId FROM pal_oSurfaceAction WHERE action = 'Next code'
 SET @visible = (SELECT recId FROM pal_oSurfaceAction WHERE action = 'Visible');
 
 -- The range surface of the Lookup: an amount from *_Bottom to *_Top is in the band *_Lookup (its query table is what
--- the Lookup reads; the first row has no bottom, the last no top).
+-- the Lookup reads; the lowest band has no bottom, the highest no top; "Large" is stored before "Medium").
 INSERT INTO pal_oSurface (name, surface) VALUES ('bands', 'Account bands');
 SET @bands = LAST_INSERT_ID();
 INSERT INTO pal_oSurfaceField (surfaceId, surfaceFieldTypeId, surfaceFieldName, surfaceFieldDisplay, sequence, isGrid) VALUES
@@ -22,7 +22,7 @@ INSERT INTO pal_oSurfaceItem (surfaceId, createdBy, dateCreated) VALUES
   (@bands, 4, '2024-03-01 09:00:00'), (@bands, 4, '2024-03-01 09:00:00'), (@bands, 4, '2024-03-01 09:00:00');
 SET @firstBand = (SELECT MIN(recId) FROM pal_oSurfaceItem WHERE surfaceId = @bands);
 CREATE TEMPORARY TABLE seed_band (n INT, bottom DECIMAL(18,2), top DECIMAL(18,2), band VARCHAR(20));
-INSERT INTO seed_band VALUES (0, 0, 500, 'Small'), (1, 500.01, 2000, 'Medium'), (2, 2000.01, 0, 'Large');
+INSERT INTO seed_band VALUES (0, 0, 500, 'Small'), (1, 2000.01, 0, 'Large'), (2, 500.01, 2000, 'Medium');
 INSERT INTO pal_oSurfaceFieldData (surfaceId, surfaceItemId, surfaceFieldID, surfaceFieldValueChar, surfaceFieldValueDecimal)
   SELECT @bands, @firstBand + b.n, f.recId, IF(f.surfaceFieldName = 'Bands_Lookup', b.band, ''),
          CASE f.surfaceFieldName WHEN 'Bands_Bottom' THEN b.bottom WHEN 'Bands_Top' THEN b.top ELSE 0 END

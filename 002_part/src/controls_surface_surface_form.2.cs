@@ -639,7 +639,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
             // matches anything from its Bottom, and its Top may be blank. Other rows need Bottom
             // <= value <= Top. With rows (blank-10 "A"), (11-20 "B"), (21-blank "C"), 5 gives "A",
             // 15 gives "B" and 99 gives "C". No match leaves "".
-            foreach (DataRow r in dtLookupResults.Rows)
+            foreach (DataRowView r in dtLookupResults.DefaultView)
             {
                 decimal rowBottom = 0;
                 if (decimal.TryParse(r["Bottom"].ToString(), out rowBottom) || i == 0)
@@ -711,7 +711,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
             dtLookupResults.DefaultView.Sort = "Bottom";
 
             int i = 0;
-            foreach (DataRow r in dtLookupResults.Rows)
+            foreach (DataRowView r in dtLookupResults.DefaultView)
             {
                 decimal rowBottom = 0;
                 if (decimal.TryParse(r["Bottom"].ToString(), out rowBottom) || i == 0)

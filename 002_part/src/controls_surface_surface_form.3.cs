@@ -164,7 +164,7 @@ public partial class controls_surface_surface_form : framework_business.ISurface
                 ((TextBox)pnlSurfaceForm.FindControl("PatientInformation_EmergencyContact_MobileNumber")).Text = ((TextBox)pnlSurfaceForm.FindControl("PatientInformation_SpouseDetailsifapplicable_MobileNumber")).Text;
                 ((TextBox)pnlSurfaceForm.FindControl("PatientInformation_EmergencyContact_TelephoneH")).Text = ((TextBox)pnlSurfaceForm.FindControl("PatientInformation_SpouseDetailsifapplicable_TelephoneH")).Text;
                 ((TextBox)pnlSurfaceForm.FindControl("PatientInformation_EmergencyContact_TelephoneW")).Text = ((TextBox)pnlSurfaceForm.FindControl("PatientInformation_SpouseDetailsifapplicable_TelephoneW")).Text;
-                ((TextBox)pnlSurfaceForm.FindControl("PatientInformation_EmergencyContact_Relationship")).Text = "Spouce";
+                ((TextBox)pnlSurfaceForm.FindControl("PatientInformation_EmergencyContact_Relationship")).Text = "Spouse";
                 break;
             // Copies both residential and postal address from the patient to the spouse.
             case "PatientInformation_SpouseDetailsIfapplicable_CopyPatientAddress":
@@ -218,11 +218,9 @@ public partial class controls_surface_surface_form : framework_business.ISurface
                 // is written separately under the upload folder.
                 string reportPath = framework_business.xSurfaceCustomMethod.GeneratePRINORAProfileReport(SurfaceApp.recId, SurfaceAppItemId);
 
-                // "hh" is a 12-hour clock with no AM/PM marker, and the stamp stops at minutes. So
-                // 14:05 and 02:05 on the same day both read "02-05". Two downloads for the same
-                // item that get the same stamp share one file name, and the later one overwrites
-                // the earlier file.
-                string fileName = "PRINORA_" + SurfaceAppItemId + "_" + DateTime.Now.ToString("yyyy-MM-dd-hh-mm") + ".pdf";
+                // A 24-hour stamp to the second, so that two downloads for the same item keep
+                // files of their own.
+                string fileName = "PRINORA_" + SurfaceAppItemId + "_" + DateTime.Now.ToString("yyyy-MM-dd-HH-mm-ss") + ".pdf";
 
                 // MapPath turns the virtual folder into a physical path. The folder is validated
                 // before the converter writes into it.

@@ -275,11 +275,11 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                                                     }
                                                                 }
                                                             }
-                                                            else if (field.actionType == 6 && field.action == actionSum.recId)
+                                                            else if (f.actionType == 6 && f.action == actionSum.recId)
                                                             {
                                                                 int repeaterId = 0;
-                                                                if (int.TryParse(field.actionValue, out repeaterId))
-                                                                    subReferenceValue = utils.returnFormattedDecimal(xData.GetSurfaceAggregationSum(repeaterId, field.actionSource, _surfaceItem.recId).ToString(), false);
+                                                                if (int.TryParse(f.actionValue, out repeaterId))
+                                                                    subReferenceValue = utils.returnFormattedDecimal(xData.GetSurfaceAggregationSum(repeaterId, f.actionSource, fd.surfaceItemId).ToString(), false);
                                                             }
                                                             else subReferenceValue = fd.surfaceFieldValueChar;
                                                             break;
@@ -306,9 +306,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                                             break;
                                                         case pNums.FieldType.File:
                                                             // The placeholder is set first and then replaced by
-                                                            // the stored file path whenever the div exists, so
-                                                            // the placeholder only shows if the second style
-                                                            // write fails.
+                                                            // the stored file path when a file name is stored.
                                                             HtmlGenericControl ctrlDivMain1 = (HtmlGenericControl)pnlSurfaceForm.FindControl(field.surfaceFieldName + "Div");
                                                             if (ctrlDivMain1 != null)
                                                             {
@@ -316,7 +314,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                                                 ctrlDivMain1.Style.Add("background-image", "url(" + template + ")");
                                                             }
 
-                                                            if (ctrlDivMain1 != null)
+                                                            if (ctrlDivMain1 != null && !string.IsNullOrEmpty(fd.surfaceFieldValueChar))
                                                             {
                                                                 String template = "/upload/surface/" + fd.surfaceFieldValueChar;
                                                                 ctrlDivMain1.Style.Add("background-image", "url(" + template + ")");
@@ -340,7 +338,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                                             HtmlGenericControl ctrlDivLabelPhotoNotes = (HtmlGenericControl)pnlSurfaceForm.FindControl(field.surfaceFieldName + "LabelfNotes");
                                                             Int32 labelItemIdAttach1 = 0; Int32.TryParse(ci, out labelItemIdAttach1);
                                                             if (ctrlDivLabelPhotoNotes != null && labelItemIdAttach1 > 0)
-                                                                BindNotes(labelItemIdAttach1, ctrlDivLabelPhotoNotes);
+                                                                BindNotes(labelItemIdAttach1, ctrlDivLabelPhotoNotes, f.surfaceFieldName);
                                                             break;
 
                                                     }
@@ -796,13 +794,12 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                                     if (rbctrl.ID == "PatientInformation_PersonResponsibleforAccountPaymentMainMemberofMedicalAid_InjuryOnDuty")
                                                     {
                                                         Control ctrlFile = pnlSurfaceForm.FindControl("divfPatientInformation_EmployerDetailsInjuryonDuty");
-                                                        // SelectedItem is read here without a null check, so
-                                                        // it relies on the stored id being among the list
-                                                        // items.
-                                                        if (ctrlFile != null) ctrlFile.Visible = rbctrl.SelectedItem.Text == "Yes";
+                                                        // A stored id that is not among the list items selects
+                                                        // nothing, which counts as not "Yes".
+                                                        if (ctrlFile != null) ctrlFile.Visible = rbctrl.SelectedItem != null && rbctrl.SelectedItem.Text == "Yes";
 
                                                         Control ctrlFile1 = pnlSurfaceForm.FindControl("divfPatientInformation_MedicalAidIfapplicable");
-                                                        if (ctrlFile1 != null) ctrlFile1.Visible = !(rbctrl.SelectedItem.Text == "Yes");
+                                                        if (ctrlFile1 != null) ctrlFile1.Visible = !(rbctrl.SelectedItem != null && rbctrl.SelectedItem.Text == "Yes");
 
                                                         UpdatePanel up1 = (UpdatePanel)pnlSurfaceForm.FindControl("upPatientInformation_EmployerDetailsInjuryonDuty");
                                                         if (up1 != null) up1.Update();

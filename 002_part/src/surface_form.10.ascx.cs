@@ -128,8 +128,8 @@ public partial class controls_surface_surface_form : ISurfaceBase
                     foreach (string field in totalColumns)
                     {
                         // Configured total keys with no matching column in this table are skipped
-                        // and keep their current value.
-                        if (dt.Columns.Contains(field))
+                        // and keep their current value, as are empty cells.
+                        if (dt.Columns.Contains(field) && dt.Rows[i][field] != DBNull.Value)
                             SurfaceGridTotals[field] += Convert.ToDecimal(dt.Rows[i][field]);
                     }
                 }

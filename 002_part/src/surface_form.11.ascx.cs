@@ -435,11 +435,11 @@ public partial class controls_surface_surface_form : ISurfaceBase
                             // Inside the switch, continue skips the break and moves to the next
                             // action row. With no later match, newValue stays empty, so a setup
                             // that is not VAT registered clears the target text box.
-                            if (setup.vatRegistered)
+                            // Text that is not a number (an emptied box too) gives no VAT
+                            // either.
+                            decimal price;
+                            if (setup.vatRegistered && decimal.TryParse(tb.Text, out price))
                             {
-                                // tb.Text must convert to a decimal. This handler has no try
-                                // block, so a failure here propagates out of the event.
-                                decimal price = Convert.ToDecimal(tb.Text);
                                 // N2 gives two decimals with group separators, e.g. 1234.5 becomes
                                 // "1,234.50" under an en-US culture.
                                 newValue = utils.CalculateVAT(setup.vatRate, price).ToString("N2");
@@ -632,8 +632,9 @@ public partial class controls_surface_surface_form : ISurfaceBase
             foreach (oSurfaceLookup lookup in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceLookup), "recId", val))
             {
                 // Unlike the drop-down handler, this also enables or disables the validator, so a
-                // reason is no longer required once the answer stops wanting one.
-                if (lookup.wantsReason)
+                // reason is no longer required once the answer stops wanting one. A list with no
+                // reason box has none of this.
+                if (reason != null && lookup.wantsReason)
                 {
                     reason.Enabled = true;
                     if (rfvReason != null)
@@ -643,7 +644,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                     }
                     reason.Focus();
                 }
-                else
+                else if (reason != null)
                 {
                     reason.Text = "";
                     reason.Enabled = false;

@@ -72,12 +72,14 @@ public partial class controls_surface_surface_form : ISurfaceBase
 
                     // A copy from a field on another surface, in a child surface, reads the value
                     // saved against the parent item, not any control on this form.
-                    oSurfaceFieldData surfaceFieldData = (oSurfaceFieldData)xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceFieldData), "surfaceItemId,surfaceFieldId", ParentSurfaceItemId.ToString() + "," + surfaceFieldParent.recId.ToString(), "", "pal_", false)[0];
+                    oSurfaceFieldData surfaceFieldData = xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceFieldData), "surfaceItemId,surfaceFieldId", ParentSurfaceItemId.ToString() + "," + surfaceFieldParent.recId.ToString(), "", "pal_", false).Cast<oSurfaceFieldData>().FirstOrDefault();
 
                     #endregion
 
                     #region Transfer Parent Surface Values
 
+                    // Nothing is copied when the parent item holds no value for the source field.
+                    if (surfaceFieldData != null)
                     switch (fieldTypeActual)
                     {
                         case FieldType.TextSingle:
@@ -159,7 +161,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                         case FieldType.Decimal:
                         case FieldType.Date:
                         case FieldType.Currency:
-                            if (pnlSurfaceForm.FindControl(parentFieldName) != null && pnlSurfaceForm.FindControl(parentFieldName) != null)
+                            if (pnlSurfaceForm.FindControl(parentFieldName) != null && pnlSurfaceForm.FindControl(actualFieldName) != null)
                                 ((TextBox)pnlSurfaceForm.FindControl(parentFieldName)).Text = ((TextBox)pnlSurfaceForm.FindControl(actualFieldName)).Text;
                             break;
 
@@ -743,7 +745,8 @@ public partial class controls_surface_surface_form : ISurfaceBase
         }
         catch (Exception exc)
         {
-            // Any failure is swallowed and reported as not handled.
+            // Any failure is logged and reported as not handled.
+            exception.HandleException("surface:", MethodBase.GetCurrentMethod().Name, exc, Session["user"], true);
             return (false);
         }
     }

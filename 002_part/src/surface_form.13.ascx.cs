@@ -23,17 +23,17 @@ public partial class controls_surface_surface_form : ISurfaceBase
             if (e.Item.ItemType == ListItemType.Header)
             {
                 DataTable dtChildButtons = new DataTable();
-                // A table already in Session under "childButtons" is used as is. Only when it is
-                // absent is the table loaded for the surface id in the hidden field and stored for
-                // later bindings.
-                if (utils.verifySession("childButtons"))
+                // A table already in Session under "childButtons" and the surface id in the hidden
+                // field is used as is. Only when it is absent is the table loaded for that surface
+                // and stored for the rest of the binding.
+                if (utils.verifySession("childButtons" + hfChildSurfaceId.Value))
                 {
-                    dtChildButtons = (DataTable)Session["childButtons"];
+                    dtChildButtons = (DataTable)Session["childButtons" + hfChildSurfaceId.Value];
                 }
                 else
                 {
-                    dtChildButtons = xData.GetTypedByCriteriaSpecificTable("redId", typeof(oSurfaceGridOptions), "surfaceId", hfChildSurfaceId.Value.ToString(), "", "pal_");
-                    Session["childButtons"] = dtChildButtons;
+                    dtChildButtons = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceGridOptions), "surfaceId", hfChildSurfaceId.Value.ToString(), "", "pal_");
+                    Session["childButtons" + hfChildSurfaceId.Value] = dtChildButtons;
                 }
                 if (dtChildButtons.Rows.Count > 0)
                 {
@@ -74,14 +74,14 @@ public partial class controls_surface_surface_form : ISurfaceBase
             if (e.Item.ItemType == ListItemType.Footer)
             {
                 DataTable dtChildButtons = new DataTable();
-                if (utils.verifySession("childButtons"))
+                if (utils.verifySession("childButtons" + hfChildSurfaceId.Value))
                 {
-                    dtChildButtons = (DataTable)Session["childButtons"];
+                    dtChildButtons = (DataTable)Session["childButtons" + hfChildSurfaceId.Value];
                 }
                 else
                 {
-                    dtChildButtons = xData.GetTypedByCriteriaSpecificTable("redId", typeof(oSurfaceGridOptions), "surfaceId", hfChildSurfaceId.Value.ToString(), "", "pal_");
-                    Session["childButtons"] = dtChildButtons;
+                    dtChildButtons = xData.GetTypedByCriteriaSpecificTable("recId", typeof(oSurfaceGridOptions), "surfaceId", hfChildSurfaceId.Value.ToString(), "", "pal_");
+                    Session["childButtons" + hfChildSurfaceId.Value] = dtChildButtons;
                 }
                 if (dtChildButtons.Rows.Count > 0)
                 {
@@ -523,7 +523,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                     ChildAppItem = item;
                                     ChildIsView = false;
                                     ChildIsNew = false;
-                                    ChildIsClone = false;
+                                    loadedControl.IsClone = ChildIsClone = isClone;
                                     loadedControl.ReloadControl(ChildAppItem, ChildIsView, ChildIsNew, false);
                                     //after appending the element, do the update
                                     childAppUpdatePanel.Update();

@@ -38,13 +38,13 @@ public partial class controls_surface_surface_form : ISurfaceBase
                 {
                     var parentControl = (System.Web.UI.HtmlControls.HtmlGenericControl)pnlSurfaceForm.FindControl(field.surfaceFieldName + "fNotes");
                     if (parentControl == null) { continue; }
-                    BindNotes(itemId, parentControl);
+                    BindNotes(itemId, parentControl, field.surfaceFieldName);
                 }
                 else
                 {
                     var parentControl = (System.Web.UI.HtmlControls.HtmlGenericControl)pnlSurfaceForm.FindControl(field.surfaceFieldName + "vNotes");
                     if (parentControl == null) { continue; }
-                    BindNotes(itemId, parentControl);
+                    BindNotes(itemId, parentControl, field.surfaceFieldName);
                 }
             }
         }
@@ -111,6 +111,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                 }
                 string imageURL = Convert.ToBase64String(imageBytes);
                 Imagine= string.Format("data:image/png;base64,{0}", imageURL);
+                image.Dispose(); sysicon.Dispose();
             } 
         }
         catch
@@ -153,7 +154,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                     sSourcePath= attachment.sourcePath + "/upload/" + attachment.folderName + "/file/" + attachment.fileName;
                     if (!System.IO.File.Exists(sFileSrc))
                     {
-                        sFileSrc = sFileSrc.Replace("/file","");
+                        sFileSrc = Server.MapPath("~/upload/" + attachment.folderName + "/" + attachment.fileName);
                         sSourcePath = sSourcePath.Replace("/file","");
                     }
                     sLink = "<a class=\"list-group-item\" href=\"" + HttpUtility.HtmlEncode(sSourcePath)  + "\" target=\"_blank\"><img  height=\"20px\" width=\"20px\" src=\"" + GetFileTypeImage(sFileSrc) + "\" />" + HttpUtility.HtmlEncode(attachment.display) + "</a>";
@@ -186,7 +187,8 @@ public partial class controls_surface_surface_form : ISurfaceBase
     /// </summary>
     /// <param name="itemId">int containing item we're looking for</param>
     /// <param name="parentControl">HtmlGenericControl to build out</param>
-    private void BindNotes(int itemId, HtmlGenericControl parentControl)
+    /// <param name="fieldName">string for the surface field name whose notes are bound</param>
+    private void BindNotes(int itemId, HtmlGenericControl parentControl, string fieldName)
     {
         try
         {
@@ -194,7 +196,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
             parentControl.InnerHtml = "";
             var aList = new ArrayList();
 
-            foreach (oNote o in xData.GetTypedByCriteriaSpecific("recId", typeof(oNote), "moduleId,entityId,typeId", ((int)enums.eModule.Surface).ToString() + "," + itemId.ToString() + "," + ((int)framework_library.enums.eNoteType.General).ToString(), "", "pal_", false)) aList.Add(o);
+            foreach (oNote o in xData.GetTypedByCriteriaSpecific("recId", typeof(oNote), "moduleId,entityId,typeId,fieldName", ((int)enums.eModule.Surface).ToString() + "," + itemId.ToString() + "," + ((int)framework_library.enums.eNoteType.General).ToString() + "," + fieldName, "", "pal_", false)) aList.Add(o);
 
             if (aList == null || aList.Count <= 0)
             {
@@ -231,7 +233,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                         sbNotes.AppendLine("<b>" + HttpUtility.HtmlEncode(type.customItem) + ": ");
                     sbNotes.AppendLine(HttpUtility.HtmlEncode(note.customValue) + "</b></div>");
                 }
-                sbNotes.AppendLine("<div style=\"padding:0px 0px 0px 10px\">" + note.caption + "</div>");
+                sbNotes.AppendLine("<div style=\"padding:0px 0px 0px 10px\">" + HttpUtility.HtmlEncode(note.caption) + "</div>");
 
                 ArrayList aListAttach = xData.GetTypedByCriteriaSpecific("recId", typeof(oAttachment), "moduleId,entityId", 
                                                                    ((int)enums.eModule.Notes).ToString() + "," + note.recId.ToString(), "", "pal_", false);
@@ -255,7 +257,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                         sSourcePath = attachment.sourcePath + "/upload/" + attachment.folderName + "/file/" + attachment.fileName;
                         if (!System.IO.File.Exists(sFileSrc))
                         {
-                            sFileSrc = sFileSrc.Replace("/file", "");
+                            sFileSrc = Server.MapPath("~/upload/" + attachment.folderName + "/" + attachment.fileName);
                             sSourcePath = sSourcePath.Replace("/file", "");
                         }
                         sLink = "<a class=\"list-group-item\" href=\"" + HttpUtility.HtmlEncode(sSourcePath) + "\" target=\"_blank\"><img  height=\"20px\" width=\"20px\" src=\"" + GetFileTypeImage(sFileSrc) + "\" />" + HttpUtility.HtmlEncode(attachment.display) + "</a>";
@@ -414,8 +416,8 @@ public partial class controls_surface_surface_form : ISurfaceBase
                 attachment.dateSaved = DateTime.Now;
 
             }
-            attachment.display = e.File.FileName.Remove(e.File.FileName.LastIndexOf("."));
-            attachment.fileName = attachment.entityId + "_" + utils.RandomString(9, true) + e.File.FileName.Substring(e.File.FileName.LastIndexOf("."));
+            attachment.display = Path.GetFileNameWithoutExtension(e.File.FileName);
+            attachment.fileName = attachment.entityId + "_" + utils.RandomString(9, true) + Path.GetExtension(e.File.FileName);
             string filePath = Server.MapPath("~/upload/" + attachment.folderName + "/image/");
             string thumbPath = Server.MapPath("~/upload/" + attachment.folderName + "/thumb/");
             string tempPath = Server.MapPath("~/upload/" + attachment.folderName + "/temp/");
@@ -532,8 +534,8 @@ public partial class controls_surface_surface_form : ISurfaceBase
                 attachment.dateSaved = DateTime.Now;
 
             }
-            attachment.display = e.File.FileName.Remove(e.File.FileName.LastIndexOf("."));
-            attachment.fileName = attachment.entityId + "_" + utils.RandomString(9, true) + e.File.FileName.Substring(e.File.FileName.LastIndexOf("."));
+            attachment.display = Path.GetFileNameWithoutExtension(e.File.FileName);
+            attachment.fileName = attachment.entityId + "_" + utils.RandomString(9, true) + Path.GetExtension(e.File.FileName);
             string filePath = Server.MapPath("~/upload/" + attachment.folderName + "/image/");
             string thumbPath = Server.MapPath("~/upload/" + attachment.folderName + "/thumb/");
             string tempPath = Server.MapPath("~/upload/" + attachment.folderName + "/temp/");

@@ -421,7 +421,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
             if (ViewState["mainGridOptions"] == null)
             {
                 oSurfaceGridOptions mGo = new oSurfaceGridOptions();
-                foreach (oSurfaceGridOptions sgo in xData.GetTypedByCriteriaSpecific("redId", typeof(oSurfaceGridOptions), "surfaceId", SurfaceApp.recId.ToString(), "", "pal_", false))
+                foreach (oSurfaceGridOptions sgo in xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", SurfaceApp.recId.ToString(), "", "pal_", false))
                     mGo = sgo;
                 return mGo;
             }

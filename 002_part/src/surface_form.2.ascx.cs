@@ -290,12 +290,12 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                                         break;
                                                     }
                                                 }
-                                                else if (field.actionType == (int)pNums.SurfaceField_Action_Types.Aggregation && field.action == aggregation.recId)
+                                                else if (sourceField.actionType == (int)pNums.SurfaceField_Action_Types.Aggregation && sourceField.action == aggregation.recId)
                                                 {
                                                     int referenceAggregationId = 0;
 
-                                                    if (Int32.TryParse(field.actionValue, out referenceAggregationId))
-                                                        referenceValue = utils.returnFormattedDecimal(xData.GetSurfaceAggregationSum(referenceAggregationId, field.actionSource, _surfaceItem.recId, false).ToString(), false);
+                                                    if (Int32.TryParse(sourceField.actionValue, out referenceAggregationId))
+                                                        referenceValue = utils.returnFormattedDecimal(xData.GetSurfaceAggregationSum(referenceAggregationId, sourceField.actionSource, sourceData.surfaceItemId, false).ToString(), false);
                                                 }
                                                 else
                                                     referenceValue = sourceData.surfaceFieldValueChar;
@@ -356,7 +356,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                                 Int32.TryParse(referenceItemId, out notesItemId);
 
                                                 if (referenceNotes != null && notesItemId > 0)
-                                                    BindNotes(notesItemId, referenceNotes);
+                                                    BindNotes(notesItemId, referenceNotes, sourceField.surfaceFieldName);
                                                 break;
                                         }
                                     }
@@ -868,11 +868,11 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                             {
                                                 Control divFEmpDetails = pnlSurfaceForm.FindControl("divfPatientInformation_EmployerDetailsInjuryonDuty");
                                                 if (divFEmpDetails != null)
-                                                    divFEmpDetails.Visible = rdlLookup.SelectedItem.Text == "Yes";
+                                                    divFEmpDetails.Visible = rdlLookup.SelectedItem != null && rdlLookup.SelectedItem.Text == "Yes";
 
                                                 Control divFMedAid = pnlSurfaceForm.FindControl("divfPatientInformation_MedicalAidIfapplicable");
                                                 if (divFMedAid != null)
-                                                    divFMedAid.Visible = (rdlLookup.SelectedItem.Text == "Yes") ? false : true;
+                                                    divFMedAid.Visible = (rdlLookup.SelectedItem != null && rdlLookup.SelectedItem.Text == "Yes") ? false : true;
 
                                                 UpdatePanel upEmpDetails = (UpdatePanel)pnlSurfaceForm.FindControl("upPatientInformation_EmployerDetailsInjuryonDuty");
                                                 if (upEmpDetails != null)

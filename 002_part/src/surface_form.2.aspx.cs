@@ -125,11 +125,11 @@ public partial class controls_surface_surface_form : ISurfaceBase
 
         oSurfaceFieldData _fieldData = new oSurfaceFieldData();
         // Field<string> requires isActive to be a string column, and the match is against the
-        // exact text "True".
-        EnumerableRowCollection<DataRow> _data = fieldDataTableEnum.Where(w => w.Field<string>("isActive") == "True");
+        // exact text "True". Only the rows of this field are read.
+        EnumerableRowCollection<DataRow> _data = fieldDataTableEnum.Where(w => w.Field<string>("isActive") == "True" && w["surfaceFieldID"].ToString() == fieldRecId.ToString());
         if (_data.Count() > 0)
         {
-            // Every active row in the table is copied in turn, so the values of the last one are
+            // Every active row of the field is copied in turn, so the values of the last one are
             // kept. Each column must hold a parsable value, because an empty or DBNull column
             // makes Parse throw.
             foreach (DataRow _dataRow in _data.ToList())

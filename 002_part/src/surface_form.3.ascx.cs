@@ -404,7 +404,7 @@ public partial class controls_surface_surface_form : framework_business.ISurface
                                                         int _surfaceItemNotesId = 0;
                                                         int.TryParse(_itemIdToUse, out _surfaceItemNotesId);
                                                         if (_divNotes != null && _surfaceItemNotesId > 0)
-                                                            BindNotes(_surfaceItemNotesId, _divNotes);
+                                                            BindNotes(_surfaceItemNotesId, _divNotes, _field_foreach.surfaceFieldName);
 
                                                         break;
                                                 }
@@ -1029,11 +1029,11 @@ public partial class controls_surface_surface_form : framework_business.ISurface
                                             {
                                                 Control _divEoIoD = pnlSurfaceForm.FindControl("divfPatientInformation_EmployerDetailsInjuryonDuty");
                                                 if (_divEoIoD != null)
-                                                    _divEoIoD.Visible = (_rbgMultiRadio.SelectedItem.Text == "Yes");
+                                                    _divEoIoD.Visible = (_rbgMultiRadio.SelectedItem != null && _rbgMultiRadio.SelectedItem.Text == "Yes");
 
                                                 Control _divMAaI = pnlSurfaceForm.FindControl("divfPatientInformation_MedicalAidIfapplicable");
                                                 if (_divMAaI != null)
-                                                    _divMAaI.Visible = (_rbgMultiRadio.SelectedItem.Text != "Yes");
+                                                    _divMAaI.Visible = !(_rbgMultiRadio.SelectedItem != null && _rbgMultiRadio.SelectedItem.Text == "Yes");
 
                                                 UpdatePanel _upEoIoD = (UpdatePanel)pnlSurfaceForm.FindControl("upPatientInformation_EmployerDetailsInjuryonDuty");
                                                 if (_upEoIoD != null)
@@ -1399,9 +1399,9 @@ public partial class controls_surface_surface_form : framework_business.ISurface
 								// reflects the saved state.
 								foreach (Control _ctrl in _pnlFolders.Controls)
 								{
-									if (_ctrl.GetType() == typeof(CheckBox))
+									if (_ctrl.Controls.Count > 0 && _ctrl.Controls[0].GetType() == typeof(CheckBox))
 									{
-										CheckBox _tmpToogleCheck = (CheckBox)_ctrl;
+										CheckBox _tmpToogleCheck = (CheckBox)_ctrl.Controls[0];
 										if (_tmpToogleCheck.AutoPostBack) { SetToggleViewActionVisibilityCheckboxList(_tmpToogleCheck); }
 									}
 								}

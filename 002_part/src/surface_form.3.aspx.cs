@@ -258,6 +258,8 @@ public partial class controls_surface_surface_form : ISurfaceBase
                     {
                         //last tab selected
                         HtmlGenericControl li = (HtmlGenericControl)pnlSurfaceForm.FindControl("li_f" + s.surfaceFieldName);
+                        // A tab with no element on the form is passed over, as below.
+                        if (li == null) continue;
                         // The first tab in the list is hidden unless it is itself the resumed tab.
                         // Unlike the later tabs, its class is not reset.
                         if (j == 1 && s.recId != lastTab)

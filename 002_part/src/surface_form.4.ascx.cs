@@ -303,12 +303,12 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                                                 // ends here.
                                                                 break;
                                                             }
-                                                            else if (_surfaceField.actionType == (int)pNums.SurfaceActionType.Aggregate && _surfaceField.action == _surfaceActionSum.recId)
+                                                            else if (_sourceField.actionType == (int)pNums.SurfaceActionType.Aggregate && _sourceField.action == _surfaceActionSum.recId)
                                                             {
                                                                 int sourceId = 0;
 
-                                                                if (int.TryParse(_surfaceField.actionValue, out sourceId))
-                                                                    relationalValue = framework_library.utils.returnFormattedDecimal(xData.GetSurfaceAggregationSum(sourceId, _surfaceField.actionSource, _surfaceItem.recId, false).ToString(), false);
+                                                                if (int.TryParse(_sourceField.actionValue, out sourceId))
+                                                                    relationalValue = framework_library.utils.returnFormattedDecimal(xData.GetSurfaceAggregationSum(sourceId, _sourceField.actionSource, sourceFieldValue.surfaceItemId, false).ToString(), false);
                                                             }
                                                             else
                                                                 relationalValue = sourceFieldValue.surfaceFieldValueChar;
@@ -352,10 +352,9 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                                     case pNums.FieldType.File:
 
                                                         System.Web.UI.HtmlControls.HtmlGenericControl divs = (System.Web.UI.HtmlControls.HtmlGenericControl)pnlSurfaceForm.FindControl(_surfaceField.surfaceFieldName + "Div");
-                                                        // The placeholder is set first and then always
-                                                        // overwritten with the uploaded file path when the
-                                                        // div exists, so an empty stored name gives a path
-                                                        // that ends at the folder.
+                                                        // The placeholder is set first and then overwritten
+                                                        // with the uploaded file path when a file name is
+                                                        // stored.
                                                         if (divs != null)
                                                         {
                                                             string l_DefaultImage = "/images/placeholder.png";
@@ -364,7 +363,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                                             divs.Style.Add("background-image", "url(" + l_DefaultImage + ")");
                                                         }
 
-                                                        if (divs != null)
+                                                        if (divs != null && !string.IsNullOrEmpty(sourceFieldValue.surfaceFieldValueChar))
                                                         {
                                                             string l_FilePath = "/upload/surface/" + sourceFieldValue.surfaceFieldValueChar;
 
@@ -401,7 +400,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                                         int.TryParse(recId, out _relationalNotesItemId);
 
                                                         if (lblNotes != null && _relationalNotesItemId > 0)
-                                                            BindNotes(_relationalNotesItemId, lblNotes);
+                                                            BindNotes(_relationalNotesItemId, lblNotes, _sourceField.surfaceFieldName);
 
                                                         break;
 

@@ -336,10 +336,14 @@ public partial class controls_surface_surface_form : ISurfaceBase
             }
             BindParentFields();
 
-            // A sequence of 0 means not set and leaves the list as it is. SaveFieldFormValues
-            // reads the sequence back from SelectedItem.Text, so the text is what gets saved.
+            // A sequence of 0 means not set and leaves the list as it is; one past the list's end is
+            // added to it. SaveFieldFormValues reads the sequence back from SelectedItem.Text.
             if (_SurfaceField.sequence > 0)
-                ddSequence.SelectedItem.Text = _SurfaceField.sequence.ToString();
+            {
+                if (ddSequence.Items.FindByValue(_SurfaceField.sequence.ToString()) == null)
+                    ddSequence.Items.Add(new ListItem(_SurfaceField.sequence.ToString(), _SurfaceField.sequence.ToString()));
+                ddSequence.SelectedValue = _SurfaceField.sequence.ToString();
+            }
 
             //Set Lookups
             if ((ddLookupCategory.Items.FindByValue(_SurfaceField.lookupCategory.ToString()) != null))
@@ -387,9 +391,9 @@ public partial class controls_surface_surface_form : ISurfaceBase
             // Set Content Dropdown
             if (_SurfaceField.contentId != 0)
             {
-                if (_SurfaceField.surfaceFieldTypeId == 18)
+                if (_SurfaceField.surfaceFieldTypeId == 18 && ddContent.Items.FindByValue(_SurfaceField.contentId.ToString()) != null)
                     ddContent.SelectedValue = _SurfaceField.contentId.ToString();
-                if (_SurfaceField.surfaceFieldTypeId == 24)
+                if (_SurfaceField.surfaceFieldTypeId == 24 && ddComposite.Items.FindByValue(_SurfaceField.contentId.ToString()) != null)
                     ddComposite.SelectedValue = _SurfaceField.contentId.ToString();
             }
 
@@ -418,13 +422,13 @@ public partial class controls_surface_surface_form : ISurfaceBase
                     switch (ddActions.SelectedItem.Text)
                     {
                         case "VAT":
-                            BindActionSource(FieldType.Currency.ToString());
+                            BindActionSource(((int)FieldType.Currency).ToString());
                             break;
                         case "Age":
-                            BindActionSource(string.Format("{0}|{1}", FieldType.Date.ToString(), 3));
+                            BindActionSource(string.Format("{0}|{1}", (int)FieldType.Date, 3));
                             break;
                         case "Gender":
-                            BindActionSource(FieldType.Text.ToString());
+                            BindActionSource(((int)FieldType.Text).ToString());
                             break;
                         case "Copy":
                             string fieldType = ddFieldTypes.SelectedValue;

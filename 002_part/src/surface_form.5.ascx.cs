@@ -74,6 +74,7 @@ public partial class controls_surface_surface_form : framework_business.ISurface
             string fileNo = "";
             string fMobile = "";
             string dtarrive = "";
+            oSurfaceFieldData emailSentItem = null;
 
             IEnumerator _getSurfaceFieldEnum = _surfaceFields.GetEnumerator();
 
@@ -472,12 +473,11 @@ public partial class controls_surface_surface_form : framework_business.ISurface
                             if (_chk != null)
                             {
                                 // The posted state decides whether an email goes out below. The
-                                // box is then forced on, so this field is always stored as true
-                                // after a save, whether or not an email is actually sent.
+                                // field then stores whether it has gone out (set after the send).
                                 if (_surfaceField.surfaceFieldName == "PatientInformation_PatientDetails_EmailSent")
                                 {
                                     mailSent = _chk.Checked;
-                                    _chk.Checked = true;
+                                    emailSentItem = _surfaceFieldItem;
                                 }
 
                                 _surfaceFieldItem.surfaceFieldValueBool = _chk.Checked;
@@ -770,8 +770,8 @@ public partial class controls_surface_surface_form : framework_business.ISurface
                             if (streetAddress != null)
                                 addrField += "~6~" + streetAddress.Text;
 
-                            if (addrField.Substring(addrField.Length - 4).Equals("~|~") && addrField.Length > 4)
-                                addrField = addrField.Substring(0, addrField.Length - 4);
+                            if (addrField.Substring(addrField.Length - 3).Equals("~|~") && addrField.Length > 4)
+                                addrField = addrField.Substring(0, addrField.Length - 3);
 
                             _surfaceFieldItem.surfaceFieldValueChar = addrField;
                             break;
@@ -992,6 +992,7 @@ public partial class controls_surface_surface_form : framework_business.ISurface
                     mailSent = SendRegistrationEmail(fName, sName, fEmail, fileNo, fMobile, dtarrive);
                 }
             }
+            if (emailSentItem != null) emailSentItem.surfaceFieldValueBool = mailSent;
 
             // With linkUser, a client user's record is tied to that user.
             if (SurfaceApp.linkUser && (_user.userType == (int)pNums.UserType.ClientUser)) _surfaceItem.userLink = _user.recId;

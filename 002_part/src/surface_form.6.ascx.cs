@@ -198,7 +198,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
         emailObj.bccAddress = System.Configuration.ConfigurationManager.AppSettings["bcc"];
         emailObj.toAddress = System.Configuration.ConfigurationManager.AppSettings["admin"];
         emailObj.Body = emailBody;
-        return communication.SendAnEmail(emailObj, "");
+        return communication.SendAnEmail(emailObj, emailSubject);
     }
 
     /// <summary>

@@ -446,11 +446,10 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                             tmpSel = string.Empty;
 
 
-                                        // TryParse overwrites iddrp, so an empty or non-numeric
-                                        // sel gives 0 even when the dropdown held the stored id.
-                                        // The record's lookup and reason are then cleared in the
-                                        // else branch below.
-                                        int.TryParse(tmpSel, out iddrp);
+                                        // An empty or non-numeric sel leaves the dropdown's id, so
+                                        // a row saved with its stored choice keeps it.
+                                        int selId;
+                                        if (int.TryParse(tmpSel, out selId)) iddrp = selId;
                                     }
 
                                     if (iddrp > 0)

@@ -58,6 +58,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
 		string registrationNumber = "";
 		string mobileNumber = "";
 		string registrationDate = "";
+		oSurfaceFieldData emailSentData = null;
 		foreach (oSurfaceField field in fields)
 		{
 			oSurfaceFieldData sfd = new oSurfaceFieldData();
@@ -385,7 +386,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
 								if (field.surfaceFieldName == "PatientInformation_PatientDetails_EmailSent")
 								{
 									mailSent = cb.Checked;
-									cb.Checked = true;
+									emailSentData = sfd;
 								}
 								sfd.surfaceFieldValueBool = cb.Checked;
 							}
@@ -591,9 +592,9 @@ public partial class controls_surface_surface_form : ISurfaceBase
 								addressStr = addressStr + "~6~" + txtAdr6.Text;
 							}
 							// Several comparisons need a trailing-separator check at this point.
-							if (addressStr.Substring(addressStr.Length - 4).Equals("~|~") && addressStr.Length > 4)
+							if (addressStr.Substring(addressStr.Length - 3).Equals("~|~") && addressStr.Length > 4)
 							{
-								addressStr = addressStr.Substring(0, addressStr.Length - 4);
+								addressStr = addressStr.Substring(0, addressStr.Length - 3);
 							}
 							sfd.surfaceFieldValueChar = addressStr;
 							break;
@@ -682,6 +683,8 @@ public partial class controls_surface_surface_form : ISurfaceBase
 				}
 			}
 		}
+		// the EmailSent field stores whether the registration email has gone out
+		if (emailSentData != null) emailSentData.surfaceFieldValueBool = mailSent;
 		foreach (oSurfaceFieldData sdf in dataElements)
 		{
 			sdf.surfaceItemId = surfaceItem.recId;

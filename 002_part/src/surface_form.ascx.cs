@@ -415,7 +415,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                         int surfaceItemIdNote = 0;
                                         int.TryParse(itemId, out surfaceItemIdNote);
                                         if (ctrlNotes != null && surfaceItemIdNote > 0)
-                                            BindNotes(surfaceItemIdNote, (ctrlNotes as HtmlGenericControl));
+                                            BindNotes(surfaceItemIdNote, (ctrlNotes as HtmlGenericControl), SurfaceField.surfaceFieldName);
                                         break;
                                 }
                             }
@@ -1055,10 +1055,10 @@ public partial class controls_surface_surface_form : ISurfaceBase
                             {
                                 Control ctrlEntry = pnlSurfaceForm.FindControl("divfPatientInformation_EmployerDetailsInjuryonDuty");
                                 if (ctrlEntry != null)
-                                    ctrlEntry.Visible = rdField.SelectedItem.Text == "Yes";
+                                    ctrlEntry.Visible = rdField.SelectedItem != null && rdField.SelectedItem.Text == "Yes";
                                 Control ctrlMaid = pnlSurfaceForm.FindControl("divfPatientInformation_MedicalAidIfapplicable");
                                 if (ctrlMaid != null)
-                                    ctrlMaid.Visible = !(rdField.SelectedItem.Text == "Yes");
+                                    ctrlMaid.Visible = !(rdField.SelectedItem != null && rdField.SelectedItem.Text == "Yes");
 
                                 UpdatePanel upEntry = (UpdatePanel)pnlSurfaceForm.FindControl("upPatientInformation_EmployerDetailsInjuryonDuty");
                                 if (upEntry != null)
@@ -1834,7 +1834,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                     SetAggregates(childTable, surfaceIdGrid);
                                     rptList.DataSource = childTable;
                                     rptList.DataBind();
-                                    utils.disposeSession("childButtons");
+                                    utils.disposeSession("childButtons" + surfaceIdGrid);
                                 }
 
                             // Comparable grids show the compare panel in place of the grid.

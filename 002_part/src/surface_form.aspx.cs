@@ -210,8 +210,8 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                     userId = ((oUser)Session["user"]).recId;
 
                                 // With no rows and defaultToCurrent set, the grid is reloaded with
-                                // the main surface id and zero item and relation ids.
-                                childGrid = xData.GetChildSurfaceQueryData(s.recId, 0, 0);
+                                // the child rows that have no parent (zero item and relation ids).
+                                childGrid = xData.GetChildSurfaceQueryData(childSurfaceId, 0, 0);
                             }
                         }
 
@@ -230,6 +230,7 @@ public partial class controls_surface_surface_form : ISurfaceBase
                                     SetAggregates(childGrid, childSurfaceId);
                                     childRepeater.DataSource = childGrid;
                                     childRepeater.DataBind();
+                                    utils.disposeSession("childButtons" + childSurfaceId);
                                 }
 
                             // Inline editing opens only for editable, uncontrolled grids whose

@@ -287,7 +287,7 @@ public partial class controls_surface_surface_view : controls_surface_surface_fo
     protected void surfaceButton_Click(object sender, EventArgs e)
     {
         Button oButton = sender as Button;
-        string bID = oButton.ID;
+        string bID = ((Control)sender).ID;
 
         // The button's text holds the visit state. "Status: Pending" starts a visit, and any other
         // text ends the most recent one. Renaming either text label breaks this toggle.
@@ -347,7 +347,7 @@ public partial class controls_surface_surface_view : controls_surface_surface_fo
             if (e.Item.ItemType == ListItemType.Header)
             {
                 // get grid settings to determine which columns to show
-                var gridSettings = (oSurfaceGridOptions)fwb.xData.GetTypedByCriteriaSpecific("redId", typeof(oSurfaceGridOptions), "surfaceId", hfChildSurfaceId.Value.ToString(), "", "pal_", false)[0];
+                var gridSettings = (oSurfaceGridOptions)fwb.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", hfChildSurfaceId.Value.ToString(), "", "pal_", false)[0];
                 // hide/show status column
                 if (e.Item.FindControl("thStatus") != null) ((HtmlTableCell)e.Item.FindControl("thStatus")).Visible = gridSettings.showWizardStatus;
                 // hide/show edit column
@@ -365,7 +365,7 @@ public partial class controls_surface_surface_view : controls_surface_surface_fo
             if (e.Item.ItemType == ListItemType.Footer)
             {
                 // get grid settings to determine which columns to show
-                var gridSettings = (oSurfaceGridOptions)fwb.xData.GetTypedByCriteriaSpecific("redId", typeof(oSurfaceGridOptions), "surfaceId", hfChildSurfaceId.Value.ToString(), "", "pal_", false)[0];
+                var gridSettings = (oSurfaceGridOptions)fwb.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurfaceGridOptions), "surfaceId", hfChildSurfaceId.Value.ToString(), "", "pal_", false)[0];
                 // hide/show status column
                 if (e.Item.FindControl("tfStatus") != null) ((HtmlTableCell)e.Item.FindControl("tfStatus")).Visible = gridSettings.showWizardStatus;
                 // hide/show edit column
@@ -588,9 +588,9 @@ public partial class controls_surface_surface_view : controls_surface_surface_fo
 
                         foreach (oSurface surface in fwb.xData.GetTypedByCriteriaSpecific("recId", typeof(oSurface), "recId", surfaceItem.surfaceId.ToString(), "", "pal_", false))
                         {
-                            // This checks the _view file but then loads _form. If the view control
-                            // exists and the form does not, BuildControl is skipped.
-                            if (!File.Exists(Server.MapPath(surfacePath + surface.name + "_view.ascx")))
+                            // The view is shown below through the _form file (a child) or the _view
+                            // file, so both are built when either is missing.
+                            if (!File.Exists(Server.MapPath(surfacePath + surface.name + "_view.ascx")) || !File.Exists(Server.MapPath(surfacePath + surface.name + "_form.ascx")))
                                 BuildControl(surface);
 
                             if (IsChildSurface)

@@ -44,6 +44,8 @@ namespace SiteTests
         {
             var browser = Change(OpenApp(), Billing + "Amount", "1234.50");
             Assert.Equal("185.18", browser.Input(Billing + "VAT"));    // 15% of the setup
+            Change(browser, Billing + "Amount", "");
+            Assert.Equal("", browser.Input(Billing + "VAT"));    // an emptied amount has none
 
             Change(browser, Details + "IDNumber", "8505140800083");
             Assert.Equal("Female", browser.Input(Details + "Gender"));
@@ -96,9 +98,9 @@ namespace SiteTests
         {
             string surname = "Bill" + Run;
             var browser = Save(OpenApp(), new Dictionary<string, string> { { Details + "Surname", surname }, { Details + "IDNumber", "B" + Run },
-                { Billing + "Amount", "1200" }, { Billing + "Visits", "3" } });
-            // amount, VAT, per visit (1200 / 3), band (500.01 to 2000 in the range surface)
-            Assert.EndsWith("|1200.00|180.00|400.00|Medium|Edit Save", Row(browser, surname));
+                { Billing + "Amount", "3000" }, { Billing + "Visits", "3" } });
+            // amount, VAT, per visit (3000 / 3), band (from 2000.01 in the range surface, whose bands are not stored in order)
+            Assert.EndsWith("|3000.00|450.00|1000.00|Large|Edit Save", Row(browser, surname));
         }
 
         [Fact]

@@ -155,6 +155,12 @@ namespace SiteTests
                 browser.PostBack(new Dictionary<string, string> { { browser.Field(patient + "MobileNumber"), "0831112222" } }, browser.Field("btnSave"));
                 Assert.Equal("0831112222", SurfaceButtonsTests.QueryRow("registrations", patient + "Surname", surname)[patient + "MobileNumber"]);
                 Assert.Single(SurfaceButtonsTests.Mails(surname));
+                Assert.True(Convert.ToBoolean(SurfaceButtonsTests.QueryRow("registrations", patient + "Surname", surname)[patient + "EmailSent"]));
+
+                // saved by Staff, to whom it does not go, no mail is stored as sent
+                string walkIn = SurfaceButtonsTests.Unique("Walkin");
+                SurfaceButtonsTests.Save("staff@example.com", "staff-pass", "registrations", new Dictionary<string, string> { { patient + "Surname", walkIn } });
+                Assert.False(Convert.ToBoolean(SurfaceButtonsTests.QueryRow("registrations", patient + "Surname", walkIn)[patient + "EmailSent"]));
             });
         }
     }

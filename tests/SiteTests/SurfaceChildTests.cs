@@ -169,6 +169,11 @@ namespace SiteTests
             browser.PartialPostBack(Details, Row + "lnkEdit");
             browser.PartialPostBack(Details, Row + "lnkCancel", new Dictionary<string, string> { { Row + "Dosage", "999" } });
             Assert.Equal("Paracetamol|200 mg||Edit Save|Delete Cancel", Rows(browser, "gridPrescriptions")[0]);
+
+            // back on the patient, the consultations grid has its own columns, not those of the prescriptions
+            browser.PostBack(null, browser.Field("consultations$btnCancel"));
+            AssertBackOnPatient(browser, "Childcancel");
+            Assert.Equal(new[] { "06/07/2024|Fever|80.00|View|Edit Save|Copy|Delete Cancel", "||80.00||||" }, Rows(browser, "gridConsultations"));
         }
     }
 }

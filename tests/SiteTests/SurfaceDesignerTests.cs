@@ -113,6 +113,16 @@ namespace SiteTests
         }
 
         [Fact]
+        public void FieldEditedOpensWithItsPositionAndActionSource()
+        {
+            // Age (position 6) takes its years from the date of birth
+            var browser = Designer("patientinformation");
+            browser.PostBack(null, null, browser.Target("[^&]*\\$lnkInEdPatientInformation_PatientDetails_Age"));
+            Assert.Contains("<option selected=\"selected\" value=\"6\">6</option>", Regex.Match(browser.Html, "<select name=\"[^\"]*\\$ddSequence\".*?</select>", RegexOptions.Singleline).Value);
+            Assert.Matches("<option selected=\"selected\" value=\"\\d+\">Date of birth</option>", Regex.Match(browser.Html, "<select name=\"[^\"]*\\$ddActionSource\".*?</select>", RegexOptions.Singleline).Value);
+        }
+
+        [Fact]
         public void CalculatedFieldIsSavedWithTheSourceItsActionOffers()
         {
             var browser = NewField(Designer("suppliers"), "Calculation");

@@ -57,10 +57,10 @@ namespace SiteTests
             Assert.Contains("$('#modAddNotepatients').modal();", browser.Html);
 
             // the new item is saved with its first note, whose file is stored beside it
-            browser.PostFile(new Dictionary<string, string> { { browser.Field("radNewNote"), "Knee better after physio." } },
+            browser.PostFile(new Dictionary<string, string> { { browser.Field("radNewNote"), "Knee better after physio & rest." } },
                 browser.Field("btnSaveNote"), browser.Field("radUploadNotes"), "xray.txt", Encoding.UTF8.GetBytes("x-ray report"));
             string notes = Part(browser, "ctl00_main_patients_ClinicalNotesfNotes");
-            Assert.Contains("Knee better after physio.", notes);
+            Assert.Contains("Knee better after physio &amp; rest.", notes);
             Assert.Equal("x-ray report", Text(browser, Regex.Match(notes, "href=\"([^\"]*)\"[^>]*><img[^>]*>xray</a>").Groups[1].Value));
 
             // a second note without a file is a note of its own
@@ -130,6 +130,8 @@ namespace SiteTests
             Assert.Contains("Referred to the physiotherapist.", notes);
             Assert.Equal("Referral: Ravi Pillay, to the physiotherapist.\n", Text(browser, Regex.Match(notes, "href=\"([^\"]*)\"[^>]*><img[^>]*>Referral letter</a>").Groups[1].Value));
             Assert.Contains("id=\"ctl00_main_patients_notesNotesModule_btnNew\"", browser.Html);
+            // the module is given its own field, whose display is its title
+            Assert.Contains("id=\"ctl00_main_patients_notesNotesModule_lblNoteTitle\" class=\"font-weight-bold\">Notes</span>", browser.Html);
         }
 
         [Fact]
