@@ -20,17 +20,23 @@ namespace SiteTests
             return browser.PostBack(new Dictionary<string, string> { { browser.Field("chkToggleLayout"), "on" } }, null, browser.Field("chkToggleLayout"));
         }
 
+        /// <summary>The markup of the list whose name ends with $list.</summary>
+        private static string Select(Browser browser, string list)
+        {
+            return Regex.Match(browser.Html, "<select name=\"[^\"]*\\$" + Regex.Escape(list) + "\".*?</select>", RegexOptions.Singleline).Value;
+        }
+
         /// <summary>The texts of the options of the list whose name ends with $list.</summary>
         private static List<string> Options(Browser browser, string list)
         {
-            string select = Regex.Match(browser.Html, "<select name=\"[^\"]*\\$" + Regex.Escape(list) + "\".*?</select>", RegexOptions.Singleline).Value;
+            string select = Select(browser, list);
             return Regex.Matches(select, "<option[^>]*>([^<]*)</option>").Cast<Match>().Select(m => m.Groups[1].Value).ToList();
         }
 
         /// <summary>The value of the option of that text.</summary>
         private static string Option(Browser browser, string list, string text)
         {
-            string select = Regex.Match(browser.Html, "<select name=\"[^\"]*\\$" + Regex.Escape(list) + "\".*?</select>", RegexOptions.Singleline).Value;
+            string select = Select(browser, list);
             return Regex.Match(select, "<option[^>]*value=\"(\\d+)\">" + Regex.Escape(text) + "</option>").Groups[1].Value;
         }
 
@@ -118,8 +124,8 @@ namespace SiteTests
             // Age (position 6) takes its years from the date of birth
             var browser = Designer("patientinformation");
             browser.PostBack(null, null, browser.Target("[^&]*\\$lnkInEdPatientInformation_PatientDetails_Age"));
-            Assert.Contains("<option selected=\"selected\" value=\"6\">6</option>", Regex.Match(browser.Html, "<select name=\"[^\"]*\\$ddSequence\".*?</select>", RegexOptions.Singleline).Value);
-            Assert.Matches("<option selected=\"selected\" value=\"\\d+\">Date of birth</option>", Regex.Match(browser.Html, "<select name=\"[^\"]*\\$ddActionSource\".*?</select>", RegexOptions.Singleline).Value);
+            Assert.Contains("<option selected=\"selected\" value=\"6\">6</option>", Select(browser, "ddSequence"));
+            Assert.Matches("<option selected=\"selected\" value=\"\\d+\">Date of birth</option>", Select(browser, "ddActionSource"));
         }
 
         [Fact]
